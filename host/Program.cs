@@ -1,0 +1,171 @@
+// The start: plays the engine's part and no more. It points the engine stand-in at the Resources
+// folder and a save folder, loads the first scene (Splash) and runs frames, reading the player's
+// typed commands from standard input:
+//   wait S        run S seconds of frames
+//   tap X Y       a tap at pixel (X, Y), from the bottom left of the screen
+//   key NAME      a key press (Escape, Return, RightArrow, A ...)
+//   button NAME   a tap on the UI button on the object of that name
+//   gui LABEL     a press of the on-screen GUI button with that label
+//   type TEXT     text typed into the on-screen text field
+//   show          the active objects, the pages and the texts they show
+//   quit          the end of the game
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string resources = Path.Combine(AppContext.BaseDirectory, "Resources");
+        string saves = Path.Combine(Environment.CurrentDirectory, "saves");
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--resources") resources = args[i + 1];
+            if (args[i] == "--saves") saves = args[i + 1];
+        }
+        Engine.Init(resources, saves, typeof(SplashScreen).Assembly);
+        Engine.FrameEnded += PrintDrawnChanges;
+        Engine.Start("Splash");
+        Engine.Frame();
+
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+            Console.WriteLine("> " + line);
+            int space = line.IndexOf(' ');
+            string command = space < 0 ? line : line.Substring(0, space);
+            string rest = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+            try
+            {
+                if (!Run(command, rest))
+                {
+                    break;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("! " + e.Message);
+            }
+        }
+        Engine.Quit();
+        return 0;
+    }
+
+    static bool Run(string command, string rest)
+    {
+        switch (command)
+        {
+            case "wait":
+                Engine.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
+                break;
+            case "tap":
+                string[] xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                Input.QueueTap(float.Parse(xy[0]), float.Parse(xy[1]));
+                Engine.RunFrames(2);
+                break;
+            case "key":
+                Input.QueueKey(KeyCodes.Parse(rest));
+                Engine.RunFrames(2);
+                break;
+            case "button":
+                if (!Engine.PressButton(rest))
+                {
+                    Console.WriteLine("! no button " + rest);
+                }
+                Engine.RunFrames(2);
+                break;
+            case "gui":
+                GUI.Press(rest);
+                Engine.RunFrames(1);
+                break;
+            case "type":
+                GUI.Type(rest);
+                Engine.RunFrames(1);
+                break;
+            case "show":
+                Show();
+                break;
+            case "quit":
+                return false;
+            default:
+                Console.WriteLine("! unknown command " + command);
+                break;
+        }
+        return true;
+    }
+
+    static string s_lastDrawn = string.Empty;
+
+    /// Prints what the game draws on screen with GUI whenever it changes.
+    static void PrintDrawnChanges()
+    {
+        StringBuilder drawn = new StringBuilder();
+        foreach (GUIDrawn d in GUI.Drawn)
+        {
+            drawn.AppendLine("[gui] " + d);
+        }
+        if (drawn.ToString() != s_lastDrawn)
+        {
+            s_lastDrawn = drawn.ToString();
+            Console.Write(s_lastDrawn);
+        }
+    }
+
+    static void Show()
+    {
+        Console.WriteLine("scene " + Application.loadedLevelName + ", time " + Time.time.ToString("0.00"));
+        foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
+        {
+            GameObject go = (GameObject)o;
+            if (go.transform.parent == null)
+            {
+                ShowObject(go.transform, 1);
+            }
+        }
+        foreach (GUIDrawn drawn in GUI.Drawn)
+        {
+            Console.WriteLine("  gui " + drawn);
+        }
+    }
+
+    static void ShowObject(Transform t, int depth)
+    {
+        if (!t.gameObject.active)
+        {
+            return;
+        }
+        StringBuilder line = new StringBuilder(new string(' ', depth * 2) + t.name);
+        List<string> parts = new List<string>();
+        foreach (Component c in t.GetComponents(typeof(Component)))
+        {
+            if (c is Transform)
+            {
+                continue;
+            }
+            parts.Add(c.GetType().Name);
+            PropertyInfo text = c.GetType().GetProperty("Text") ?? c.GetType().GetProperty("text");
+            if (text != null && text.PropertyType == typeof(string))
+            {
+                parts.Add("\"" + text.GetValue(c) + "\"");
+            }
+        }
+        if (parts.Count > 0)
+        {
+            line.Append(" [" + string.Join(" ", parts) + "]");
+        }
+        Console.WriteLine(line);
+        foreach (Transform child in t)
+        {
+            ShowObject(child, depth + 1);
+        }
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for the engine's Screen (UnityEngine): a resolution the host or a test sets.
+namespace UnityEngine
+{
+    public enum ScreenOrientation
+    {
+        Unknown = 0,
+        Portrait = 1,
+        PortraitUpsideDown = 2,
+        LandscapeLeft = 3,
+        LandscapeRight = 4,
+        AutoRotation = 5,
+        Landscape = 3
+    }
+
+    public static class Screen
+    {
+        public static int width { get; private set; } = 1024;
+        public static int height { get; private set; } = 768;
+        public static bool fullScreen { get; set; } = true;
+        public static float dpi { get { return 132f; } }
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        public static bool autorotateToPortrait { get; set; }
+        public static bool autorotateToPortraitUpsideDown { get; set; }
+        public static bool autorotateToLandscapeLeft { get; set; } = true;
+        public static bool autorotateToLandscapeRight { get; set; } = true;
+        public static int sleepTimeout { get; set; }
+        public static bool showCursor { get; set; }
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreen = fullscreen;
+        }
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+}
