@@ -180,7 +180,7 @@ public class BoneBlendData
 	}
 
 	//	Set the max spring force for the motor
-	public void SetDriveToAnimation(float maxForce)
+	public void SetDriveToAnimation(float maxForce = 0)
 	{
 		motorStrength = maxForce; 
 

@@ -84,7 +84,7 @@ public class EndShowResults : ResultsBase
 		
 		// m_feelgood is filled here and decides the share animation, whether retry is offered, the
 		// win achievements and the grade upgrade below.
-		int position = show.GetPlayerRankForRound( level.m_lastTime, ERoundType.WipeoutZone, out m_feelgood );
+		int position = show.GetPlayerRankForRound( level.m_lastTime, ERoundType.WipeoutZone, ref m_feelgood );
 		
 		DisplayShareScorePanel( m_feelgood ? m_SharePlatformWithoutSkipAnim : m_SharePlatformWithSkipAnim );
 		

@@ -78,7 +78,7 @@ public class LevelCreator : MonoBehaviour
         xml.XmlResolver = null;
 
         //create an empty gameobject and load course from Xml file
-        GameObject level = new GameObject("RoundObstacle");
+        GameObject level = new GameObject("RoundObstacles");
         CourseDescriptor desc = level.AddComponent<CourseDescriptor>();
         desc.LoadCourse(xml);
         
@@ -93,9 +93,9 @@ public class LevelCreator : MonoBehaviour
             gameManager.CurrentShow.m_isPlayed = true;
         }
 
-        if (gameManager.CurrentLevel.m_type == LevelType.ROUND)
+        if (gameManager.CurrentLevel.m_type == ERoundType.Qualifiers)
         {
-            // Starting a ROUND level resets the per-show wipe-out flag.
+            // Starting a qualifier level resets the per-show wipe-out flag.
             gameManager.HasWipedOutThisShow = false;
         }
     }
@@ -147,7 +147,7 @@ public class LevelCreator : MonoBehaviour
             if (ItemDataBank.Instance.CurrentHat != null && ItemDataBank.Instance.CurrentHat.Count >= 0)
             {
                 // Check HAT recommendation if we're racing a show or round 1
-                if (GameManager.Instance.CurrentShow != null || GameManager.Instance.CurrentLevel.m_type == LevelType.ROUND)
+                if (GameManager.Instance.CurrentShow != null || GameManager.Instance.CurrentLevel.m_type == ERoundType.Qualifiers)
                 {
                     List<string> parameters = new List<string>();
                     parameters.Add("HatId");

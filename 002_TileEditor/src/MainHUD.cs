@@ -658,7 +658,7 @@ public class MainHUD : MonoBehaviour
 		m_TimePenalty = null;
 	}
 
-	public void AddTimePenalty( int penalty )
+	public void AddTimePenalty( float penalty )
 	{
 		CancelInvoke( "RemoveTimePenalty" );
 		

@@ -138,7 +138,7 @@ public class ShowResults : ResultsBase, FancyScrollElement.IListener
         float roundCutoff = 0.0f;
 
         // appropriate win conditions
-        int position = gm.CurrentShow.GetPlayerRankForRound(ld.m_lastTime, ld.m_type, out win, out roundCutoff);
+        int position = gm.CurrentShow.GetPlayerRankForRound(ld.m_lastTime, ld.m_type, ref win, ref roundCutoff);
         // A last time of zero means the round was not finished, so it counts as a fail whatever
         // the rank says.
         if(ld.m_lastTime == 0)
@@ -159,7 +159,7 @@ public class ShowResults : ResultsBase, FancyScrollElement.IListener
         }
         else if(win)
         {
-            if (ld.m_type == ERoundType.Qualifier)
+            if (ld.m_type == ERoundType.Qualifiers)
                 SetTitle(Language.Get("UI_RESULT_WIN_QUALIFIER"));
             else
                 SetTitle(Language.Get("UI_RESULT_WIN_ELIMINATOR"));

@@ -9,7 +9,7 @@ public class StageEvent
     private Object m_data;
     private GameObject m_sender;
 
-    public StageEvent(EStageEvent eventType, GameObject sender, Object eventData)
+    public StageEvent(EStageEvent eventType, GameObject sender, Object eventData = null)
     {
         m_type = eventType;
         m_data = eventData;

@@ -61,9 +61,9 @@ public class TutorialStartTrigger : TutorialBase
 
     void OnTriggerStay(Collider other)
     {
-        // The player has to stay in the Normal state for standingStillTimer seconds; any other
+        // The player has to stay in the Idle state for standingStillTimer seconds; any other
         // state resets the count.
-        if (PlayerController.activePlayer && PlayerController.activePlayer.CurrentState == PlayerController.State.Normal)
+        if (PlayerController.activePlayer && PlayerController.activePlayer.CurrentState == PlayerBehaviour.eIdle)
         {
             if (standingStillTimepiece >= standingStillTimer)
             {
