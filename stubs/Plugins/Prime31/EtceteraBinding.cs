@@ -1,4 +1,6 @@
-// Stand-in for the device-utilities plugin's binding (EtceteraBinding): it logs each call.
+// Stand-in for the device-utilities plugin (EtceteraBinding, EtceteraManager): the binding logs
+// each call; the manager's events exist for the game to subscribe to, and nothing native raises them.
+using System;
 using UnityEngine;
 
 public static class EtceteraBinding
@@ -7,4 +9,10 @@ public static class EtceteraBinding
     {
         Debug.Log("[etcetera] setBadgeCount " + badgeCount);
     }
+}
+
+#pragma warning disable 67
+public class EtceteraManager : MonoBehaviour
+{
+    public static event Action dismissingViewControllerEvent;
 }
