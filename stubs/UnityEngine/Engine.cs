@@ -77,6 +77,7 @@ namespace UnityEngine
             Input.Reset();
             GUI.Reset();
             Random.seed = 0;
+            Physics.Reset();
         }
 
         /// Loads the first scene at once, as the engine does at start-up.

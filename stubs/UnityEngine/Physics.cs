@@ -1,0 +1,399 @@
+// Stand-in for the engine's Physics and RaycastHit (UnityEngine): real raycasts and sphere casts against
+// the scene's enabled colliders, and the fixed step (PhysicsWorld) that moves free rigidbodies by their
+// velocity and gravity and sends OnTriggerEnter/Stay/Exit; no collision response, no collision messages.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public struct RaycastHit
+    {
+        Vector3 m_Point;
+        Vector3 m_Normal;
+        float m_Distance;
+        Collider m_Collider;
+
+        internal RaycastHit(Collider collider, Vector3 point, Vector3 normal, float distance)
+        {
+            m_Collider = collider;
+            m_Point = point;
+            m_Normal = normal;
+            m_Distance = distance;
+        }
+
+        public Vector3 point { get { return m_Point; } set { m_Point = value; } }
+        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
+        public float distance { get { return m_Distance; } set { m_Distance = value; } }
+        public Collider collider { get { return m_Collider; } }
+        public Rigidbody rigidbody { get { return m_Collider == null ? null : m_Collider.attachedRigidbody; } }
+        public Transform transform { get { return m_Collider == null ? null : m_Collider.transform; } }
+    }
+
+    public static class Physics
+    {
+        public const int IgnoreRaycastLayer = 4;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+        public const int AllLayers = -1;
+
+        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+
+        static readonly int[] s_ignoredLayers = new int[32];
+        static readonly HashSet<long> s_ignoredPairs = new HashSet<long>();
+
+        /// Back to the engine's defaults (Engine.Init).
+        internal static void Reset()
+        {
+            gravity = new Vector3(0f, -9.81f, 0f);
+            System.Array.Clear(s_ignoredLayers, 0, s_ignoredLayers.Length);
+            s_ignoredPairs.Clear();
+            PhysicsWorld.Reset();
+        }
+
+        public static void IgnoreLayerCollision(int layer1, int layer2)
+        {
+            IgnoreLayerCollision(layer1, layer2, true);
+        }
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
+        {
+            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31)
+            {
+                Debug.LogError("layer numbers must be between 0 and 31");
+                return;
+            }
+            if (ignore)
+            {
+                s_ignoredLayers[layer1] |= 1 << layer2;
+                s_ignoredLayers[layer2] |= 1 << layer1;
+            }
+            else
+            {
+                s_ignoredLayers[layer1] &= ~(1 << layer2);
+                s_ignoredLayers[layer2] &= ~(1 << layer1);
+            }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        {
+            return layer1 >= 0 && layer1 < 32 && layer2 >= 0 && layer2 < 32 && (s_ignoredLayers[layer1] & (1 << layer2)) != 0;
+        }
+
+        public static void IgnoreCollision(Collider collider1, Collider collider2)
+        {
+            IgnoreCollision(collider1, collider2, true);
+        }
+
+        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
+        {
+            long key = PairKey(collider1, collider2);
+            if (ignore)
+            {
+                s_ignoredPairs.Add(key);
+            }
+            else
+            {
+                s_ignoredPairs.Remove(key);
+            }
+        }
+
+        internal static long PairKey(Collider a, Collider b)
+        {
+            int ia = a.GetInstanceID();
+            int ib = b.GetInstanceID();
+            return ia < ib ? ((long)ia << 32) | (uint)ib : ((long)ib << 32) | (uint)ia;
+        }
+
+        internal static bool Ignored(Collider a, Collider b, long key)
+        {
+            return GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || s_ignoredPairs.Contains(key);
+        }
+
+        // ---- Raycasts
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit hit;
+            return Raycast(origin, direction, out hit, distance, layerMask);
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            hitInfo = new RaycastHit();
+            return direction.sqrMagnitude > 0f && Cast(new Ray(origin, direction), 0f, distance, layerMask, out hitInfo, null);
+        }
+
+        public static bool Raycast(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit hit;
+            return Raycast(ray, out hit, distance, layerMask);
+        }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            return Cast(ray, 0f, distance, layerMask, out hitInfo, null);
+        }
+
+        public static RaycastHit[] RaycastAll(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            List<RaycastHit> all = new List<RaycastHit>();
+            RaycastHit hit;
+            Cast(ray, 0f, distance, layerMask, out hit, all);
+            return all.ToArray();
+        }
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            return RaycastAll(new Ray(origin, direction), distance, layerMask);
+        }
+
+        /// A sphere swept along the ray: each shape is grown by the radius; the hit point is on the shape.
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            return SphereCast(new Ray(origin, direction), radius, out hitInfo, distance, layerMask);
+        }
+
+        public static bool SphereCast(Ray ray, float radius, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit hit;
+            return SphereCast(ray, radius, out hit, distance, layerMask);
+        }
+
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            return Cast(ray, Mathf.Max(0f, radius), distance, layerMask, out hitInfo, null);
+        }
+
+        /// The nearest hit of the scene's enabled colliders on active objects in the layer mask
+        /// (all of them, nearest first, when a list is given).
+        static bool Cast(Ray ray, float radius, float maxDistance, int layerMask, out RaycastHit hitInfo, List<RaycastHit> all)
+        {
+            hitInfo = new RaycastHit();
+            bool found = false;
+            foreach (Collider c in PhysicsWorld.Colliders())
+            {
+                if ((layerMask & (1 << c.gameObject.layer)) == 0)
+                {
+                    continue;
+                }
+                float t;
+                Vector3 normal;
+                if (!c.Cast(ray, radius, out t, out normal) || t > maxDistance)
+                {
+                    continue;
+                }
+                RaycastHit hit = new RaycastHit(c, ray.GetPoint(t) - normal * radius, normal, t);
+                if (all != null)
+                {
+                    all.Add(hit);
+                }
+                if (!found || t < hitInfo.distance)
+                {
+                    hitInfo = hit;
+                    found = true;
+                }
+            }
+            if (all != null)
+            {
+                all.Sort((a, b) => a.distance.CompareTo(b.distance));
+            }
+            return found;
+        }
+    }
+
+    /// The fixed step of the physics stand-in, run by Engine.PhysicsStep after FixedUpdate.
+    internal static class PhysicsWorld
+    {
+        sealed class Contact
+        {
+            public Collider a;
+            public Collider b;
+            public int seen;
+            public bool entered;
+        }
+
+        static readonly Dictionary<long, Contact> s_contacts = new Dictionary<long, Contact>();
+        static readonly List<long> s_order = new List<long>();
+
+        /// Fixed steps done so far.
+        internal static int StepCount { get; private set; }
+
+        static PhysicsWorld()
+        {
+            Engine.PhysicsStep += Step;
+        }
+
+        internal static void Ensure()
+        {
+        }
+
+        internal static void Reset()
+        {
+            s_contacts.Clear();
+            s_order.Clear();
+            StepCount = 0;
+        }
+
+        static bool Live(Component c)
+        {
+            return c != null && c.gameObject != null && !c.gameObject.m_destroyed && c.gameObject.m_active;
+        }
+
+        /// The enabled colliders on active scene objects, in scene order.
+        internal static List<Collider> Colliders()
+        {
+            List<Collider> list = new List<Collider>();
+            foreach (GameObject go in Engine.SceneObjects())
+            {
+                if (!go.m_active)
+                {
+                    continue;
+                }
+                foreach (Component c in go.m_components)
+                {
+                    Collider col = c as Collider;
+                    if (col != null && !col.m_destroyed && col.enabled)
+                    {
+                        list.Add(col);
+                    }
+                }
+            }
+            return list;
+        }
+
+        static int Depth(Transform t)
+        {
+            int d = 0;
+            for (Transform p = t.parent; p != null; p = p.parent)
+            {
+                d++;
+            }
+            return d;
+        }
+
+        static void Step()
+        {
+            float dt = Time.fixedDeltaTime;
+            List<KeyValuePair<Rigidbody, int>> bodies = new List<KeyValuePair<Rigidbody, int>>();
+            foreach (GameObject go in Engine.SceneObjects())
+            {
+                if (!go.m_active)
+                {
+                    continue;
+                }
+                foreach (Component c in go.m_components)
+                {
+                    Rigidbody rb = c as Rigidbody;
+                    if (rb != null && !rb.m_destroyed && !rb.Held && !rb.IsSleeping())
+                    {
+                        bodies.Add(new KeyValuePair<Rigidbody, int>(rb, Depth(go.transform)));
+                    }
+                }
+            }
+            // New world poses are worked out first and set parents first, so a body inside another
+            // moving body ends where its own velocity takes it.
+            bodies.Sort((x, y) => x.Value.CompareTo(y.Value));
+            Vector3[] positions = new Vector3[bodies.Count];
+            Quaternion[] rotations = new Quaternion[bodies.Count];
+            for (int i = 0; i < bodies.Count; i++)
+            {
+                bodies[i].Key.Integrate(dt, out positions[i], out rotations[i]);
+            }
+            for (int i = 0; i < bodies.Count; i++)
+            {
+                Transform t = bodies[i].Key.transform;
+                t.position = positions[i];
+                t.rotation = rotations[i];
+            }
+            StepCount++;
+            Triggers();
+        }
+
+        static void Triggers()
+        {
+            List<Collider> colliders = Colliders();
+            if (s_contacts.Count == 0 && !colliders.Exists(c => c.isTrigger))
+            {
+                return;
+            }
+            int n = colliders.Count;
+            Bounds[] bounds = new Bounds[n];
+            Rigidbody[] bodies = new Rigidbody[n];
+            for (int i = 0; i < n; i++)
+            {
+                bounds[i] = colliders[i].bounds;
+                bodies[i] = colliders[i].attachedRigidbody;
+            }
+            int step = StepCount;
+            for (int i = 0; i < n; i++)
+            {
+                for (int j = i + 1; j < n; j++)
+                {
+                    Collider a = colliders[i];
+                    Collider b = colliders[j];
+                    if (!(a.isTrigger || b.isTrigger) || (bodies[i] == null && bodies[j] == null) || bodies[i] == bodies[j])
+                    {
+                        continue;
+                    }
+                    if (!bounds[i].Intersects(bounds[j]))
+                    {
+                        continue;
+                    }
+                    long key = Physics.PairKey(a, b);
+                    if (Physics.Ignored(a, b, key))
+                    {
+                        continue;
+                    }
+                    Contact contact;
+                    if (s_contacts.TryGetValue(key, out contact))
+                    {
+                        contact.seen = step;
+                    }
+                    else
+                    {
+                        s_contacts[key] = new Contact { a = a, b = b, seen = step };
+                        s_order.Add(key);
+                    }
+                }
+            }
+            foreach (long key in s_order.ToArray())
+            {
+                Contact c = s_contacts[key];
+                if (c.seen == step && !c.entered)
+                {
+                    c.entered = true;
+                    Send(c, "OnTriggerEnter");
+                }
+                else if (c.seen == step)
+                {
+                    Send(c, "OnTriggerStay");
+                }
+                else
+                {
+                    s_contacts.Remove(key);
+                    s_order.Remove(key);
+                    Send(c, "OnTriggerExit");
+                }
+            }
+        }
+
+        /// To both colliders' objects, and to the rigidbody's object when a collider sits below it.
+        static void Send(Contact c, string message)
+        {
+            SendTo(c.a, c.b, message);
+            SendTo(c.b, c.a, message);
+        }
+
+        static void SendTo(Collider self, Collider other, string message)
+        {
+            if (!Live(self) || self.m_destroyed)
+            {
+                return;
+            }
+            Messages.Send(self.gameObject, message, other);
+            Rigidbody rb = self.attachedRigidbody;
+            if (rb != null && rb.gameObject != self.gameObject && Live(rb))
+            {
+                Messages.Send(rb.gameObject, message, other);
+            }
+        }
+    }
+}
