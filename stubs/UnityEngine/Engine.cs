@@ -101,9 +101,36 @@ namespace UnityEngine
             RunFrames(Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime)));
         }
 
+        static readonly List<System.Threading.Tasks.Task> s_requests = new List<System.Threading.Tasks.Task>();
+
+        /// A web request in flight. Time is simulated, so the network is taken to answer within a
+        /// frame: the next frame begins once the request has finished (or after 30 s of real time).
+        internal static void TrackRequest(System.Threading.Tasks.Task request)
+        {
+            lock (s_requests)
+            {
+                s_requests.Add(request);
+            }
+        }
+
+        static void WaitForRequests()
+        {
+            System.Threading.Tasks.Task[] pending;
+            lock (s_requests)
+            {
+                pending = s_requests.ToArray();
+                s_requests.Clear();
+            }
+            if (pending.Length > 0)
+            {
+                System.Threading.Tasks.Task.WaitAll(pending, 30000);
+            }
+        }
+
         /// One frame in the engine's order.
         public static void Frame()
         {
+            WaitForRequests();
             Time.BeginFrame(FrameTime);
             Input.BeginFrame();
             StartPending();

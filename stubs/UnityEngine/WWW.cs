@@ -47,7 +47,7 @@ namespace UnityEngine
                 ReadFile(url.Substring(7));
                 return;
             }
-            Task.Run(() => Request(url, postData, headers));
+            Engine.TrackRequest(Task.Run(() => Request(url, postData, headers)));
         }
 
         static Dictionary<string, string> ToDictionary(Hashtable headers)

@@ -49,7 +49,7 @@ namespace HTTP
             m_done = false;
             response = null;
             exception = null;
-            Task.Run(new Action(Run));
+            UnityEngine.Engine.TrackRequest(Task.Run(new Action(Run)));
         }
 
         void Run()
