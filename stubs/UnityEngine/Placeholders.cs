@@ -3,15 +3,7 @@ namespace UnityEngine
 {
     public class Rigidbody : Component { }
     public class Collider : Component { }
-    public class Renderer : Component { }
-    public class Animation : Behaviour { }
-    public class AudioSource : Behaviour { }
-    public class Camera : Behaviour { }
-    public class Light : Behaviour { }
     public class Joint : Component { }
     public class HingeJoint : Joint { }
-    public class ParticleEmitter : Component { }
-    public class ParticleSystem : Component { }
-    public class GUIText : Behaviour { }
     public class GUITexture : Behaviour { }
 }

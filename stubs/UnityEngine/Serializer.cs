@@ -70,10 +70,6 @@ namespace UnityEngine
             {
                 return true;
             }
-            if (t.Namespace == "UnityEngine")
-            {
-                return t.IsValueType || t == typeof(AnimationCurve) || t == typeof(GUIStyle);
-            }
             if (t.IsArray)
             {
                 return t.GetArrayRank() == 1 && !t.GetElementType().IsArray && IsSerializableType(t.GetElementType(), depth + 1);
@@ -82,6 +78,10 @@ namespace UnityEngine
             {
                 Type e = t.GetGenericArguments()[0];
                 return !e.IsArray && !(e.IsGenericType) && IsSerializableType(e, depth + 1);
+            }
+            if (t.Namespace == "UnityEngine")
+            {
+                return t.IsValueType || t == typeof(AnimationCurve) || t == typeof(GUIStyle);
             }
             return t.IsSerializable && !t.IsAbstract && !t.IsGenericType && !typeof(Delegate).IsAssignableFrom(t)
                 && (t.IsClass || t.IsValueType) && t.Assembly != typeof(object).Assembly;
@@ -403,7 +403,7 @@ namespace UnityEngine
         {
             foreach (JsonProperty p in json.EnumerateObject())
             {
-                if (p.Name == "type" || p.Name == "new" || p.Name == "clip")
+                if (p.Name == "type" || p.Name == "new" || (p.Name == "clip" && (target is AnimationClip || target is AudioClip)))
                 {
                     continue;
                 }

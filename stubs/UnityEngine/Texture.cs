@@ -96,6 +96,12 @@ namespace UnityEngine
             return (Color[])m_pixels.Clone();
         }
 
+        /// Mip levels are not kept: every level reads the full image.
+        public Color[] GetPixels(int miplevel)
+        {
+            return GetPixels();
+        }
+
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             Color[] block = new Color[blockWidth * blockHeight];
@@ -112,6 +118,11 @@ namespace UnityEngine
         public void SetPixels(Color[] colors)
         {
             Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length));
+        }
+
+        public void SetPixels(Color[] colors, int miplevel)
+        {
+            SetPixels(colors);
         }
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
