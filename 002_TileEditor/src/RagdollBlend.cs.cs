@@ -245,8 +245,8 @@ public class RagdollBlend : MonoBehaviour {
         _isAnimObjectVisible = isAnimObjectVisible;
         //toggle visibility for all Skinned mesh renderers on this object
         Renderer[] rends = animClone.GetComponentsInChildren<Renderer>();
-        foreach (Renderer r in rends) {
-            r.enabled = _isAnimObjectVisible;
+        foreach (Renderer rend in rends) {
+            rend.enabled = _isAnimObjectVisible;
         }
 
         string startBone = "joints01/bn_spA01";
@@ -693,13 +693,13 @@ public class RagdollBlend : MonoBehaviour {
                     
                     isHeavyHit = false;
                     
-                    Vector3 normal = c.contacts [0].normal; 
+                    Vector3 ballNormal = c.contacts [0].normal; 
                     // Only the first downward bounce per bounce cycle is recorded, until
                     // ClearBounce resets it. The dot product is negative only when moving into the
                     // surface.
                     if (!m_bounceInfo.hasFirstBounce) {
                         Vector3 vel = GetPhysicsVel();
-                        float dot = Vector3.Dot (vel, normal);
+                        float dot = Vector3.Dot (vel, ballNormal);
 
                         if (dot < 0) { 
                             // A bounce counts only if the inward speed exceeds bounceThreshold.
@@ -722,7 +722,7 @@ public class RagdollBlend : MonoBehaviour {
                             }
                             else
                             {
-                                if(Vector3.Dot(normal, Vector3.up) >= platformer.maxFrictionAngle &&
+                                if(Vector3.Dot(ballNormal, Vector3.up) >= platformer.maxFrictionAngle &&
                                         vel.sqrMagnitude < platformer.frictionVelThreshold)
                                 {
                                     platformer.ApplyFriction(true);
@@ -736,7 +736,7 @@ public class RagdollBlend : MonoBehaviour {
 					if (lc.AllowBounce && !m_bounceInfo.IsValid && m_bounceInfo.hasFirstBounce)
 					{
 						m_bounceInfo.IsValid = true;
-						m_bounceInfo.normal = normal;
+						m_bounceInfo.normal = ballNormal;
 					}
                 }
 
