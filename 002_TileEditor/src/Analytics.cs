@@ -579,7 +579,7 @@ public class Analytics : MonoBehaviour {
             if(userData.m_firstPlay) {
                 Bedrock.AnalyticsLogEvent("Session.FirstPlay", "DeviceGeneration", userData.m_deviceType);
                 userData.m_firstPlay = false;
-                userData.Serialize();
+                userData.Serialize(string.Empty);
                 // Flushes the cleared first-play flag at once, so Session.FirstPlay is not logged
                 // again after a crash.
                 PlayerPrefs.Save();

@@ -699,11 +699,11 @@ public class CharacterSelect: UIPage, FancyScrollElement.IListener
 
             FrontendManager.Instance.EnableBackButton( false );
             ShowBackButton( false, false );
-            ShowAccountBalance( true, true );
+            s_CommonFrontend.ShowCurrencyLabels( true, true );
 
             // PlayExitAnimNoEvent isnt saving the Exit animation to use for the _playGame callback
             PlayExitAnimNoEvent();
-            ShowAccountBalance( false, false );
+            s_CommonFrontend.ShowCurrencyLabels( false, false );
             // Loading starts only after the exit clip has finished, using that clip's length.
             Invoke( "_playGame", base.animation[ExitAnim.name].length );
         }

@@ -391,7 +391,7 @@ public class GameManager : MonoBehaviour {
         itemPurchased.Add(shopItem.Count.ToString());
         
         AppEvent.Type purchaseType; 
-        purchaseType = (useAlternativePurchase ? AppEvent.Type.Shop_AlternativeItemPurchased : AppEvent.Type.Shop_HatBought);
+        purchaseType = (useAlternativePurchase ? AppEvent.Type.Purchasing_HatBoughtHard : AppEvent.Type.Purchasing_HatBoughtSoft);
         ApplicationEventManager.Instance.DispatchEvent(new AppEvent(purchaseType, itemPurchased));
         
         AchievementManager.Instance.UpdateProgress("tin_top", addedCharges);

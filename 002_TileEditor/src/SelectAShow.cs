@@ -215,8 +215,8 @@ public class SelectAShow : SelectionScreen
 
     void OnDestroy()
     {
-        // Show resources are kept when this screen is destroyed during PostProcessTransition.
-        if (GameManager.Instance && FrontendManager.Instance.GetCurrentState () != FrontendManager.ePages.PostProcessTransition)
+        // Show resources are kept when this screen is destroyed on the way to ShowInfo.
+        if (GameManager.Instance && FrontendManager.Instance.GetCurrentState () != FrontendManager.ePages.ShowInfo)
         {
             GameManager.Instance.UnloadShowResources ();
         }
