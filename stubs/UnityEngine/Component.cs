@@ -76,7 +76,6 @@ namespace UnityEngine
         public ParticleEmitter particleEmitter { get { return m_gameObject.particleEmitter; } }
         public ParticleSystem particleSystem { get { return m_gameObject.particleSystem; } }
         public GUIText guiText { get { return m_gameObject.guiText; } }
-        public GUITexture guiTexture { get { return m_gameObject.guiTexture; } }
     }
 
     public class Behaviour : Component
