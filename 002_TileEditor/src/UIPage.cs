@@ -156,8 +156,8 @@ public class UIPage : MonoBehaviour
     }
 
     /// <summary>
-    /// For a page that offers the tutorial. None does now: the main menu asks before a show or a
-    /// round, so nothing calls this.
+    /// For a page that offers the tutorial. No page does (the main menu asks before a show or a
+    /// round), so nothing calls this.
     /// </summary>
     protected virtual void OnTutorialPopupYes()
     {

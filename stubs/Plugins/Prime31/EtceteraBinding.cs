@@ -9,6 +9,11 @@ public static class EtceteraBinding
     {
         Debug.Log("[etcetera] setBadgeCount " + badgeCount);
     }
+
+    public static void showActivityView()
+    {
+        Debug.Log("[etcetera] showActivityView");
+    }
 }
 
 #pragma warning disable 67
