@@ -1,32 +1,6 @@
 using UnityEngine;
 
 /// <summary>
-/// What a hat's power does; the player's controller carries it out when told.
-/// </summary>
-public enum PowerupType
-{
-    eSlowTime,
-    eSpeedBoost,
-    eHighJump,
-    eQuickRun,
-    eFloat,
-    eGhost,
-    eFastRecovery,
-    eImpactPointBoost,
-    eAirPointBoost
-}
-
-/// <summary>
-/// eTimed powers are fired from the HUD's button, last a while and then cool down; ePassive ones
-/// always apply and only show their effect when they come into play.
-/// </summary>
-public enum PowerActiveMode
-{
-    eTimed,
-    ePassive
-}
-
-/// <summary>
 /// The power of a hat. A timed power fires when its controller accepts it (PowerupEvent returns
 /// true), ends after m_duration, and then cools down for m_cooldownTime; the cooldown is kept in
 /// the PowerupDataBank, so a hat put on again is still cooling down.
