@@ -338,5 +338,8 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_collider == null ? null : m_collider.gameObject; } }
         public Vector3 relativeVelocity { get { return m_relativeVelocity; } }
         public ContactPoint[] contacts { get { return m_contacts; } }
+
+        /// The impulse of the contact; the code (or a test) that sends the collision sets it.
+        public Vector3 impactForceSum { get; set; }
     }
 }

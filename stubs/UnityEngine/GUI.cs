@@ -36,6 +36,8 @@ namespace UnityEngine
     public class GUIStyle
     {
         public int fontSize;
+        public float fixedWidth;
+        public float fixedHeight;
         public TextAnchor alignment;
         public bool wordWrap;
         public bool richText;
@@ -51,6 +53,7 @@ namespace UnityEngine
         public GUIStyle horizontalSlider = new GUIStyle();
         public GUIStyle horizontalSliderThumb = new GUIStyle();
         public GUIStyle verticalScrollbar = new GUIStyle();
+        public GUIStyle verticalScrollbarThumb = new GUIStyle();
     }
 
     public sealed class GUILayoutOption
@@ -188,6 +191,11 @@ namespace UnityEngine
             return TakePress(text) ? !value : value;
         }
 
+        public static bool Toggle(Rect position, bool value, string text, GUIStyle style)
+        {
+            return Toggle(position, value, text);
+        }
+
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
         {
             Record("slider", position, value.ToString(), null);
@@ -252,6 +260,11 @@ namespace UnityEngine
         public static void FlexibleSpace() { }
 
         public static void Label(string text, params GUILayoutOption[] options)
+        {
+            GUI.Label(Next(), text);
+        }
+
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
         {
             GUI.Label(Next(), text);
         }
