@@ -1,6 +1,8 @@
 // Stand-in for the engine's Application (UnityEngine): scene loading through Engine, the
-// platform the code targets (Android), a settable network state, OpenURL logged, the save folder.
+// platform the code targets (Android), a settable network state, OpenURL logged, the save folder;
+// nothing is drawn, so a screenshot is a blank image of the screen's size.
 using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -99,6 +101,15 @@ namespace UnityEngine
         {
             OpenedURLs.Add(url);
             Debug.Log("[url] " + url);
+        }
+
+        /// Writes the screenshot at once, into the save folder when given a bare file name, as the
+        /// engine does on a device.
+        public static void CaptureScreenshot(string filename)
+        {
+            string path = Path.Combine(s_persistentDataPath, filename);
+            File.WriteAllBytes(path, new Texture2D(Screen.width, Screen.height).EncodeToPNG());
+            Debug.Log("[app] screenshot " + path);
         }
 
         public static void Quit()
