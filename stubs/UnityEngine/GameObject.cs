@@ -363,7 +363,6 @@ namespace UnityEngine
         public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
         public GUIText guiText { get { return GetComponent<GUIText>(); } }
-        public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
     }
 
     public enum SendMessageOptions
