@@ -1,15 +1,9 @@
-using Delegate = System.Delegate;
-using Object = UnityEngine.Object;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Powerup waits in the exclusion list with the stage it calls (StageStateMachine, MainHUD), so the
-// tests reach it by name; they run once the stage builds.
 public class PowerupTests : GameTest
 {
-    const string WaitsForTheStage = "Powerup is in the exclusion list until the stage builds (DebugInfo and ImpactScores lack stand-in members)";
-
     readonly List<string> m_told = new List<string>();
     bool m_used;
 
@@ -21,20 +15,19 @@ public class PowerupTests : GameTest
     }
 
     // A hat put on in the race, as CharacterMoodData.CreateHat and PlayerController.SetPowerup do.
-    dynamic PutOn(string hat)
+    Powerup PutOn(string hat)
     {
-        Component power = (Object.Instantiate(Resources.Load(hat)) as GameObject).GetComponent("Powerup");
-        System.Reflection.EventInfo told = power.GetType().GetEvent("PowerupEvent");
-        told.AddEventHandler(power, Delegate.CreateDelegate(told.EventHandlerType, this, "Told"));
-        ((dynamic)power).Setup(true);
+        Powerup power = (Object.Instantiate(Resources.Load(hat)) as GameObject).GetComponent<Powerup>();
+        power.PowerupEvent += Told;
+        power.Setup(true);
         return power;
     }
 
-    [Fact(Skip = WaitsForTheStage)]
+    [Fact]
     public void ATimedPowerLastsItsTimeThenCoolsDownEvenOnTheNextHat()
     {
         m_used = true;
-        dynamic hat = PutOn("Hats/SlowTimeHat");
+        Powerup hat = PutOn("Hats/SlowTimeHat");
         Assert.True(hat.TriggerPower());
         Assert.True(hat.IsActive);
         Wait(4.9f);
@@ -49,7 +42,7 @@ public class PowerupTests : GameTest
         // The character respawns with a new hat: the cooldown goes on.
         Object.Destroy(hat.gameObject);
         Wait(5f);
-        dynamic next = PutOn("Hats/SlowTimeHat");
+        Powerup next = PutOn("Hats/SlowTimeHat");
         Assert.False(next.TriggerPower());
         Wait(5.1f);
         Assert.False(next.IsCoolingDown);
@@ -57,16 +50,16 @@ public class PowerupTests : GameTest
         Assert.Equal(3, m_told.Count);
     }
 
-    [Fact(Skip = WaitsForTheStage)]
+    [Fact]
     public void APowerNotUsedStaysReadyAndAPassiveOneAlwaysApplies()
     {
-        dynamic timed = PutOn("Hats/SlowTimeHat");
+        Powerup timed = PutOn("Hats/SlowTimeHat");
         Assert.False(timed.TriggerPower());
         Wait(6f);
         Assert.False(timed.IsActive);
         Assert.False(timed.IsCoolingDown);
 
-        dynamic passive = PutOn("Hats/ImpactBoostHat");
+        Powerup passive = PutOn("Hats/ImpactBoostHat");
         Assert.True(passive.TriggerPower());
         passive.Cooldown();
         Assert.True(passive.TriggerPower());
