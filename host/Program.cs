@@ -5,6 +5,7 @@
 //   tap X Y       a tap at pixel (X, Y), from the bottom left of the screen
 //   key NAME      a key press (Escape, Return, RightArrow, A ...)
 //   button NAME   a tap on the UI button on the object of that name
+//   scroll NAME I a finger drag on the scroll list of that name, bringing item I to its middle
 //   gui LABEL     a press of the on-screen GUI button with that label
 //   type TEXT     text typed into the on-screen text field
 //   show          the active objects, the pages and the texts they show
@@ -82,6 +83,14 @@ public static class Program
                     Console.WriteLine("! no button " + rest);
                 }
                 Engine.RunFrames(2);
+                break;
+            case "scroll":
+                string[] list = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (!UIScrollList.Drag(list[0], int.Parse(list[1])))
+                {
+                    Console.WriteLine("! no scroll list " + list[0] + " taking input");
+                }
+                Engine.Run(0.5f);
                 break;
             case "gui":
                 GUI.Press(rest);

@@ -733,7 +733,7 @@ public class CharacterSelect: UIPage, FancyScrollElement.IListener
 
     private void _playGame()
     {
-        FrontendManager.Instance.DisplayLoadingScreen( "Game" );
+        FrontendManager.Instance.DisplayLoadingScreen( "game" );
     }
 
     /// <summary>

@@ -157,6 +157,6 @@ public class PlayARound : UIPage
         // Start the tutorial
         ApplicationEventManager.Instance.DispatchEvent(new AppEvent(AppEvent.Type.Tuto_Start, null));
 
-        FrontendManager.Instance.DisplayLoadingScreen("Tutorial");
+        FrontendManager.Instance.DisplayLoadingScreen("game");
     }
 }

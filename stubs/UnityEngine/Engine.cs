@@ -181,12 +181,13 @@ namespace UnityEngine
             PlayerPrefs.Save();
         }
 
-        /// A tap on the UI control on the active object of that name (a button of the UI kit).
+        /// A tap on the UI control on the active object of that name (a button of the UI kit); a
+        /// name with slashes ("Slot2/TV/HitBox") is the end of the object's path.
         public static bool PressButton(string name)
         {
             foreach (GameObject go in SceneObjects())
             {
-                if (!go.m_active || go.name != name)
+                if (!go.m_active || !HasPath(go.transform, name))
                 {
                     continue;
                 }
@@ -200,6 +201,19 @@ namespace UnityEngine
                 }
             }
             return false;
+        }
+
+        static bool HasPath(Transform t, string path)
+        {
+            string[] names = path.Split('/');
+            for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+            {
+                if (t == null || t.name != names[i])
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// Sends a message to every script in the scene (OnApplicationPause, OnApplicationFocus ...).

@@ -250,8 +250,10 @@ namespace UnityEngine
     {
         Dictionary<string, object> m_props = new Dictionary<string, object>();
 
+        // A material asset always has a shader; one written in a view without one gets the default.
         Material()
         {
+            shader = Shader.Find("Diffuse");
         }
 
         public Material(Shader shader)

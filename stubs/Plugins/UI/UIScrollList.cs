@@ -1,6 +1,7 @@
 // Stand-in for the UI kit's scroll list (UIScrollList): items become children of a mover object,
 // are laid out one after another along the orientation, and scrolling (at once or eased over
-// time) really moves the mover; no drag input, clipping or drawing.
+// time) really moves the mover; no clipping or drawing. A finger drag is given by name (Drag, the
+// host's `scroll` command): it brings an item to the middle when the list takes input.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -177,6 +178,25 @@ public class UIScrollList : MonoBehaviour
     public void ScrollToItem(GameObject item, float scrollTime)
     {
         ScrollToItem(m_items.IndexOf(item), scrollTime);
+    }
+
+    /// A drag on the active list of that name that leaves item index (spacers count) in the middle
+    /// of the view; false when there is no such list or it takes no input now.
+    public static bool Drag(string name, int index)
+    {
+        foreach (UIScrollList list in FindObjectsOfType(typeof(UIScrollList)))
+        {
+            if (list.name == name && list.gameObject.active)
+            {
+                if (!list.m_controlIsEnabled || !UIManager.instance.enabled || UIManager.instance.blockInput)
+                {
+                    return false;
+                }
+                list.ScrollToItem(index, 0.3f);
+                return true;
+            }
+        }
+        return false;
     }
 
     void Update()
