@@ -91,6 +91,7 @@ public class LevelCreator : MonoBehaviour
         if (gameManager.CurrentShow != null)
         {
             gameManager.CurrentShow.m_isPlayed = true;
+            gameManager.m_hasPlayedShowThisSession = true;
         }
 
         if (gameManager.CurrentLevel.m_type == LevelType.ROUND)

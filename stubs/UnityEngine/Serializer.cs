@@ -183,6 +183,17 @@ namespace UnityEngine
                 {
                     FillEmptyFields(v, strings, depth + 1);
                 }
+                else if (v is IList && !(v is Object))
+                {
+                    // The elements of arrays and lists are filled as well.
+                    foreach (object item in (IList)v)
+                    {
+                        if (item != null && !(item is Object) && item.GetType().IsClass && !(item is string))
+                        {
+                            FillEmptyFields(item, strings, depth + 1);
+                        }
+                    }
+                }
             }
         }
 

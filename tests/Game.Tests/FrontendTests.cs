@@ -1,0 +1,263 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using Xunit;
+
+// The front end from the start: the splash, the main menu scene, its pages and popups.
+public class FrontendTests : GameTest
+{
+    static void ToMainMenu()
+    {
+        Engine.Start("Splash");
+        Wait(7f);
+    }
+
+    static void Press(string button, float wait = 1.5f)
+    {
+        Assert.True(Engine.PressButton(button), "no button " + button);
+        Wait(wait);
+    }
+
+    static void Scroll(string list, int item)
+    {
+        Assert.True(UIScrollList.Drag(list, item), "list " + list + " takes no input");
+        Wait(0.5f);
+    }
+
+    static FrontendManager.ePages Page
+    {
+        get { return FrontendManager.Instance.GetCurrentState(); }
+    }
+
+    /// The text of the shown label whose path ends with the one given.
+    static string Text(string path)
+    {
+        return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().First(t => t.gameObject.active && Path(t.transform).EndsWith("/" + path)).Text;
+    }
+
+    static string Path(Transform t)
+    {
+        return t == null ? string.Empty : Path(t.parent) + "/" + t.name;
+    }
+
+    /// The dialogue popup's message, or null when none is open.
+    static string Popup
+    {
+        get { return DialogueManager.PopupOpen() ? Text("Message") : null; }
+    }
+
+    static GameManager Game
+    {
+        get { return GameManager.Instance; }
+    }
+
+    /// Main menu, Play A Show (the first-time tutorial offer declined), the show affordable offer.
+    static void ToShows()
+    {
+        ToMainMenu();
+        Press("PlayAShowButton");
+        Assert.Equal("FIRST_TIME_MESSAGE", Popup);
+        Press("NoButton");
+        Assert.Equal("SHOW_AFFORDABLE_MESSAGE", Popup);
+        Press("YesButton");
+        Assert.Equal(FrontendManager.ePages.PlayAShow, Page);
+    }
+
+    [Fact]
+    public void TheMainMenuFollowsTheSplashAndEachPageOpensByItsButtonAndLeavesByBackOrEscape()
+    {
+        ToMainMenu();
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        Assert.Equal(FrontendManager.ePages.MainMenu, Page);
+        Assert.Equal("400", Text("SoftCurrency"));
+
+        Press("OptionsButton");
+        Assert.Equal(FrontendManager.ePages.Options, Page);
+        Press("LegalButton");
+        Assert.Equal(FrontendManager.ePages.Legal, Page);
+        Press("BackButton");
+        Assert.Equal(FrontendManager.ePages.Options, Page);
+        Input.QueueKey(KeyCode.Escape);
+        Wait(1f);
+        Assert.Equal(FrontendManager.ePages.MainMenu, Page);
+        Assert.False(FrontendManager.Instance.BackButton.active);
+
+        Press("AchievementsButton");
+        Assert.Equal(FrontendManager.ePages.Achievements, Page);
+        Press("BackButton");
+        Assert.Equal(FrontendManager.ePages.MainMenu, Page);
+
+        // Escape on the main menu only asks; No keeps the game running.
+        Input.QueueKey(KeyCode.Escape);
+        Wait(0.5f);
+        Assert.Equal("CONFIRM_APP_QUIT_MESSAGE", Popup);
+        Press("NoButton");
+        Assert.Null(Popup);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(FrontendManager.ePages.MainMenu, Page);
+    }
+
+    [Fact]
+    public void OptionsAreSavedOnLeavingAndKeptAfterARestartAndTheLegalPageListsItsText()
+    {
+        ToMainMenu();
+        Press("OptionsButton");
+        Press("MusicToggle", 0.1f);
+        Press("ControlsToggle", 0.1f);
+        Assert.Equal(0f, FrontendManager.Instance.LoopPlayer.audio.volume);
+
+        Press("LegalButton");
+        string legal = string.Join("|", Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().Select(t => t.Text));
+        Assert.Contains("LEGAL_TITLE", legal);
+        Assert.Contains("LEGAL_PARAGRAPH_1\n\nLEGAL_PARAGRAPH_2", legal);
+
+        // A second Back before the first has acted goes back one page only.
+        Engine.PressButton("BackButton");
+        Engine.PressButton("BackButton");
+        Wait(1f);
+        Assert.Equal(FrontendManager.ePages.Options, Page);
+        Press("BackButton");
+        Assert.Equal(FrontendManager.ePages.MainMenu, Page);
+
+        Restart();
+        ToMainMenu();
+        Assert.False(Game.m_userData.m_Music);
+        Assert.True(Game.m_userData.m_SFX);
+        Assert.True(Game.m_userData.IsLeftyControls);
+        Assert.Equal(0f, FrontendManager.Instance.LoopPlayer.audio.volume);
+        Press("OptionsButton");
+        Assert.Equal(new Color(0.4f, 0.4f, 0.4f), GameObject.Find("Frontend/Options(Clone)/MusicToggle/Light").renderer.material.color);
+    }
+
+    [Fact]
+    public void TheAchievementsPageListsEachAchievementWithItsProgressAndTheOverallPercentage()
+    {
+        ToMainMenu();
+        // As the race awards it: five wipe-outs of ten.
+        AchievementManager.Instance.UpdateProgress("wipeout_king", 5);
+        Wait(0.1f);
+        Engine.Quit();
+
+        Restart();
+        ToMainMenu();
+        Press("AchievementsButton");
+        AchievementWidget[] rows = Object.FindObjectsOfType(typeof(AchievementWidget)).Cast<AchievementWidget>().Where(w => w.name == "AchievementItem(Clone)").ToArray();
+        Assert.Equal(AchievementManager.Instance.Achievements.Count, rows.Length);
+        AchievementWidget king = rows.Single(w => w.m_title.Text == "wipeout_king_title");
+        Assert.Equal("50%", king.m_percentage.Text);
+        Assert.Equal("wipeout_king_unearned", king.m_description.Text);
+        // One step to go: no percentage, the lock instead.
+        Assert.Equal(string.Empty, rows.Single(w => w.m_title.Text == "lucky_title").m_percentage.Text);
+        Assert.Equal("GUI_ACHIEVEMENTS_OVERALL: 3%", Text("Overall"));
+    }
+
+    [Fact]
+    public void BuyingWithGameCurrencyLowersTheBalanceOwnsTheItemAndIsSaved()
+    {
+        ToShows();
+        Press("Slot2/TV/BuyStarButton/SC_IconParent/HitBox");
+        Assert.Equal("SHOW2_NAME", Text("Title"));
+        Press("PopupBuyButton");
+        Assert.Equal(100f, Game.SoftCurrency.m_value);
+        Assert.False(Game.ShowDataList[1].m_isLocked);
+
+        Press("Slot1/TV/HitBox");
+        Press("PlayButton");
+        Assert.Equal(FrontendManager.ePages.CharacterSelect, Page);
+        Assert.Equal("HAT_AFFORDABLE_SHOW_MESSAGE", Popup);
+        Press("YesButton", 2.5f);
+        Assert.Equal(8f, Game.HardCurrency.m_value);
+
+        // Too little hard currency for the character: the currency shop opens instead.
+        Scroll("CharacterList", 3);
+        Assert.Equal("CHAR2_NAME", Text("CharacterName"));
+        Press("CharacterBuyHC");
+        Assert.True(GameObject.Find("BuyCurrencyPopup(Clone)").active);
+        Assert.True(Game.GetCharacter("Char2").m_isLocked);
+        Press("CloseButton");
+        Assert.Null(GameObject.Find("BuyCurrencyPopup(Clone)"));
+
+        Scroll("HatList", 3);
+        Assert.Equal("HAT_IMPACTBOOST", Text("HatName"));
+        Press("HatBuySC");
+        Assert.Equal(0f, Game.SoftCurrency.m_value);
+        Assert.Equal(1f, ItemDataBank.Instance.GetHat("ImpactBoostHat").Count);
+
+        Restart();
+        ToMainMenu();
+        Assert.Equal(0f, Game.SoftCurrency.m_value);
+        Assert.False(Game.ShowDataList[1].m_isLocked);
+        Assert.Equal(1f, ItemDataBank.Instance.GetHat("ImpactBoostHat").Count);
+    }
+
+    [Fact]
+    public void ChoosingAShowOrARoundThenACharacterLoadsTheRaceWithThem()
+    {
+        ToShows();
+        Press("Slot1/TV/HitBox");
+        Assert.Equal(FrontendManager.ePages.ShowInfo, Page);
+        Assert.Equal("SHOW1_NAME", Text("ShowName"));
+        Assert.Equal(12, Object.FindObjectsOfType(typeof(ContestantPanel)).Length);
+
+        Press("PlayButton");
+        Press("YesButton", 2.5f);
+        // A locked character cannot play.
+        Scroll("CharacterList", 3);
+        Press("PlayButton");
+        Assert.Equal("NO_CHARACTER_MESSAGE", Popup);
+        Press("YesButton");
+        Scroll("CharacterList", 2);
+        Press("PlayButton", 0.4f);
+        Assert.True(GameObject.FindWithTag("LoadingScreen").active);
+        Wait(1f);
+        Assert.Equal("game", Engine.LevelRequests.Last());
+        Assert.Equal("Qualifier", Game.CurrentLevel.m_name);
+        Assert.Equal("Char1", Game.CurrentCharacter.id);
+        Assert.Equal("Show1", Game.CurrentShow.id);
+
+        Engine.Quit();
+        Restart();
+        ToMainMenu();
+        Press("PlayARoundButton");
+        Press("Slot1/TV/HitBox");
+        Assert.Equal(FrontendManager.ePages.SelectARound, Page);
+        Press("KnockoutButton", 1.5f);
+        Assert.Equal(FrontendManager.ePages.RoundInfo, Page);
+        Assert.Equal("0:30:00", Text("Targets/Gold"));
+        Press("PlayButton", 3f);
+        Press("PlayButton", 2f);
+        Assert.Equal("game", Engine.LevelRequests.Last());
+        Assert.Equal("Knockout", Game.CurrentLevel.m_name);
+        Assert.Null(Game.CurrentShow);
+    }
+
+    [Fact]
+    public void TheDailyGiftIsCollectedOnceAfterAShowAndItsNextTimeIsSaved()
+    {
+        ToMainMenu();
+        // Due, but no show played yet this session: the box stays closed.
+        Press("ClosedGiftBox");
+        Assert.Equal("GIFT_PLAY_GAME_MESSAGE", Popup);
+        Press("YesButton");
+
+        // Back from a show, as the race leaves it.
+        Game.m_hasPlayedShowThisSession = true;
+        Application.LoadLevel("MainMenu");
+        Wait(1f);
+        Press("OpenGiftBox");
+        Press("CollectButton");
+        Assert.Equal(500f, Game.SoftCurrency.m_value);
+        Assert.Null(GameObject.Find("DailyGift(Clone)"));
+
+        Press("OpenGiftBox");
+        Assert.Equal("GIFT_WAIT_MESSAGE", Popup);
+        Assert.Equal(500f, Game.SoftCurrency.m_value);
+
+        Restart();
+        ToMainMenu();
+        Assert.True(Game.m_userData.m_giftTime2 > DateTime.Now.AddHours(23));
+        Assert.False(UI.IsDailyGiftActive());
+        Assert.Equal(500f, Game.SoftCurrency.m_value);
+    }
+}
