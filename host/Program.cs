@@ -4,7 +4,7 @@
 //   wait S        run S seconds of frames
 //   tap X Y       a tap at pixel (X, Y), from the bottom left of the screen
 //   key NAME      a key press (Escape, Return, RightArrow, A ...)
-//   button NAME   a tap on the UI button on the object of that name
+//   button NAME   a tap on the UI button on the object of that name (A/B/NAME: the end of its path)
 //   scroll NAME I a finger drag on the scroll list of that name, bringing item I to its middle
 //   gui LABEL     a press of the on-screen GUI button with that label
 //   type TEXT     text typed into the on-screen text field
