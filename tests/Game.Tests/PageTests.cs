@@ -4,7 +4,7 @@ using Xunit;
 public class PageTests : GameTest
 {
     // The controls popup is a bare page; FrontendManager, Options and Pause drive pages by these calls.
-    [Fact(Skip = "UIPage is in the exclusion list until FrontendManager and GameManager build")]
+    [Fact]
     public void APageTakesInputOnlyAfterItsEnterClipAndLeavesByItsExitClip()
     {
         GameObject popup = (GameObject)Object.Instantiate(Resources.Load("Popups/ControlsPopup"));
