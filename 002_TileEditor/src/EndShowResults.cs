@@ -154,7 +154,6 @@ public class EndShowResults : ResultsBase
 		currency = (int)( sp * gm.StylePointsExchange * GameManager.Instance.ScoreMultiplier );
 		scGradeReward = show.Prize( position );
 		m_ShowPrice.Text = Number.FormatThousand(  scGradeReward.ToString() );
-		UpdateScore( currency );
 		
 		// The old grade is kept so the icon shows the grade before this run and the popup can
 		// announce the upgrade.
@@ -256,8 +255,8 @@ public class EndShowResults : ResultsBase
 	
 	
 	/// <summary>
-	/// Awards the style-point currency again once the enter animation is done, so the ticker runs
-	/// where it can be seen.
+	/// Awards the style-point currency once the enter animation is done, so the ticker runs where it
+	/// can be seen.
 	/// </summary>
 	protected override void OnEnterAnimationFinished()
 	{

@@ -4,6 +4,7 @@ using UnityEngine;
 /// The race's opening. The HUD is built hidden with its timer stopped, the character stands at the
 /// start with its input off and the cameras on it, and the skip-intro screen is up while the screen
 /// fades in. Then the countdown plays, and the race starts when it ends or the intro is skipped.
+/// The round's style points start again from zero.
 /// </summary>
 public class StageStateIntro : StageState
 {
@@ -11,6 +12,7 @@ public class StageStateIntro : StageState
 
     protected override void OnStarted()
     {
+        GameManager.Instance.CurrentLevel.m_stylePoints = 0;
         StateMachine.CreateMainHUD();
         MainHUD hud = StateMachine.HUD.GetComponent<MainHUD>();
         hud.SetActive(false);

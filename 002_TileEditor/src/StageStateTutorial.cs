@@ -361,9 +361,7 @@ public class StageStateTutorial : StageState
     private void handlePopupClosed(bool goToFirstShow)
     {
         m_redirectToFrontEnd = true;
-        // Always false, so the popup's answer is ignored and the first-show branch below never
-        // runs.
-        m_goToFirstShow = false;
+        m_goToFirstShow = goToFirstShow;
         StateMachine.startFadeIn();
     }
 
