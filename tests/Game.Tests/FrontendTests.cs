@@ -211,7 +211,7 @@ public class FrontendTests : GameTest
         Press("PlayButton", 0.4f);
         Assert.True(GameObject.FindWithTag("LoadingScreen").active);
         Wait(1f);
-        Assert.Equal("game", Engine.LevelRequests.Last());
+        Assert.Equal("game", Application.loadedLevelName);
         Assert.Equal("Qualifier", Game.CurrentLevel.m_name);
         Assert.Equal("Char1", Game.CurrentCharacter.id);
         Assert.Equal("Show1", Game.CurrentShow.id);
@@ -226,8 +226,13 @@ public class FrontendTests : GameTest
         Assert.Equal(FrontendManager.ePages.RoundInfo, Page);
         Assert.Equal("0:30:00", Text("Targets/Gold"));
         Press("PlayButton", 3f);
+        // With a round played, the character page offers free hard currency first, then shows the
+        // character to spend it on.
+        Assert.Equal("FREE_HC_MESSAGE", Popup);
+        Press("YesButton");
+        Scroll("CharacterList", 2);
         Press("PlayButton", 2f);
-        Assert.Equal("game", Engine.LevelRequests.Last());
+        Assert.Equal("game", Application.loadedLevelName);
         Assert.Equal("Knockout", Game.CurrentLevel.m_name);
         Assert.Null(Game.CurrentShow);
     }

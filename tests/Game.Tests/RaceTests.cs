@@ -1,0 +1,353 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using Xunit;
+
+// A round from the start: the menu's choice loads scene game, the course is built from its XML and
+// the contestant is raced with the arrow keys, as a player on a keyboard does.
+public class RaceTests : GameTest
+{
+    static void Press(string button, float wait = 1.5f)
+    {
+        Assert.True(Engine.PressButton(button), "no button " + button);
+        Wait(wait);
+    }
+
+    static void Key(KeyCode key, int times = 1)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            Input.QueueKey(key);
+            Engine.RunFrames(2);
+        }
+    }
+
+    /// Runs frames until the condition holds (at most the given seconds).
+    static void WaitFor(Func<bool> condition, float seconds = 20f)
+    {
+        for (int i = 0; i < seconds * 50 && !condition(); i++)
+        {
+            Engine.Frame();
+        }
+        Assert.True(condition(), "waited " + seconds + " s");
+    }
+
+    static StageStateMachine Stage
+    {
+        get { return StageStateMachine.Instance; }
+    }
+
+    static bool In<T>() where T : StageState
+    {
+        return Stage != null && Stage.GetComponent<T>() != null;
+    }
+
+    static GameManager Game
+    {
+        get { return GameManager.Instance; }
+    }
+
+    static Vector3 Contestant
+    {
+        get { return Stage.Character.GetComponent<PlatformCharacter>().coreControlPoint.position; }
+    }
+
+    /// The text of the active label whose path ends with the one given.
+    static string Text(string path)
+    {
+        return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().First(t => t.gameObject.active && Path(t.transform).EndsWith("/" + path)).Text;
+    }
+
+    static string Path(Transform t)
+    {
+        return t == null ? string.Empty : Path(t.parent) + "/" + t.name;
+    }
+
+    static bool Shown(string name)
+    {
+        GameObject go = GameObject.Find(name);
+        return go != null && go.active;
+    }
+
+    /// Main menu, Play A Round (the tutorial offer declined), the first show's round, a character.
+    static void ToRound(string roundButton)
+    {
+        Engine.Start("Splash");
+        Wait(7f);
+        Press("PlayARoundButton");
+        Press("NoButton");
+        Press("YesButton");
+        Press("Slot1/TV/HitBox");
+        Press(roundButton);
+        Press("PlayButton", 3f);
+        Press("YesButton", 2.5f);
+        Press("PlayButton", 0f);
+    }
+
+    static void ToRacing()
+    {
+        WaitFor(() => In<StageStateRacing>());
+        Engine.RunFrames(2);
+    }
+
+    [Fact]
+    public void TheChosenLevelsCourseIsBuiltInOrderAndTheRoundStartsOnceItIsLoaded()
+    {
+        ToRound("QualifierButton");
+        WaitFor(() => Application.loadedLevelName == "game");
+        CourseDescriptor course = (CourseDescriptor)Object.FindObjectOfType(typeof(CourseDescriptor));
+        Assert.False(course.m_isCourseLoaded);
+        Assert.True(Stage == null);
+
+        WaitFor(() => Stage != null);
+        Assert.True(course.m_isCourseLoaded);
+        Assert.Equal(ECourseType.Qualifier, course.CourseType);
+        Transform[] parts = { course.StartObstacle.transform, course.Obstacles[0].transform, course.Obstacles[1].transform, course.EndObstacle.transform };
+        Assert.Equal(new[] { "StartObstacle(Clone)", "0) Bridge(Clone)", "1) Bridge(Clone)", "EndObstacle(Clone)" }, parts.Select(p => p.name));
+        Assert.Equal(new[] { -10f, -6f, 3.5f, 13f }, parts.Select(p => p.position.x));
+        Assert.Equal(2, course.transform.Find("Transitions").childCount);
+
+        // The contestant stands on the start platform while the countdown plays.
+        Assert.True(In<StageStateIntro>());
+        WaitFor(() => Stage.Character != null);
+        Assert.Equal(new Vector3(-8f, 0.75f, 0f), Contestant);
+        WaitFor(() => Shown("Countdown(Clone)"));
+        ToRacing();
+        Assert.Null(GameObject.Find("Countdown(Clone)"));
+        Assert.True(Shown("HUD(Clone)/LeftTimeSplash"));
+    }
+
+    [Fact]
+    public void ARoundRunsFromItsIntroToTheResultsWhichAwardCoinsAndSaveTheTimeAndStars()
+    {
+        ToRound("QualifierButton");
+        ToRacing();
+        Wait(1f);
+        Assert.Equal("0:01:04", Text("LeftTimeSplash/RaceTime"));
+        Key(KeyCode.RightArrow, 3);
+        Assert.Equal(PlayerBehaviour.eRun, Stage.Character.GetComponent<PlayerController>().CurrentState);
+
+        // Past the end trigger: the outro, then the results with the time and the three trophies.
+        WaitFor(() => In<StageStateOutro>());
+        string time = TimeUtils.GetTimeString(Stage.HUD.GetComponent<MainHUD>().RaceTime);
+        Assert.Equal(Game.CurrentLevel.m_lastTime, Stage.HUD.GetComponent<MainHUD>().RaceTime);
+        WaitFor(() => Shown("RoundResults(Clone)"));
+        Wait(4f);
+        Assert.Equal(time, Text("RoundResults(Clone)/Time"));
+        Assert.Equal(time, Text("RoundResults(Clone)/BestTime"));
+        Assert.Equal(3, Game.CurrentLevel.m_numStars);
+        Assert.Equal("1,721", Text("StylePoints/Points"));
+        Assert.Equal(400f + 250 + 1000, Game.SoftCurrency.m_value);
+
+        // Continue credits the style points' coins and goes back to the main menu.
+        Press("ContinueButton", 3f);
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        Assert.Equal(1822f, Game.SoftCurrency.m_value);
+
+        Restart();
+        Engine.Start("Splash");
+        Wait(7f);
+        Assert.Equal(time, TimeUtils.GetTimeString(Game.FindLevelData("Qualifier").BestTime));
+        Assert.Equal(3, Game.FindLevelData("Qualifier").m_numStars);
+    }
+
+    [Fact]
+    public void AContestantWhoFallsBelowTheCourseWipesOutAndAfterTheReplayRacesOnAndASkipCostsTime()
+    {
+        ToRound("WipeoutButton");
+        ToRacing();
+        Key(KeyCode.RightArrow, 2);
+
+        // The second obstacle has a gap the contestant runs into.
+        WaitFor(() => Shown("WipeoutScreen(Clone)"));
+        Assert.Equal(1, Stage.m_numWipedout);
+        Assert.True(Contestant.y < -4f);
+        WaitFor(() => Shown("ReplayHUD(Clone)"));
+        Assert.Equal(0.5f, Time.timeScale);
+
+        // After the replay the contestant is back at the start of the obstacle, offered a skip.
+        ToRacing();
+        Assert.Equal(new Vector3(4f, 0.75f, 0f), Contestant);
+        Assert.False(Shown("ReplayHUD(Clone)"));
+        Assert.True(Stage.HUD.transform.Find("SkipButton").gameObject.active);
+        float time = Stage.HUD.GetComponent<MainHUD>().RaceTime;
+        Press("SkipButton", 0.1f);
+        Assert.Equal(time + 5f + 0.1f, Stage.HUD.GetComponent<MainHUD>().RaceTime, 2);
+        Assert.Equal(10.5f, Contestant.x);
+
+        Key(KeyCode.RightArrow);
+        WaitFor(() => In<StageStateOutro>());
+        Assert.True(Game.CurrentLevel.m_lastTime > 5f);
+    }
+
+    [Fact]
+    public void PauseStopsTheGameContinueResumesRestartReloadsAndQuitGoesToTheMainMenu()
+    {
+        ToRound("QualifierButton");
+        ToRacing();
+        Key(KeyCode.RightArrow);
+        Press("Pause", 0.5f);
+        Assert.Equal(0f, Time.timeScale);
+        float x = Contestant.x;
+        Wait(1f);
+        Assert.Equal(x, Contestant.x);
+
+        Press("MusicToggle", 0.2f);
+        Press("SFXToggle", 0.2f);
+        Assert.False(Game.m_userData.m_Music);
+        Assert.False(Game.m_userData.m_SFX);
+        Assert.Equal(0f, LevelSoundManager.Instance.transform.Find("Music").audio.volume);
+        Press("ContinueButton", 0.5f);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(0f, AudioListener.volume);
+        Assert.True(Contestant.x > x);
+
+        Press("Pause", 0.5f);
+        Press("RestartButton", 1f);
+        Assert.Equal(2, Engine.LevelRequests.Count(l => l == "game"));
+        Assert.True(In<StageStateIntro>());
+        ToRacing();
+
+        Press("Pause", 0.5f);
+        Press("QuitButton", 0.5f);
+        Assert.Equal("CONFIRM_QUIT_MESSAGE", Text("Message"));
+        Press("YesButton", 2f);
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    /// The round's results after a finish in a show (the results list the contestants one by one).
+    static void FinishShowRound(int rightKeys)
+    {
+        ToRacing();
+        Key(KeyCode.RightArrow, rightKeys);
+        WaitFor(() => Shown("ShowRoundResults(Clone)"), 30f);
+        Wait(5f);
+    }
+
+    [Fact]
+    public void AShowGoesThroughItsThreeRoundsRankingThePlayerAmongTheContestantsThenPaysItsPrize()
+    {
+        Engine.Start("Splash");
+        Wait(7f);
+        Press("PlayAShowButton");
+        Press("NoButton");
+        Press("YesButton");
+        Press("Slot1/TV/HitBox");
+        Press("PlayButton");
+        Press("YesButton", 2.5f);
+        Press("PlayButton", 0.5f);
+
+        // Walked, the qualifier is too slow: out, with a retry for coins.
+        FinishShowRound(1);
+        Assert.Equal("UI_RESULT_FAILED", Text("ShowRoundResults(Clone)/Title"));
+        Assert.Equal(12, Object.FindObjectsOfType(typeof(ContestantPanel)).Length);
+        Assert.False(Shown("ShowRoundResults(Clone)/ContinueButton"));
+        float coins = Game.SoftCurrency.m_value;
+        Press("RetryButton");
+        Assert.Equal("CONFIRM_RETRY_ROUND_MESSAGE", Text("Message"));
+        Press("YesButton");
+        Assert.Equal(coins - 1, Game.SoftCurrency.m_value);
+        Press("ContinueButton", 1f);
+
+        // Run, it qualifies, and so does the knockout.
+        FinishShowRound(3);
+        Assert.Equal("Qualifier", Game.CurrentLevel.m_name);
+        Assert.Equal("UI_RESULT_WIN_QUALIFIER", Text("ShowRoundResults(Clone)/Title"));
+        Press("ContinueButton", 1f);
+        FinishShowRound(3);
+        Assert.Equal("Knockout", Game.CurrentLevel.m_name);
+        Assert.Equal("UI_RESULT_WIN_ELIMINATOR", Text("ShowRoundResults(Clone)/Title"));
+        Press("ContinueButton", 1f);
+
+        // The final: a wipe-out skipped, the obstacle skipped, the finish, the show won.
+        ToRacing();
+        Assert.Equal("WipeoutZone", Game.CurrentLevel.m_name);
+        Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Shown("WipeoutScreen(Clone)"));
+        Press("SkipHammer", 2f);
+        Press("SkipButton", 0.5f);
+        Key(KeyCode.RightArrow);
+        WaitFor(() => Shown("ShowResults(Clone)"));
+        Wait(2f);
+        Assert.Equal("BANNER_SHOW_WIN", Text("ShowResults(Clone)/Title"));
+        Assert.Equal("250", Text("ShowResults(Clone)/Prize"));
+        coins = Game.SoftCurrency.m_value;
+        int styleCoins = (int)(Game.CurrentLevel.m_stylePoints * 0.1f);
+        Press("ContinueButton", 6f);
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        Assert.Equal(coins + 250, Game.SoftCurrency.m_value);
+        Assert.True(Game.ShowDataList[0].HasFinished);
+        Assert.True(styleCoins > 0);
+    }
+
+    [Fact]
+    public void TheTutorialShowsItsMessagesRestartsAtItsRestartPointAndEndsWithItsPopup()
+    {
+        Engine.Start("Splash");
+        Wait(7f);
+        Press("TutorialButton");
+        Press("YesButton", 2f);
+        WaitFor(() => In<StageStateTutorial>() && Stage.Character != null);
+        WaitFor(() => Shown("TutorialMessage(Clone)"));
+        Assert.Equal("TUTO_WELCOME", Text("TutorialMessage(Clone)/Text"));
+        WaitFor(() => Text("TutorialMessage(Clone)/Text") == "TUTO_RUN");
+
+        Key(KeyCode.RightArrow);
+        WaitFor(() => Shown("TutorialMessage(Clone)") && Text("TutorialMessage(Clone)/Text") == "TUTO_KEEP_RUNNING");
+
+        // A moving obstacle knocking the contestant off: the stand-in has no such physics, so the
+        // test raises the wipe-out event it would have led to. The contestant restarts at the
+        // restart point it passed.
+        StageEventManager.Instance.DispatchEvent(Stage, new StageEvent(EStageEvent.CharacterWipedout, null));
+        WaitFor(() => Shown("WipeoutScreen(Clone)"));
+        WaitFor(() => Stage.Character.GetComponent<InputHandler>().InputState);
+        Assert.Equal(new Vector3(-2f, 0.75f, 0f), Contestant);
+
+        Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Shown("TutorialMessage(Clone)") && Text("TutorialMessage(Clone)/Text") == "TUTO_WELL_DONE");
+        WaitFor(() => DialogueManager.PopupOpen());
+        Wait(0.5f);
+        Assert.Equal("TUTORIAL_END_MESSAGE", Text("Message"));
+        Press("YesButton", 3f);
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        Assert.Equal(FrontendManager.ePages.ShowInfo, FrontendManager.Instance.GetCurrentState());
+        Assert.Equal("Show1", Game.CurrentShow.id);
+    }
+
+    [Fact]
+    public void AchievementsEarnedInTheRaceRaiseTheirProgressShowTheirToastAndAreSaved()
+    {
+        Engine.Start("Splash");
+        Wait(7f);
+        Press("PlayAShowButton");
+        Press("NoButton");
+        Press("YesButton");
+        Press("Slot1/TV/HitBox");
+        Press("PlayButton");
+        Press("YesButton", 2.5f);
+        Press("PlayButton", 0.5f);
+        FinishShowRound(3);
+        Press("ContinueButton", 1f);
+        FinishShowRound(3);
+
+        // Through to the final: "qualified" is earned and its toast shows.
+        Assert.False(Shown("AchievementManager(Clone)/Toast"));
+        Press("ContinueButton", 1f);
+        Assert.True(Shown("AchievementManager(Clone)/Toast"));
+        Assert.Equal("qualified_title", Text("Toast/Title"));
+        Achievement[] earned = AchievementManager.Instance.Achievements.Where(a => a.currentValue > 0).ToArray();
+        Assert.Equal(new[] { "qualified", "big_score", "marathon" }, earned.Select(a => a.id).Take(3));
+        int score = earned[1].currentValue;
+        Assert.True(score > 3000);
+        Wait(1f);
+        Engine.Quit();
+
+        Restart();
+        Engine.Start("Splash");
+        Wait(7f);
+        Assert.Equal(1, AchievementManager.Instance.Achievements.Single(a => a.id == "qualified").currentValue);
+        Assert.Equal(score, AchievementManager.Instance.Achievements.Single(a => a.id == "big_score").currentValue);
+    }
+}
