@@ -108,21 +108,21 @@ public class RaceTests : GameTest
         Assert.Equal(new[] { -10f, -6f, 3.5f, 13f }, parts.Select(p => p.position.x));
         Assert.Equal(2, course.transform.Find("Transitions").childCount);
 
-        // The contestant stands on the start platform while the countdown plays.
+        // The round begins: the contestant stands on the start platform.
         Assert.True(In<StageStateIntro>());
         WaitFor(() => Stage.Character != null);
         Assert.Equal(new Vector3(-8f, 0.75f, 0f), Contestant);
-        WaitFor(() => Shown("Countdown(Clone)"));
-        ToRacing();
-        Assert.Null(GameObject.Find("Countdown(Clone)"));
-        Assert.True(Shown("HUD(Clone)/LeftTimeSplash"));
     }
 
     [Fact]
     public void ARoundRunsFromItsIntroToTheResultsWhichAwardCoinsAndSaveTheTimeAndStars()
     {
         ToRound("QualifierButton");
+        WaitFor(() => Shown("Countdown(Clone)"));
+        Assert.Equal("LEVEL_QUALIFIER", Text("Intro/LevelName"));
+        Assert.False(Shown("HUD(Clone)/LeftTimeSplash"));
         ToRacing();
+        Assert.Null(GameObject.Find("Countdown(Clone)"));
         Wait(1f);
         Assert.Equal("0:01:04", Text("LeftTimeSplash/RaceTime"));
         Key(KeyCode.RightArrow, 3);
