@@ -22,6 +22,7 @@ public class ShowRoundData : ISerializable
 
 	public void OnTimeSet( float time, CharacterSelectionData character, ItemDataBank.ShopItem hat )
 	{
+		LastTime = time;
 		LastTimeCharacterID = character != null ? character.m_uniqueID : 0;
 		LastTimeHatID = hat != null ? hat.m_uniqueID : 0;
 		LastTimeOutfitID = ( character != null && character.CurrentOutfit != null ) ? character.CurrentOutfit.m_uniqueID : 0;

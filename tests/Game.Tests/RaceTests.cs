@@ -254,10 +254,12 @@ public class RaceTests : GameTest
         // Run, it qualifies, and so does the knockout.
         FinishShowRound(3);
         Assert.Equal("Qualifier", Game.CurrentLevel.m_name);
+        float showTime = Game.CurrentLevel.m_lastTime;
         Assert.Equal("UI_RESULT_WIN_QUALIFIER", Text("ShowRoundResults(Clone)/Title"));
         Press("ContinueButton", 1f);
         FinishShowRound(3);
         Assert.Equal("Knockout", Game.CurrentLevel.m_name);
+        showTime += Game.CurrentLevel.m_lastTime;
         Assert.Equal("UI_RESULT_WIN_ELIMINATOR", Text("ShowRoundResults(Clone)/Title"));
         Press("ContinueButton", 1f);
 
@@ -273,6 +275,7 @@ public class RaceTests : GameTest
         Wait(2f);
         Assert.Equal("BANNER_SHOW_WIN", Text("ShowResults(Clone)/Title"));
         Assert.Equal("250", Text("ShowResults(Clone)/Prize"));
+        Assert.Equal(TimeUtils.GetTimeString(showTime + Game.CurrentLevel.m_lastTime), Text("ShowResults(Clone)/ShowTime"));
         coins = Game.SoftCurrency.m_value;
         int styleCoins = (int)(Game.CurrentLevel.m_stylePoints * 0.1f);
         Press("ContinueButton", 6f);
