@@ -1,12 +1,13 @@
 // The start: plays the engine's part and no more. It points the engine stand-in at the Resources
-// folder and a save folder, loads the first scene (Splash) and runs frames, reading the player's
-// typed commands from standard input:
+// folder and a save folder, loads the first scene (Splash, or the one given by --scene) and runs
+// frames, reading the player's typed commands from standard input (--replay-server PORT also
+// serves the replay server stand-in on 127.0.0.1:PORT):
 //   wait S        run S seconds of frames
 //   tap X Y       a tap at pixel (X, Y), from the bottom left of the screen
 //   key NAME      a key press (Escape, Return, RightArrow, A ...)
 //   button NAME   a tap on the UI button on the object of that name
 //   gui LABEL     a press of the on-screen GUI button with that label
-//   type TEXT     text typed into the on-screen text field
+//   type TEXT     text typed into the on-screen text field (the one last tapped)
 //   show          the active objects, the pages and the texts they show
 //   quit          the end of the game
 using System;
@@ -22,14 +23,18 @@ public static class Program
     {
         string resources = Path.Combine(AppContext.BaseDirectory, "Resources");
         string saves = Path.Combine(Environment.CurrentDirectory, "saves");
+        string scene = "Splash";
+        Servers.ReplayServer replayServer = null;
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
             if (args[i] == "--resources") resources = args[i + 1];
             if (args[i] == "--saves") saves = args[i + 1];
+            if (args[i] == "--scene") scene = args[i + 1];
+            if (args[i] == "--replay-server") replayServer = new Servers.ReplayServer(Path.Combine(Environment.CurrentDirectory, "replay-server"), int.Parse(args[i + 1]));
         }
         Engine.Init(resources, saves, typeof(SplashScreen).Assembly);
         Engine.FrameEnded += PrintDrawnChanges;
-        Engine.Start("Splash");
+        Engine.Start(scene);
         Engine.Frame();
 
         string line;
@@ -57,6 +62,10 @@ public static class Program
             }
         }
         Engine.Quit();
+        if (replayServer != null)
+        {
+            replayServer.Dispose();
+        }
         return 0;
     }
 

@@ -92,13 +92,12 @@ public class ReplayTransfer : MonoBehaviour {
 	IEnumerator PrecreateReplay () {
 		m_replayRequest = new WWW(m_serverUrl + "createReplayEntry.php");
 		yield return m_replayRequest;
-		// Upload needs this id, so PostReplay must start only after this finishes.
-		m_lastCreatedReplayId = ReplayId;
-		
 	}
 
 	public void UploadReplay (string facebookUserId, byte[] content) {
 		m_facebookUserId = facebookUserId;
+		// Callers upload as soon as the entry request is done, so its answer is the id just created.
+		m_lastCreatedReplayId = ReplayId;
 		StartCoroutine("PostReplay", content);
 	}
 	

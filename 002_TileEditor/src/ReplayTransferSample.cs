@@ -41,8 +41,7 @@ public class ReplayTransferSample : MonoBehaviour {
 				m_replaydIdRetrieved = false;
 			}
 			
-			// Once the entry exists, the upload starts. It then uses the id stored by
-			// PrecreateReplay.
+			// Once the entry exists, the upload starts under the id it answered.
 			if (m_isCreatingEntry && m_replayTransfer.IsDone) {
 				m_isCreatingEntry = false;
 				m_isUploading = true;

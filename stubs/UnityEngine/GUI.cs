@@ -1,6 +1,7 @@
 // Stand-in for the engine's immediate-mode GUI (UnityEngine): GUI and GUILayout record what each
 // frame draws (textures, labels, buttons, fields and their rects); a button returns true in the
-// frame the host or a test presses it by its label, and a text field takes the text they type.
+// frame the host or a test presses it by its label, and a text field takes the text they type
+// (the field last tapped, or the first drawn when none was).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -66,6 +67,7 @@ namespace UnityEngine
         static List<GUIDrawn> s_last = new List<GUIDrawn>();
         static readonly List<string> s_pressed = new List<string>();
         static string s_typed;
+        static Rect? s_focus;
 
         public static GUISkin skin = new GUISkin();
         public static Color color = Color.white;
@@ -87,7 +89,7 @@ namespace UnityEngine
             s_pressed.Add(label);
         }
 
-        /// Types this text into the next text field drawn.
+        /// Types this text into the text field last tapped (the next one drawn when none was).
         public static void Type(string text)
         {
             s_typed = text;
@@ -99,6 +101,7 @@ namespace UnityEngine
             s_last.Clear();
             s_pressed.Clear();
             s_typed = null;
+            s_focus = null;
             skin = new GUISkin();
             color = Color.white;
             enabled = true;
@@ -180,7 +183,11 @@ namespace UnityEngine
 
         public static string TextField(Rect position, string text)
         {
-            string result = TakeTyped(text);
+            if (Input.GetMouseButtonDown(0) && position.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y)))
+            {
+                s_focus = position;
+            }
+            string result = s_focus == null || s_focus == position ? TakeTyped(text) : text;
             Record("textfield", position, result, null);
             return result;
         }
