@@ -71,7 +71,7 @@ public class ReplaySystem
 		filestream.Write(GameManager.Instance.CurrentLevel.m_name);
 		filestream.Write(GameManager.Instance.CurrentCharacter.id);
 		filestream.Write(GameManager.Instance.CurrentCharacter.CurrentOutfit.id); // there are times when selected character != character in replay (FUTD)
-		filestream.Write(ItemDataBank.Instance.CurrentHat != null ? ItemDataBank.Instance.CurrentHat.id : "none");
+		filestream.Write(ItemDataBank.Instance.CurrentHat != null ? ItemDataBank.Instance.CurrentHat.Reference : "none");
 		filestream.Write(compressed);
 		filestream.Flush();
 
@@ -123,7 +123,7 @@ public class ReplaySystem
 		gameManager.SetCurrentLevel(level);
 		gameManager.SetCharacter(chid);
 		gameManager.CurrentCharacter.CurrentOutfit = gameManager.CurrentCharacter.GetOutfit(chouid);
-		ItemDataBank.Instance.CurrentHat = ItemDataBank.Instance.FindShopItem(hatid);
+		ItemDataBank.Instance.CurrentHat = ItemDataBank.Instance.GetHat(hatid);
 
 		if (output == null)
 		{
@@ -138,7 +138,7 @@ public class ReplaySystem
 
 		output.serialiseVersion = serialiseVersion;
 		Reader stream = new Reader(compressed ? compshit : f);
-		Debug.Log(stream.BaseStream.Length);
+		Debug.Log(f.Length);
 		replayReadResult = output.LoadReplay(stream);
 
         return replayReadResult;
