@@ -139,11 +139,15 @@ public class RaceTests : GameTest
         Assert.Equal(3, Game.CurrentLevel.m_numStars);
         Assert.Equal("1,721", Text("StylePoints/Points"));
         Assert.Equal(400f + 250 + 1000, Game.SoftCurrency.m_value);
+        // Once the trophies have been shown, the style points' coins.
+        Wait(3f);
+        Assert.Equal(1650f + 172, Game.SoftCurrency.m_value);
 
-        // Continue credits the style points' coins and goes back to the main menu.
-        Press("ContinueButton", 3f);
+        // Continue asks once for a rating and goes back to the main menu.
+        Press("ContinueButton");
+        Assert.Equal("RATE_MESSAGE", Text("Message"));
+        Press("NoButton", 3f);
         Assert.Equal("MainMenu", Application.loadedLevelName);
-        Assert.Equal(1822f, Game.SoftCurrency.m_value);
 
         Restart();
         Engine.Start("Splash");
@@ -266,6 +270,7 @@ public class RaceTests : GameTest
         // The final: a wipe-out skipped, the obstacle skipped, the finish, the show won.
         ToRacing();
         Assert.Equal("WipeoutZone", Game.CurrentLevel.m_name);
+        coins = Game.SoftCurrency.m_value;
         Key(KeyCode.RightArrow, 2);
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
         Press("SkipHammer", 2f);
@@ -276,13 +281,15 @@ public class RaceTests : GameTest
         Assert.Equal("BANNER_SHOW_WIN", Text("ShowResults(Clone)/Title"));
         Assert.Equal("250", Text("ShowResults(Clone)/Prize"));
         Assert.Equal(TimeUtils.GetTimeString(showTime + Game.CurrentLevel.m_lastTime), Text("ShowResults(Clone)/ShowTime"));
-        coins = Game.SoftCurrency.m_value;
-        int styleCoins = (int)(Game.CurrentLevel.m_stylePoints * 0.1f);
-        Press("ContinueButton", 6f);
-        Assert.Equal("MainMenu", Application.loadedLevelName);
-        Assert.Equal(coins + 250, Game.SoftCurrency.m_value);
-        Assert.True(Game.ShowDataList[0].HasFinished);
+        // The style points' coins are credited once; Continue adds the prize.
+        int styleCoins = (int)(Game.CurrentLevel.m_stylePoints * Game.StylePointsExchange);
         Assert.True(styleCoins > 0);
+        Assert.Equal(coins + styleCoins, Game.SoftCurrency.m_value);
+        Press("ContinueButton", 4f);
+        Press("NoButton", 3f);
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+        Assert.Equal(coins + styleCoins + 250, Game.SoftCurrency.m_value);
+        Assert.True(Game.ShowDataList[0].HasFinished);
     }
 
     [Fact]
