@@ -5,6 +5,8 @@
 //   wait S        run S seconds of frames
 //   tap X Y       a tap at pixel (X, Y), from the bottom left of the screen
 //   key NAME      a key press (Escape, Return, RightArrow, A ...)
+//   hold NAME     a key held down until release NAME
+//   swipe X1 Y1 X2 Y2  a finger drag from (X1, Y1) to (X2, Y2)
 //   button NAME   a tap on the UI button on the object of that name (A/B/NAME: the end of its path)
 //   scroll NAME I a finger drag on the scroll list of that name, bringing item I to its middle
 //   gui LABEL     a press of the on-screen GUI button with that label
@@ -85,6 +87,16 @@ public static class Program
             case "key":
                 Input.QueueKey(KeyCodes.Parse(rest));
                 Engine.RunFrames(2);
+                break;
+            case "hold":
+            case "release":
+                Input.HoldKey(KeyCodes.Parse(rest), command == "hold");
+                Engine.RunFrames(1);
+                break;
+            case "swipe":
+                string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                Input.QueueDrag(new Vector2(float.Parse(p[0]), float.Parse(p[1])), new Vector2(float.Parse(p[2]), float.Parse(p[3])), 5);
+                Engine.RunFrames(7);
                 break;
             case "button":
                 if (!Engine.PressButton(rest))
@@ -174,6 +186,17 @@ public static class Program
             if (text != null && text.PropertyType == typeof(string))
             {
                 parts.Add("\"" + text.GetValue(c) + "\"");
+            }
+            Animation animation = c as Animation;
+            if (animation != null)
+            {
+                foreach (AnimationState state in animation)
+                {
+                    if (state.enabled && state.weight > 0f)
+                    {
+                        parts.Add("\"" + state.name + "\"");
+                    }
+                }
             }
         }
         if (parts.Count > 0)

@@ -382,6 +382,9 @@ namespace UnityEngine
             if (json.TryGetProperty("scale", out v)) go.transform.localScale = (Vector3)Convert(v, typeof(Vector3), null);
             if (json.TryGetProperty("components", out v))
             {
+                // The n-th entry of a type sets the n-th component of that type (an object may
+                // carry several); one the copied prefab lacks is added.
+                Dictionary<Type, int> seen = new Dictionary<Type, int>();
                 foreach (JsonElement cj in v.EnumerateArray())
                 {
                     string typeName = cj.GetProperty("type").GetString();
@@ -390,8 +393,11 @@ namespace UnityEngine
                     {
                         throw new InvalidOperationException("No component type " + typeName);
                     }
-                    Component c = type == typeof(Transform) ? go.transform : go.GetComponent(type);
-                    if (c == null || c.GetType() != type)
+                    int n;
+                    seen.TryGetValue(type, out n);
+                    seen[type] = n + 1;
+                    Component c = type == typeof(Transform) ? go.transform : System.Linq.Enumerable.ElementAtOrDefault(go.m_components.FindAll(e => e.GetType() == type), n);
+                    if (c == null)
                     {
                         c = (Component)NewInstance(type);
                         c.Attach(go);

@@ -8,23 +8,27 @@ using Xunit;
 // the contestant is raced with the arrow keys, as a player on a keyboard does.
 public class RaceTests : GameTest
 {
-    static void Press(string button, float wait = 1.5f)
+    internal static void Press(string button, float wait = 1.5f)
     {
         Assert.True(Engine.PressButton(button), "no button " + button);
         Wait(wait);
     }
 
-    static void Key(KeyCode key, int times = 1)
+    /// Steps the contestant up with the right arrow while another key is held: with no key held
+    /// (and no finger on the screen) it skids to a stop.
+    internal static void Run(int steps = 1)
     {
-        for (int i = 0; i < times; i++)
+        Input.HoldKey(KeyCode.LeftShift, true);
+        Engine.Frame();
+        for (int i = 0; i < steps; i++)
         {
-            Input.QueueKey(key);
+            Input.QueueKey(KeyCode.RightArrow);
             Engine.RunFrames(2);
         }
     }
 
     /// Runs frames until the condition holds (at most the given seconds).
-    static void WaitFor(Func<bool> condition, float seconds = 20f)
+    internal static void WaitFor(Func<bool> condition, float seconds = 20f)
     {
         for (int i = 0; i < seconds * 50 && !condition(); i++)
         {
@@ -33,28 +37,28 @@ public class RaceTests : GameTest
         Assert.True(condition(), "waited " + seconds + " s");
     }
 
-    static StageStateMachine Stage
+    internal static StageStateMachine Stage
     {
         get { return StageStateMachine.Instance; }
     }
 
-    static bool In<T>() where T : StageState
+    internal static bool In<T>() where T : StageState
     {
         return Stage != null && Stage.GetComponent<T>() != null;
     }
 
-    static GameManager Game
+    internal static GameManager Game
     {
         get { return GameManager.Instance; }
     }
 
-    static Vector3 Contestant
+    internal static Vector3 Contestant
     {
         get { return Stage.Character.GetComponent<PlatformCharacter>().coreControlPoint.position; }
     }
 
     /// The text of the active label whose path ends with the one given.
-    static string Text(string path)
+    internal static string Text(string path)
     {
         return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().First(t => t.gameObject.active && Path(t.transform).EndsWith("/" + path)).Text;
     }
@@ -64,14 +68,14 @@ public class RaceTests : GameTest
         return t == null ? string.Empty : Path(t.parent) + "/" + t.name;
     }
 
-    static bool Shown(string name)
+    internal static bool Shown(string name)
     {
         GameObject go = GameObject.Find(name);
         return go != null && go.active;
     }
 
     /// Main menu, Play A Round (the tutorial offer declined), the first show's round, a character.
-    static void ToRound(string roundButton)
+    internal static void ToRound(string roundButton)
     {
         Engine.Start("Splash");
         Wait(7f);
@@ -85,7 +89,7 @@ public class RaceTests : GameTest
         Press("PlayButton", 0f);
     }
 
-    static void ToRacing()
+    internal static void ToRacing()
     {
         WaitFor(() => In<StageStateRacing>());
         Engine.RunFrames(2);
@@ -125,7 +129,7 @@ public class RaceTests : GameTest
         Assert.Null(GameObject.Find("Countdown(Clone)"));
         Wait(1f);
         Assert.Equal("0:01:04", Text("LeftTimeSplash/RaceTime"));
-        Key(KeyCode.RightArrow, 3);
+        Run(3);
         Assert.Equal(PlayerBehaviour.eRun, Stage.Character.GetComponent<PlayerController>().CurrentState);
 
         // Past the end trigger: the outro, then the results with the time and the three trophies.
@@ -161,7 +165,7 @@ public class RaceTests : GameTest
     {
         ToRound("WipeoutButton");
         ToRacing();
-        Key(KeyCode.RightArrow, 2);
+        Run(2);
 
         // The second obstacle has a gap the contestant runs into.
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
@@ -180,7 +184,7 @@ public class RaceTests : GameTest
         Assert.Equal(time + 5f + 0.1f, Stage.HUD.GetComponent<MainHUD>().RaceTime, 2);
         Assert.Equal(10.5f, Contestant.x);
 
-        Key(KeyCode.RightArrow);
+        Run();
         WaitFor(() => In<StageStateOutro>());
         Assert.True(Game.CurrentLevel.m_lastTime > 5f);
     }
@@ -190,7 +194,7 @@ public class RaceTests : GameTest
     {
         ToRound("QualifierButton");
         ToRacing();
-        Key(KeyCode.RightArrow);
+        Run();
         Press("Pause", 0.5f);
         Assert.Equal(0f, Time.timeScale);
         float x = Contestant.x;
@@ -225,7 +229,7 @@ public class RaceTests : GameTest
     static void FinishShowRound(int rightKeys)
     {
         ToRacing();
-        Key(KeyCode.RightArrow, rightKeys);
+        Run(rightKeys);
         WaitFor(() => Shown("ShowRoundResults(Clone)"), 30f);
         Wait(5f);
     }
@@ -271,11 +275,11 @@ public class RaceTests : GameTest
         ToRacing();
         Assert.Equal("WipeoutZone", Game.CurrentLevel.m_name);
         coins = Game.SoftCurrency.m_value;
-        Key(KeyCode.RightArrow, 2);
+        Run(2);
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
         Press("SkipHammer", 2f);
         Press("SkipButton", 0.5f);
-        Key(KeyCode.RightArrow);
+        Run();
         WaitFor(() => Shown("ShowResults(Clone)"));
         Wait(2f);
         Assert.Equal("BANNER_SHOW_WIN", Text("ShowResults(Clone)/Title"));
@@ -304,7 +308,7 @@ public class RaceTests : GameTest
         Assert.Equal("TUTO_WELCOME", Text("TutorialMessage(Clone)/Text"));
         WaitFor(() => Text("TutorialMessage(Clone)/Text") == "TUTO_RUN");
 
-        Key(KeyCode.RightArrow);
+        Run();
         WaitFor(() => Shown("TutorialMessage(Clone)") && Text("TutorialMessage(Clone)/Text") == "TUTO_KEEP_RUNNING");
 
         // A moving obstacle knocking the contestant off: the stand-in has no such physics, so the
@@ -315,7 +319,7 @@ public class RaceTests : GameTest
         WaitFor(() => Stage.Character.GetComponent<InputHandler>().InputState);
         Assert.Equal(new Vector3(-2f, 0.75f, 0f), Contestant);
 
-        Key(KeyCode.RightArrow, 2);
+        Run(2);
         WaitFor(() => Shown("TutorialMessage(Clone)") && Text("TutorialMessage(Clone)/Text") == "TUTO_WELL_DONE");
         WaitFor(() => DialogueManager.PopupOpen());
         Wait(0.5f);
