@@ -1,0 +1,75 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static RaceTests;
+
+// The contestant in a round, driven as a player does: keys (a key held keeps it going), swipes and
+// taps, the HUD's buttons.
+public class ContestantTests : GameTest
+{
+    static PlayerController Player
+    {
+        get { return Stage.Character.GetComponent<PlayerController>(); }
+    }
+
+    static PlayerBehaviour State
+    {
+        get { return Player.CurrentState; }
+    }
+
+    static bool Playing(string clip)
+    {
+        return RagdollBlend.activePlayer.animClone.animation.IsPlaying(clip);
+    }
+
+    static void Key(KeyCode key, int times = 1)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            Input.QueueKey(key);
+            Engine.RunFrames(3);
+        }
+    }
+
+    [Fact]
+    public void RightStepsTheContestantUpToARunLeftBackToBacktrackNotBehindTheStartAndWithNoInputItSkidsToAStop()
+    {
+        ToRound("QualifierButton");
+        ToRacing();
+        float start = Contestant.x;
+
+        // A short right swipe walks; with a key held, the right arrow steps up to a jog and a run.
+        Input.HoldKey(KeyCode.LeftShift, true);
+        Input.QueueDrag(new Vector2(300, 400), new Vector2(360, 400), 5);
+        Engine.RunFrames(8);
+        Assert.Equal(PlayerBehaviour.eWalk, State);
+        Key(KeyCode.RightArrow);
+        Assert.Equal(PlayerBehaviour.eJog, State);
+        Key(KeyCode.RightArrow);
+        Assert.Equal(PlayerBehaviour.eRun, State);
+        Wait(0.5f);
+        Assert.True(Contestant.x > start + 2f);
+
+        // Left steps down through walk to backtrack, which stops at the start.
+        Key(KeyCode.LeftArrow, 2);
+        Assert.Equal(PlayerBehaviour.eWalk, State);
+        Key(KeyCode.LeftArrow);
+        Assert.Equal(PlayerBehaviour.eBacktrack, State);
+        Wait(4f);
+        Assert.Equal(PlayerBehaviour.eIdle, State);
+        Assert.InRange(Contestant.x, start - 0.55f, start - 0.45f);
+
+        // No key held: the jog skids to a stop.
+        Key(KeyCode.RightArrow, 2);
+        Wait(1f);
+        Assert.Equal(PlayerBehaviour.eJog, State);
+        Input.HoldKey(KeyCode.LeftShift, false);
+        Engine.RunFrames(2);
+        Assert.Equal(PlayerBehaviour.eIdle, State);
+        Assert.True(Playing("Jog_Sprint_To_Stop"));
+        float x = Contestant.x;
+        Wait(1f);
+        Assert.InRange(Contestant.x, x + 0.3f, x + 1f);
+        Assert.Equal(0f, Stage.Character.GetComponent<VelocityHandler>().XSpeed);
+    }
+}
