@@ -72,4 +72,58 @@ public class ContestantTests : GameTest
         Assert.InRange(Contestant.x, x + 0.3f, x + 1f);
         Assert.Equal(0f, Stage.Character.GetComponent<VelocityHandler>().XSpeed);
     }
+
+    [Fact]
+    public void TheContestantJumpsLandsDucksFallsIntoAGapItDoesNotJumpClearsItWithAJumpAndDivesOverTheFinish()
+    {
+        ToRound("WipeoutButton");
+        ToRacing();
+        Key(KeyCode.UpArrow);
+        Assert.Equal(PlayerBehaviour.eIdleJumpStart, State);
+        Assert.True(Playing("Jump_Start"));
+        Wait(0.5f);
+        Assert.True(Contestant.y > 2f);
+        WaitFor(() => State == PlayerBehaviour.eIdle, 2f);
+        Assert.Equal(0.75f, Contestant.y, 2);
+
+        // Held down ducks; let go, it stands up.
+        Input.HoldKey(KeyCode.DownArrow, true);
+        Engine.RunFrames(2);
+        Assert.Equal(PlayerBehaviour.eCrouch, State);
+        Assert.True(Playing("Crouch"));
+        Input.HoldKey(KeyCode.DownArrow, false);
+        Engine.RunFrames(2);
+        Assert.Equal(PlayerBehaviour.eIdle, State);
+
+        // Jogging off the ledge of the gap: a fall, below the course a wipe-out.
+        Run(2);
+        WaitFor(() => State == PlayerBehaviour.eFalling);
+        Assert.InRange(Contestant.x, 5f, 6f);
+        WaitFor(() => Shown("WipeoutScreen(Clone)"));
+        Assert.Equal(1, Stage.m_numWipedout);
+        Key(KeyCode.Return);
+        Wait(1f);
+        Key(KeyCode.Return);
+        WaitFor(() => In<StageStateRacing>() && Stage.Character.GetComponent<InputHandler>().InputState);
+
+        // A jog jump from the ledge's edge lands beyond the gap, jogging on; a running jump and a
+        // dive carry the contestant over the finish.
+        Engine.RunFrames(2);
+        Run(2);
+        WaitFor(() => Contestant.x > 4.8f);
+        Key(KeyCode.UpArrow);
+        Assert.Equal(PlayerBehaviour.eJogJumpStart, State);
+        WaitFor(() => State != PlayerBehaviour.eJogJumpStart, 2f);
+        Assert.Equal(PlayerBehaviour.eJog, State);
+        Assert.InRange(Contestant.x, 8f, 10.5f);
+        Run();
+        WaitFor(() => Contestant.x > 12f);
+        Key(KeyCode.UpArrow);
+        Key(KeyCode.DownArrow);
+        Assert.Equal(PlayerBehaviour.eDiveJumpStart, State);
+        Assert.True(Playing("Dive"));
+        WaitFor(() => In<StageStateOutro>());
+        Assert.True(LevelScores.Instance.DiveFinish);
+        Assert.Equal(1, Stage.m_numWipedout);
+    }
 }
