@@ -126,4 +126,39 @@ public class ContestantTests : GameTest
         Assert.True(LevelScores.Instance.DiveFinish);
         Assert.Equal(1, Stage.m_numWipedout);
     }
+
+    [Fact]
+    public void TheHudsPowerButtonSlowsTimeForTheHatsTimeThenTheHatCoolsDownBeforeItCanBeUsedAgain()
+    {
+        ToRound("QualifierButton", () =>
+        {
+            Assert.True(UIScrollList.Drag("HatList", 4));
+            Wait(0.5f);
+            Assert.Equal("HAT_SLOWTIME", Text("HatName"));
+            Press("HatBuySC");
+            Press("HatBuySC");
+        });
+        ToRacing();
+        Assert.Equal("2", Text("PowerupPad/HatCounter"));
+        UIButton power = Stage.HUD.transform.Find("PowerupPad/PowerButton").GetComponent<UIButton>();
+        Press("PowerButton", 1f);
+        Assert.Equal("1", Text("PowerupPad/HatCounter"));
+        Assert.False(power.controlIsEnabled);
+        Assert.Equal(0.5f, TimeManager.TimeScale);
+        Assert.Equal(0.25f, GravityHack.Instance.EnvMultiplier);
+
+        // Five seconds on, time runs at its pace again; the hat cools down for ten more.
+        Wait(5.5f);
+        Assert.Equal(1f, TimeManager.TimeScale);
+        Assert.Equal(1f, GravityHack.Instance.EnvMultiplier);
+        Wait(8f);
+        Assert.False(power.controlIsEnabled);
+        Wait(1f);
+        Assert.True(power.controlIsEnabled);
+        // The last hat used, its button goes.
+        Press("PowerButton", 1f);
+        Assert.False(power.transform.parent.gameObject.active);
+        Assert.Equal(0.25f, GravityHack.Instance.EnvMultiplier);
+        Assert.Equal(0, ItemDataBank.Instance.GetHat("SlowTimeHat").Count);
+    }
 }

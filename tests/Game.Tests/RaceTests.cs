@@ -74,8 +74,9 @@ public class RaceTests : GameTest
         return go != null && go.active;
     }
 
-    /// Main menu, Play A Round (the tutorial offer declined), the first show's round, a character.
-    internal static void ToRound(string roundButton)
+    /// Main menu, Play A Round (the tutorial offer declined), the first show's round, a character
+    /// (and what else is chosen on its page).
+    internal static void ToRound(string roundButton, Action onCharacterPage = null)
     {
         Engine.Start("Splash");
         Wait(7f);
@@ -86,6 +87,10 @@ public class RaceTests : GameTest
         Press(roundButton);
         Press("PlayButton", 3f);
         Press("YesButton", 2.5f);
+        if (onCharacterPage != null)
+        {
+            onCharacterPage();
+        }
         Press("PlayButton", 0f);
     }
 
