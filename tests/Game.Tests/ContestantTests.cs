@@ -161,4 +161,120 @@ public class ContestantTests : GameTest
         Assert.Equal(0.25f, GravityHack.Instance.EnvMultiplier);
         Assert.Equal(0, ItemDataBank.Instance.GetHat("SlowTimeHat").Count);
     }
+
+    static LimbCollider Limb(LimbColliderType type)
+    {
+        return RagdollBlend.activePlayer.physicsClone.GetComponentsInChildren<LimbCollider>().First(l => l.mType == type);
+    }
+
+    /// What the limb's collider reports when it strikes another collider at the given speed: the
+    /// stand-in simulates no collisions, so the test raises the message the engine would send.
+    static void Contact(LimbColliderType type, Collider other, Vector3 normal, Vector3 relativeVelocity)
+    {
+        LimbCollider limb = Limb(type);
+        Collision c = new Collision(other, relativeVelocity, new ContactPoint(limb.transform.position, normal, limb.collider, other));
+        c.impactForceSum = normal * relativeVelocity.magnitude;
+        limb.SendMessage("OnCollisionEnter", c);
+    }
+
+    static Rigidbody[] Bodies
+    {
+        get { return RagdollBlend.activePlayer.physicsClone.GetComponentsInChildren<Rigidbody>(); }
+    }
+
+    /// The ragdoll lying on the floor for the given time (or until the condition holds): the
+    /// stand-in has no collision response, so the test holds the root body where the floor would,
+    /// and, once it has settled, stops its limbs as well.
+    static void Lie(float seconds, bool settled, System.Func<bool> until = null)
+    {
+        Rigidbody root = Bodies[0];
+        RaycastHit floor;
+        Assert.True(Physics.Raycast(root.position, Vector3.down, out floor, 2f, 1 << LayerMask.NameToLayer("Platform")));
+        Vector3 at = floor.point + Vector3.up * 0.2f;
+        for (int i = 0; i < seconds * 50 && (until == null || !until()); i++)
+        {
+            foreach (Rigidbody body in settled ? Bodies : new[] { root })
+            {
+                body.velocity = Vector3.zero;
+            }
+            root.position = at;
+            Engine.Frame();
+        }
+    }
+
+    static int StylePoints
+    {
+        get { return Game.CurrentLevel.m_stylePoints; }
+    }
+
+    static bool Splash(string text)
+    {
+        return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().Any(t => t.gameObject.active && t.Text.StartsWith(text));
+    }
+
+    [Fact]
+    public void AHitRagdollsTheContestantWithThePainFaceAndAnImpactScoreAStuckOneIsHelpedOnceSettledATapGetsItUp()
+    {
+        ToRound("WipeoutButton");
+        ToRacing();
+
+        // A walking jump from the ledge falls short: the chest strikes the landing's wall.
+        Run();
+        WaitFor(() => Contestant.x > 4f);
+        Key(KeyCode.UpArrow);
+        WaitFor(() => Contestant.x > 7.7f, 5f);
+        Assert.True(Contestant.y < 0f);
+        Collider wall = GameObject.Find("Landing").collider;
+        Contact(LimbColliderType.LCChest, wall, Vector3.left, new Vector3(-2.5f, -5f, 0f));
+        Engine.Frame();
+        Assert.Equal(PlayerBehaviour.eAirborne, State);
+        Assert.True(RagdollBlend.activePlayer.mRagdoll);
+        CharacterMoodData face = Stage.Character.GetComponentInChildren<CharacterMoodData>();
+        Assert.Equal(ECharacterMood.Normal, face.GetMood());
+
+        // Tumbling, the head bangs the wall: the pain face, an impact score (and the jump's air time).
+        Contact(LimbColliderType.LCHead, wall, Vector3.left, new Vector3(-2f, -6f, 0f));
+        Engine.Frame();
+        Assert.Equal(ECharacterMood.Pain, face.GetMood());
+        Assert.Equal("FacePain", face.transform.Find("Head").GetComponent<SkinnedMeshRenderer>().sharedMesh.name);
+        Assert.True(Splash("SCORE_IMPACT_") && Splash("+10") && Splash("SCORE_BIG_AIR"));
+        WaitFor(() => Shown("WipeoutScreen(Clone)"));
+        Key(KeyCode.Return);
+        Wait(1f);
+        Key(KeyCode.Return);
+        WaitFor(() => In<StageStateRacing>() && Stage.Character.GetComponent<InputHandler>().InputState);
+
+        // A jog jump and a dive onto the landing: the contestant lands a ragdoll, its limbs still
+        // jiggling: stuck, a tap shoves it, and a little later a popup shows what to do.
+        Engine.RunFrames(2);
+        Run(2);
+        WaitFor(() => Contestant.x > 4.95f);
+        Key(KeyCode.UpArrow);
+        Key(KeyCode.DownArrow);
+        WaitFor(() => State == PlayerBehaviour.eAirborne, 3f);
+        Contact(LimbColliderType.LCStomach, GameObject.Find("Landing").collider, Vector3.up, new Vector3(0f, -0.5f, 0f));
+        Lie(1.2f, false);
+        Input.QueueKey(KeyCode.Space);
+        Engine.Frame();
+        Assert.True(Bodies[0].velocity.magnitude > 1f);
+        Lie(3f, false, DialogueManager.PopupOpen);
+        Assert.Equal("JIGGLE_MESSAGE", Text("Message"));
+        Assert.Equal(0f, Time.timeScale);
+        Wait(1f);
+        Press("YesButton", 0.5f);
+        Assert.Equal(1f, Time.timeScale);
+
+        // Settled, a tap gets it up.
+        Input.HoldKey(KeyCode.LeftShift, false);
+        Lie(0.5f, true);
+        Assert.Equal(PlayerBehaviour.eAirborne, State);
+        Input.QueueTap(600, 400);
+        Engine.RunFrames(2);
+        Assert.Equal(PlayerBehaviour.eGetup, State);
+        Assert.True(Playing("Getup_FaceUp"));
+        Wait(1f);
+        Assert.Equal(PlayerBehaviour.eIdle, State);
+        Assert.False(RagdollBlend.activePlayer.mRagdoll);
+        Assert.Equal(0.75f, Contestant.y, 2);
+    }
 }
