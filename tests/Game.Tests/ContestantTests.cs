@@ -160,6 +160,8 @@ public class ContestantTests : GameTest
         Assert.False(power.transform.parent.gameObject.active);
         Assert.Equal(0.25f, GravityHack.Instance.EnvMultiplier);
         Assert.Equal(0, ItemDataBank.Instance.GetHat("SlowTimeHat").Count);
+        Wait(6.5f);
+        Assert.Equal(1f, TimeManager.TimeScale);
     }
 
     static LimbCollider Limb(LimbColliderType type)
@@ -199,6 +201,17 @@ public class ContestantTests : GameTest
             }
             root.position = at;
             Engine.Frame();
+        }
+    }
+
+    /// The platform under the contestant.
+    static Collider Floor
+    {
+        get
+        {
+            RaycastHit hit;
+            Assert.True(Physics.Raycast(Contestant, Vector3.down, out hit, 2f, 1 << LayerMask.NameToLayer("Platform")));
+            return hit.collider;
         }
     }
 
@@ -276,5 +289,45 @@ public class ContestantTests : GameTest
         Assert.Equal(PlayerBehaviour.eIdle, State);
         Assert.False(RagdollBlend.activePlayer.mRagdoll);
         Assert.Equal(0.75f, Contestant.y, 2);
+    }
+
+    [Fact]
+    public void AirTimeSpinsAndImpactsScoreTheirStylePointsWithTheirSplashesAndTheImpactHatDoublesImpacts()
+    {
+        ToRound("QualifierButton", () =>
+        {
+            Assert.True(UIScrollList.Drag("HatList", 3));
+            Wait(0.5f);
+            Press("HatBuySC");
+        });
+        ToRacing();
+
+        // A jump's air time.
+        Key(KeyCode.UpArrow);
+        WaitFor(() => State == PlayerBehaviour.eIdle, 2f);
+        Assert.True(Splash("SCORE_BIG_AIR") && Splash("+14"));
+        Assert.Equal(14, StylePoints);
+
+        // A dive lands the contestant a ragdoll: the floor's blow ends the dive's air time and is an
+        // impact, doubled by the hat; the tumble's turns are spins.
+        Run(2);
+        Wait(0.5f);
+        Key(KeyCode.UpArrow);
+        Key(KeyCode.DownArrow);
+        WaitFor(() => State == PlayerBehaviour.eAirborne, 3f);
+        int points = StylePoints;
+        Contact(LimbColliderType.LCHead, Floor, Vector3.up, new Vector3(3f, -4f, 0f));
+        Engine.Frame();
+        Assert.True(Splash("SCORE_IMPACT_") && Splash("+10") && Splash("+4"));
+        Assert.Equal(points + 4 + 20, StylePoints);
+        Bodies[0].angularVelocity = new Vector3(0f, 0f, -7f);
+        Lie(1.2f, false);
+        Assert.True(Splash("SCORE_SPIN_Z") && Splash("+50"));
+        Assert.Equal(points + 4 + 20 + 25 + 50, StylePoints);
+
+        // The HUD's total counts up to the round's style points.
+        Bodies[0].angularVelocity = Vector3.zero;
+        Lie(1f, true);
+        Assert.Equal(StylePoints.ToString(), Text("RightSplash/StylePoints"));
     }
 }
