@@ -152,7 +152,8 @@ public static class Program
 
     static void Show()
     {
-        Console.WriteLine("scene " + Application.loadedLevelName + ", time " + Time.time.ToString("0.00"));
+        Camera main = Camera.main;
+        Console.WriteLine("scene " + Application.loadedLevelName + ", time " + Time.time.ToString("0.00") + (main == null ? string.Empty : ", camera at " + main.transform.position));
         foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
         {
             GameObject go = (GameObject)o;

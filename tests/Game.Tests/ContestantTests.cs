@@ -4,7 +4,8 @@ using Xunit;
 using static RaceTests;
 
 // The contestant in a round, driven as a player does: keys (a key held keeps it going), swipes and
-// taps, the HUD's buttons.
+// taps, the HUD's buttons. Where the physics the stand-in does not simulate would act (a blow, the
+// ragdoll's tumble and its rest on the floor), the test raises what the engine would.
 public class ContestantTests : GameTest
 {
     static PlayerController Player
@@ -29,6 +30,67 @@ public class ContestantTests : GameTest
             Input.QueueKey(key);
             Engine.RunFrames(3);
         }
+    }
+
+    static LimbCollider Limb(LimbColliderType type)
+    {
+        return RagdollBlend.activePlayer.physicsClone.GetComponentsInChildren<LimbCollider>().First(l => l.mType == type);
+    }
+
+    /// What the limb's collider reports when it strikes another collider at the given speed: the
+    /// stand-in simulates no collisions, so the test raises the message the engine would send.
+    static void Contact(LimbColliderType type, Collider other, Vector3 normal, Vector3 relativeVelocity)
+    {
+        LimbCollider limb = Limb(type);
+        Collision c = new Collision(other, relativeVelocity, new ContactPoint(limb.transform.position, normal, limb.collider, other));
+        c.impactForceSum = normal * relativeVelocity.magnitude;
+        limb.SendMessage("OnCollisionEnter", c);
+    }
+
+    static Rigidbody[] Bodies
+    {
+        get { return RagdollBlend.activePlayer.physicsClone.GetComponentsInChildren<Rigidbody>(); }
+    }
+
+    /// The ragdoll lying on the floor for the given time (or until the condition holds): the
+    /// stand-in has no collision response, so the test holds the root body where the floor would,
+    /// and, once it has settled, stops its limbs as well.
+    static void Lie(float seconds, bool settled, System.Func<bool> until = null)
+    {
+        Rigidbody root = Bodies[0];
+        RaycastHit floor;
+        Assert.True(Physics.Raycast(root.position, Vector3.down, out floor, 2f, 1 << LayerMask.NameToLayer("Platform")));
+        Vector3 at = floor.point + Vector3.up * 0.2f;
+        for (int i = 0; i < seconds * 50 && (until == null || !until()); i++)
+        {
+            foreach (Rigidbody body in settled ? Bodies : new[] { root })
+            {
+                body.velocity = Vector3.zero;
+            }
+            root.position = at;
+            Engine.Frame();
+        }
+    }
+
+    /// The platform under the contestant.
+    static Collider Floor
+    {
+        get
+        {
+            RaycastHit hit;
+            Assert.True(Physics.Raycast(Contestant, Vector3.down, out hit, 2f, 1 << LayerMask.NameToLayer("Platform")));
+            return hit.collider;
+        }
+    }
+
+    static int StylePoints
+    {
+        get { return Game.CurrentLevel.m_stylePoints; }
+    }
+
+    static bool Splash(string text)
+    {
+        return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().Any(t => t.gameObject.active && t.Text.StartsWith(text));
     }
 
     [Fact]
@@ -74,11 +136,11 @@ public class ContestantTests : GameTest
     }
 
     [Fact]
-    public void TheContestantJumpsLandsDucksFallsIntoAGapItDoesNotJumpClearsItWithAJumpAndDivesOverTheFinish()
+    public void TheContestantJumpsOnATapLandsDucksFallsIntoAGapItDoesNotJumpClearsItWithAJumpAndDivesOverTheFinish()
     {
         ToRound("WipeoutButton");
         ToRacing();
-        Key(KeyCode.UpArrow);
+        Tap(700, 400);
         Assert.Equal(PlayerBehaviour.eIdleJumpStart, State);
         Assert.True(Playing("Jump_Start"));
         Wait(0.5f);
@@ -162,67 +224,6 @@ public class ContestantTests : GameTest
         Assert.Equal(0, ItemDataBank.Instance.GetHat("SlowTimeHat").Count);
         Wait(6.5f);
         Assert.Equal(1f, TimeManager.TimeScale);
-    }
-
-    static LimbCollider Limb(LimbColliderType type)
-    {
-        return RagdollBlend.activePlayer.physicsClone.GetComponentsInChildren<LimbCollider>().First(l => l.mType == type);
-    }
-
-    /// What the limb's collider reports when it strikes another collider at the given speed: the
-    /// stand-in simulates no collisions, so the test raises the message the engine would send.
-    static void Contact(LimbColliderType type, Collider other, Vector3 normal, Vector3 relativeVelocity)
-    {
-        LimbCollider limb = Limb(type);
-        Collision c = new Collision(other, relativeVelocity, new ContactPoint(limb.transform.position, normal, limb.collider, other));
-        c.impactForceSum = normal * relativeVelocity.magnitude;
-        limb.SendMessage("OnCollisionEnter", c);
-    }
-
-    static Rigidbody[] Bodies
-    {
-        get { return RagdollBlend.activePlayer.physicsClone.GetComponentsInChildren<Rigidbody>(); }
-    }
-
-    /// The ragdoll lying on the floor for the given time (or until the condition holds): the
-    /// stand-in has no collision response, so the test holds the root body where the floor would,
-    /// and, once it has settled, stops its limbs as well.
-    static void Lie(float seconds, bool settled, System.Func<bool> until = null)
-    {
-        Rigidbody root = Bodies[0];
-        RaycastHit floor;
-        Assert.True(Physics.Raycast(root.position, Vector3.down, out floor, 2f, 1 << LayerMask.NameToLayer("Platform")));
-        Vector3 at = floor.point + Vector3.up * 0.2f;
-        for (int i = 0; i < seconds * 50 && (until == null || !until()); i++)
-        {
-            foreach (Rigidbody body in settled ? Bodies : new[] { root })
-            {
-                body.velocity = Vector3.zero;
-            }
-            root.position = at;
-            Engine.Frame();
-        }
-    }
-
-    /// The platform under the contestant.
-    static Collider Floor
-    {
-        get
-        {
-            RaycastHit hit;
-            Assert.True(Physics.Raycast(Contestant, Vector3.down, out hit, 2f, 1 << LayerMask.NameToLayer("Platform")));
-            return hit.collider;
-        }
-    }
-
-    static int StylePoints
-    {
-        get { return Game.CurrentLevel.m_stylePoints; }
-    }
-
-    static bool Splash(string text)
-    {
-        return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().Any(t => t.gameObject.active && t.Text.StartsWith(text));
     }
 
     [Fact]
@@ -329,5 +330,31 @@ public class ContestantTests : GameTest
         Bodies[0].angularVelocity = Vector3.zero;
         Lie(1f, true);
         Assert.Equal(StylePoints.ToString(), Text("RightSplash/StylePoints"));
+    }
+
+    [Fact]
+    public void LeftHandedControlsChosenInOptionsPutTheJumpTapOnTheLeftOfTheScreenInTheRace()
+    {
+        Engine.Start("Splash");
+        Wait(7f);
+        Press("OptionsButton");
+        Press("ControlsToggle", 0.1f);
+        Press("BackButton");
+        Restart();
+        ToRound("QualifierButton");
+        ToRacing();
+
+        // A tap on the right does nothing, one on the left jumps; keys and swipes work as before.
+        Tap(700, 400);
+        Engine.RunFrames(2);
+        Assert.Equal(PlayerBehaviour.eIdle, State);
+        Tap(300, 400);
+        Assert.Equal(PlayerBehaviour.eIdleJumpStart, State);
+        WaitFor(() => State == PlayerBehaviour.eIdle, 2f);
+        Input.QueueDrag(new Vector2(600, 400), new Vector2(660, 400), 5);
+        Engine.RunFrames(6);
+        Assert.Equal(PlayerBehaviour.eWalk, State);
+        Key(KeyCode.UpArrow);
+        Assert.Equal(PlayerBehaviour.eIdleJumpForward, State);
     }
 }
