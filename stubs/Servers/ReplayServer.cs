@@ -3,7 +3,8 @@
 //   createReplayEntry.php          a new replay id, as bare text
 //   postReplay.php?replayId=ID     stores the form's rawData file under ID; answers ID
 //   getReplay.php?replayId=ID      the replay stored under ID; 404 for an unknown id
-//   postPicture.php                stores the form's rawData file as a picture; answers its name
+//   postPicture.php                stores the form's rawData file as a picture; answers its address
+//   pictures/N.jpg                 a picture stored
 using System;
 using System.IO;
 using System.Net;
@@ -102,7 +103,11 @@ namespace Servers
             {
                 string name = (Directory.GetFiles(Path.Combine(Folder, "pictures")).Length + 1) + ".jpg";
                 File.WriteAllBytes(Path.Combine(Folder, "pictures", name), data);
-                Reply(context, 200, "OK", Encoding.UTF8.GetBytes(name));
+                Reply(context, 200, "OK", Encoding.UTF8.GetBytes(Url + "pictures/" + name));
+            }
+            else if (page.StartsWith("pictures/") && File.Exists(Path.Combine(Folder, "pictures", Path.GetFileName(page))))
+            {
+                Reply(context, 200, "OK", File.ReadAllBytes(Path.Combine(Folder, "pictures", Path.GetFileName(page))));
             }
             else
             {

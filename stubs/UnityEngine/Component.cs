@@ -10,6 +10,8 @@ namespace UnityEngine
         GameObject m_gameObject;
         internal bool m_awoken;
         internal bool m_started;
+        /// The order of Awake: behaviours start in it, as in the engine.
+        internal int m_awakeOrder;
 
         internal void Attach(GameObject go)
         {

@@ -273,24 +273,32 @@ namespace UnityEngine
             while (again)
             {
                 again = false;
+                List<MonoBehaviour> pending = new List<MonoBehaviour>();
                 foreach (GameObject go in SceneObjects())
                 {
-                    if (!go.m_active)
+                    if (go.m_active)
                     {
-                        continue;
-                    }
-                    foreach (Component c in go.m_components.ToArray())
-                    {
-                        MonoBehaviour mb = c as MonoBehaviour;
-                        if (mb != null && !mb.m_started && Runs(mb))
+                        foreach (Component c in go.m_components)
                         {
-                            mb.m_started = true;
-                            again = true;
-                            IEnumerator routine = Messages.Call(mb, "Start", null) as IEnumerator;
-                            if (routine != null)
+                            MonoBehaviour mb = c as MonoBehaviour;
+                            if (mb != null && !mb.m_started && Runs(mb))
                             {
-                                StartCoroutine(mb, routine, "Start");
+                                pending.Add(mb);
                             }
+                        }
+                    }
+                }
+                pending.Sort((a, b) => a.m_awakeOrder.CompareTo(b.m_awakeOrder));
+                foreach (MonoBehaviour mb in pending)
+                {
+                    if (!mb.m_started && Runs(mb))
+                    {
+                        mb.m_started = true;
+                        again = true;
+                        IEnumerator routine = Messages.Call(mb, "Start", null) as IEnumerator;
+                        if (routine != null)
+                        {
+                            StartCoroutine(mb, routine, "Start");
                         }
                     }
                 }
@@ -321,6 +329,8 @@ namespace UnityEngine
             return c;
         }
 
+        static int s_awakeCount;
+
         static void Awaken(Component c)
         {
             if (c.m_awoken || c.m_destroyed)
@@ -328,6 +338,7 @@ namespace UnityEngine
                 return;
             }
             c.m_awoken = true;
+            c.m_awakeOrder = ++s_awakeCount;
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb != null)
             {

@@ -8,13 +8,13 @@ using Xunit;
 // the contestant is raced with the arrow keys, as a player on a keyboard does.
 public class RaceTests : GameTest
 {
-    static void Press(string button, float wait = 1.5f)
+    internal static void Press(string button, float wait = 1.5f)
     {
         Assert.True(Engine.PressButton(button), "no button " + button);
         Wait(wait);
     }
 
-    static void Key(KeyCode key, int times = 1)
+    internal static void Key(KeyCode key, int times = 1)
     {
         for (int i = 0; i < times; i++)
         {
@@ -24,7 +24,7 @@ public class RaceTests : GameTest
     }
 
     /// Runs frames until the condition holds (at most the given seconds).
-    static void WaitFor(Func<bool> condition, float seconds = 20f)
+    internal static void WaitFor(Func<bool> condition, float seconds = 20f)
     {
         for (int i = 0; i < seconds * 50 && !condition(); i++)
         {
@@ -33,12 +33,12 @@ public class RaceTests : GameTest
         Assert.True(condition(), "waited " + seconds + " s");
     }
 
-    static StageStateMachine Stage
+    internal static StageStateMachine Stage
     {
         get { return StageStateMachine.Instance; }
     }
 
-    static bool In<T>() where T : StageState
+    internal static bool In<T>() where T : StageState
     {
         return Stage != null && Stage.GetComponent<T>() != null;
     }
@@ -48,13 +48,13 @@ public class RaceTests : GameTest
         get { return GameManager.Instance; }
     }
 
-    static Vector3 Contestant
+    internal static Vector3 Contestant
     {
         get { return Stage.Character.GetComponent<PlatformCharacter>().coreControlPoint.position; }
     }
 
     /// The text of the active label whose path ends with the one given.
-    static string Text(string path)
+    internal static string Text(string path)
     {
         return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().First(t => t.gameObject.active && Path(t.transform).EndsWith("/" + path)).Text;
     }
@@ -64,14 +64,14 @@ public class RaceTests : GameTest
         return t == null ? string.Empty : Path(t.parent) + "/" + t.name;
     }
 
-    static bool Shown(string name)
+    internal static bool Shown(string name)
     {
         GameObject go = GameObject.Find(name);
         return go != null && go.active;
     }
 
     /// Main menu, Play A Round (the tutorial offer declined), the first show's round, a character.
-    static void ToRound(string roundButton)
+    internal static void ToRound(string roundButton)
     {
         Engine.Start("Splash");
         Wait(7f);
@@ -85,7 +85,7 @@ public class RaceTests : GameTest
         Press("PlayButton", 0f);
     }
 
-    static void ToRacing()
+    internal static void ToRacing()
     {
         WaitFor(() => In<StageStateRacing>());
         Engine.RunFrames(2);

@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Prime31;
 using Servers;
 using UnityEngine;
 using Xunit;
+using static RaceTests;
 
 public class ReplayTests : GameTest
 {
@@ -70,16 +72,16 @@ public class ReplayTests : GameTest
             Engine.RunFrames(1);
             Tap(100, 663);
             GUI.Type("hello replay");
-            Press("Upload Replay");
+            Gui("Upload Replay");
             Assert.Equal("hello replay", File.ReadAllText(Path.Combine(server.Folder, "replays", "1")));
             Assert.Equal("1", GUI.Drawn.Last(d => d.kind == "textfield").text);
 
-            Press("Download Replay");
+            Gui("Download Replay");
             Assert.Contains(GUI.Drawn, d => d.text == "hello replay" && d.rect.x > 800);
 
             Tap(924, 723);
             GUI.Type("99");
-            Press("Download Replay");
+            Gui("Download Replay");
             Assert.Contains(GUI.Drawn, d => d.text == "404 No replay 99");
         }
     }
@@ -101,12 +103,99 @@ public class ReplayTests : GameTest
             Assert.True(posted.LoadImage(jpeg));
             Assert.Equal(new[] { 0xFF, 0xD8, 512, 300 }, new[] { jpeg[0], jpeg[1], posted.width, posted.height });
             Assert.False(File.Exists(photo));
+            Assert.Equal(server.Url + "pictures/1.jpg", transfer.ReplayId);
         }
     }
 
-    static void Press(string label)
+    static void Gui(string label)
     {
         GUI.Press(label);
         Engine.RunFrames(3);
+    }
+
+    /// A wipe-out in the wipe-out round (its second obstacle has a gap), up to its replay.
+    static Replay ToWipeoutReplay()
+    {
+        ToRound("WipeoutButton");
+        ToRacing();
+        Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Shown("ReplayHUD(Clone)"));
+        return Stage.Character.GetComponent<Replay>();
+    }
+
+    [Fact]
+    public void AfterAWipeoutItsLastSecondsPlayBackAtHalfSpeedUnderTheReplayHudAndTheSkipReturnsToTheRace()
+    {
+        Replay replay = ToWipeoutReplay();
+        // The contestant, fallen below the course, runs on it again from before the gap.
+        Assert.True(Contestant.x < 0f);
+        Assert.Equal(0.75f, Contestant.y, 2);
+        float x = Contestant.x;
+        float position = replay.Position;
+        float bar = GameObject.Find("ReplayHUD(Clone)/Fillbar").GetComponent<PackedSprite>().width;
+        Wait(1f);
+        Assert.Equal(position + 0.5f, replay.Position, 2);
+        Assert.True(Contestant.x > x);
+        Assert.True(GameObject.Find("ReplayHUD(Clone)/Fillbar").GetComponent<PackedSprite>().width > bar);
+
+        Press("SkipHammer", 0f);
+        ToRacing();
+        Assert.False(Replay.Playing);
+        Assert.Null(GameObject.Find("ReplayHUD(Clone)"));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(new Vector3(4f, 0.75f, 0f), Contestant);
+    }
+
+    // ReplayLoader (scene ReplayLoader) downloads replay 110 and plays it in the race scene: here a
+    // replay of the game manager's object moving along x in the wipe-out round with the second character.
+    [Fact]
+    public void TheReplayLoaderDownloadsReplay110AndTheRaceScenePlaysItBackInItsLevel()
+    {
+        using (ReplayServer server = new ReplayServer(Path.Combine(SaveFolder, "server"), 0))
+        {
+            Engine.Start("Splash");
+            Wait(0.1f);
+            GameManager.Instance.SetCurrentLevel("WipeoutZone");
+            GameManager.Instance.SetCharacter("Char2");
+            Transform tracked = GameManager.Instance.transform;
+            ReplaySystem recorded = new ReplaySystem();
+            for (int f = 0; f <= 30; f++)
+            {
+                tracked.localPosition = new Vector3(f * 0.1f, 0, 0);
+                recorded.StartFrame(f / 30f);
+                recorded.AddSamples(new List<Transform> { tracked });
+            }
+            File.WriteAllBytes(Path.Combine(server.Folder, "replays", "110"), Save(recorded, true));
+
+            Restart();
+            Engine.Start("ReplayLoader");
+            ((ReplayTransfer)Object.FindObjectOfType(typeof(ReplayTransfer))).m_serverUrl = server.Url;
+            WaitFor(() => Shown("ReplayHUD(Clone)"), 2f);
+            Assert.True(In<StageStateReplay>());
+            Assert.Equal(ECourseType.WipeoutZone, Stage.CourseDescriptor.CourseType);
+            Assert.NotNull(Stage.Character.transform.Find("Char2(Clone)"));
+            Assert.False(Shown("ReplayHUD(Clone)/PostReplay"));
+
+            float x = GameManager.Instance.transform.localPosition.x;
+            Wait(0.4f);
+            Assert.Equal(x + 0.6f, GameManager.Instance.transform.localPosition.x, 1);
+        }
+    }
+
+    [Fact]
+    public void PostingAWipeoutReplaySignsInUploadsTheReplayAndPostsItsLink()
+    {
+        using (ReplayServer server = new ReplayServer(Path.Combine(SaveFolder, "server"), 0))
+        {
+            Replay replay = ToWipeoutReplay();
+            ((ReplayTransfer)Object.FindObjectOfType(typeof(ReplayTransfer))).m_serverUrl = server.Url;
+            Press("PostReplay", 0.2f);
+
+            ReplaySystem uploaded = new ReplaySystem();
+            Assert.True(ReplaySystem.Load(File.OpenRead(Path.Combine(server.Folder, "replays", "1")), uploaded));
+            Assert.Equal(replay.ReplayLength, uploaded.LengthInSeconds());
+            Assert.StartsWith("post \"msg\" link http://www.replayhost.example/replay-app/index.php?id=1 ", Facebook.Posts.Last());
+            Assert.True(GameManager.Instance.m_userData.m_HasBeenSocial);
+        }
     }
 }

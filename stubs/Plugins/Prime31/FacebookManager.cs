@@ -1,7 +1,12 @@
-// Stand-in for the social plugin (Facebook, FacebookAndroid, FacebookManager, HTTPVerb): no account
-// is signed in, so the session is never valid, a login fails, and graph requests and posts call
-// back with an error. Each call is logged. Facebook and HTTPVerb are in the plugin's namespace Prime31.
+// Stand-in for the social plugin (Facebook, FacebookAndroid, FacebookManager, HTTPVerb): a plain
+// stand-in session, not a sign-in service. A login succeeds and opens a session for a fixed stand-in
+// account with nothing stored (user id 1000, "Player", no friends); the session stays open until the
+// engine starts over another save folder. Graph requests ("me") answer that account; posts are logged
+// and kept in Facebook.Posts for a test to read. Without a session, graph requests and posts call
+// back with an error. Facebook and HTTPVerb are in the plugin's namespace Prime31.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 #pragma warning disable 67
@@ -11,22 +16,23 @@ public class FacebookManager : MonoBehaviour
     public static event Action sessionOpenedEvent;
     public static event Action<string> loginFailedEvent;
 
-    internal static void RaiseLoginFailed(string error)
+    internal static void RaiseSessionOpened()
     {
-        if (loginFailedEvent != null)
+        if (sessionOpenedEvent != null)
         {
-            loginFailedEvent(error);
+            sessionOpenedEvent();
         }
     }
 }
 
 public static class FacebookAndroid
 {
-    internal const string NotSignedIn = "Not signed in: the social stand-in has no account";
+    internal const string NotSignedIn = "Not signed in";
+    static string s_session;
 
     public static bool isSessionValid()
     {
-        return false;
+        return s_session == Application.persistentDataPath;
     }
 
     public static void login()
@@ -37,7 +43,11 @@ public static class FacebookAndroid
     public static void loginWithReadPermissions(string[] permissions)
     {
         Debug.Log("[facebook] login " + string.Join(",", permissions));
-        PluginAnswers.Later(() => FacebookManager.RaiseLoginFailed(NotSignedIn));
+        PluginAnswers.Later(() =>
+        {
+            s_session = Application.persistentDataPath;
+            FacebookManager.RaiseSessionOpened();
+        });
     }
 }
 
@@ -55,6 +65,9 @@ namespace Prime31
     {
         static readonly Facebook s_instance = new Facebook();
 
+        /// The posts made in a session, as logged.
+        public static readonly List<string> Posts = new List<string>();
+
         public static Facebook instance
         {
             get { return s_instance; }
@@ -63,20 +76,26 @@ namespace Prime31
         public void graphRequest(string graphPath, HTTPVerb httpMethod, Action<string, object> completionHandler)
         {
             Debug.Log("[facebook] graphRequest " + httpMethod + " " + graphPath);
-            Fail(completionHandler);
+            Answer(completionHandler, graphPath == "me" ? new Hashtable { { "id", "1000" }, { "name", "Player" } } : new Hashtable { { "data", new ArrayList() } });
         }
 
         public void postMessageWithLinkAndLinkToImage(string message, string link, string linkName, string linkToImage, string caption, Action<string, object> completionHandler)
         {
-            Debug.Log("[facebook] post \"" + message + "\" link " + link + " (" + linkName + ", " + caption + ") image " + linkToImage);
-            Fail(completionHandler);
+            string post = "post \"" + message + "\" link " + link + " (" + linkName + ", " + caption + ") image " + linkToImage;
+            Debug.Log("[facebook] " + post);
+            if (FacebookAndroid.isSessionValid())
+            {
+                Posts.Add(post);
+            }
+            Answer(completionHandler, new Hashtable { { "id", "1000_" + Posts.Count } });
         }
 
-        static void Fail(Action<string, object> completionHandler)
+        static void Answer(Action<string, object> completionHandler, Hashtable result)
         {
+            bool signedIn = FacebookAndroid.isSessionValid();
             if (completionHandler != null)
             {
-                PluginAnswers.Later(() => completionHandler(FacebookAndroid.NotSignedIn, null));
+                PluginAnswers.Later(() => completionHandler(signedIn ? null : FacebookAndroid.NotSignedIn, signedIn ? result : null));
             }
         }
     }
