@@ -8,6 +8,7 @@
 //   scroll NAME I a finger drag on the scroll list of that name, bringing item I to its middle
 //   gui LABEL     a press of the on-screen GUI button with that label
 //   type TEXT     text typed into the on-screen text field
+//   network on|off the device's network reachable or not
 //   show          the active objects, the pages and the texts they show
 //   quit          the end of the game
 using System;
@@ -99,6 +100,9 @@ public static class Program
             case "type":
                 GUI.Type(rest);
                 Engine.RunFrames(1);
+                break;
+            case "network":
+                Application.internetReachability = rest == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
                 break;
             case "show":
                 Show();

@@ -92,7 +92,10 @@ public class GoogleIABPurchaseRestore : MonoBehaviour
             }
         }
 
-        Destruct(true);
+        foreach (string sku in m_consumables)
+            GoogleIAB.consumeProduct(sku);
+        if (m_consumables.Count == 0)
+            Destruct(true);
     }
 
     void HandleIABQueryInventoryFailedEvent(string reason)

@@ -5,7 +5,7 @@ using Object = UnityEngine.Object;
 using Xunit;
 
 // The front end from the start: the splash, the main menu scene, its pages and popups.
-public class FrontendTests : GameTest
+public partial class FrontendTests : GameTest
 {
     static void ToMainMenu()
     {

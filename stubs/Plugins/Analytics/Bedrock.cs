@@ -1,6 +1,7 @@
 // Stand-in for the analytics SDK (Bedrock with KeyValue, KeyValueArray; BedrockUtils): each event,
 // purchase and user-information call is logged as one line and kept in Bedrock.LoggedEvents for
-// tests to read; the remote user resources hold nothing, and there is no server to connect to.
+// tests to read; the remote user resources hold nothing. The service connects at once: nothing
+// stands between the game and its (logging) analytics server.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -45,10 +46,6 @@ public static class Bedrock
 
     public static readonly List<LoggedEvent> LoggedEvents = new List<LoggedEvent>();
 
-    /// Stand-in only: whether the SDK has reached its server since start. There is no server, so
-    /// false unless a host or test sets it to play a connected session.
-    public static bool ConnectedAfterStartup;
-
     public static event EventHandler UserResourcesChanged;
 
     public static bool isBedrockActive()
@@ -56,9 +53,10 @@ public static class Bedrock
         return true;
     }
 
+    /// The SDK has reached its server once it is started; the stand-in's log is reached at once.
     public static bool hasConnectedAfterStartup()
     {
-        return ConnectedAfterStartup;
+        return true;
     }
 
     /// An id made once per install and kept in the preferences.
