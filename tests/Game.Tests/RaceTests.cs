@@ -6,7 +6,7 @@ using Xunit;
 
 // A round from the start: the menu's choice loads scene game, the course is built from its XML and
 // the contestant is raced with the arrow keys, as a player on a keyboard does.
-public class RaceTests : GameTest
+public partial class RaceTests : GameTest
 {
     static void Press(string button, float wait = 1.5f)
     {

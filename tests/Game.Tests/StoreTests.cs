@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Buying currency, restoring purchases, sharing and analytics, from the start.
+// Buying currency, restoring purchases (front end), sharing and analytics (the race), from the start.
 public partial class FrontendTests
 {
     const string BuyPack = "Panel1/BuyButtonAnimParent/BuyStarButtonMTX";
@@ -22,6 +22,7 @@ public partial class FrontendTests
     public void TheCurrencyShopShowsTheStorePricesAndGrantsOnlyAPurchaseTheStoreLetsThroughOnce()
     {
         GoogleIAB.TestReset();
+        Bedrock.LoggedEvents.Clear();
         GoogleIAB.TestSetProducts(new Dictionary<string, string> { { "hc_pack_1", "0.99" }, { "style_bonus", "1.99" } });
         ToMainMenu();
         Application.internetReachability = NetworkReachability.NotReachable;
@@ -43,6 +44,7 @@ public partial class FrontendTests
         Press(BuyPack);
         Assert.Null(Popup);
         Assert.Equal("15", Text("HardCurrency"));
+        Assert.Equal("10", Logged("real_purchase", "HardCurrency").Single().parameters["amount"]);
         Press(BuyPack);
         Assert.Equal("PURCHASE_FAILED_MESSAGE", Popup);
         Press("YesButton");
@@ -74,34 +76,80 @@ public partial class FrontendTests
         ToMainMenu();
         Assert.Equal(15f, HardCurrency);
     }
+}
+
+public partial class RaceTests
+{
+    [Fact]
+    public void TheOutroAndResultsShareButtonsPostTheRoundsMessageAndAShareRewardsOncePerNetwork()
+    {
+        ToRound("QualifierButton");
+        ToRacing();
+        Key(KeyCode.RightArrow, 3);
+        WaitFor(() => Shown("Outro"));
+        Achievement bragging = AchievementManager.Instance.Achievements.Single(a => a.id == "bragging_rights");
+        float coins = Game.SoftCurrency.m_value;
+        // Not signed in to Facebook: the login fails and nothing is given.
+        Press("Outro/FacebookButton", 0.3f);
+        Assert.Equal(coins, Game.SoftCurrency.m_value);
+        Press("Outro/TwitterButton", 0.3f);
+        Press("Outro/TwitterButton", 0.3f);
+        Assert.Equal(coins + 50, Game.SoftCurrency.m_value);
+        Assert.Equal(1, bragging.currentValue);
+
+        WaitFor(() => Shown("ShareScore(Clone)"));
+        Wait(7f);
+        coins = Game.SoftCurrency.m_value;
+        Press("ShareScore(Clone)/TwitterButton");
+        Assert.Equal("I finished LEVEL_QUALIFIER in " + TimeUtils.GetTimeString(Game.CurrentLevel.m_lastTime) + "! Can you beat my time?", Text("SocialPopup(Clone)/Message"));
+        Press("SocialPopup(Clone)/NoButton");
+        Assert.False(Shown("SocialPopup(Clone)"));
+        Assert.Equal(coins, Game.SoftCurrency.m_value);
+        Press("ShareScore(Clone)/TwitterButton");
+        Press("SocialPopup(Clone)/YesButton");
+        Assert.Equal(coins + 50, Game.SoftCurrency.m_value);
+        Assert.True(bragging.isCompleted);
+        Press("ShareScore(Clone)/TwitterButton");
+        Assert.False(Shown("SocialPopup(Clone)"));
+
+        Press("ShareScore(Clone)/FacebookButton");
+        Assert.Equal("POST THIS TO FACEBOOK?", Text("SocialPopup(Clone)/Prompt"));
+        Press("SocialPopup(Clone)/YesButton");
+        Assert.Equal(coins + 50, Game.SoftCurrency.m_value);
+    }
+
+    static List<Bedrock.LoggedEvent> Logged(string kind, string name)
+    {
+        return Bedrock.LoggedEvents.Where(e => e.kind == kind && e.name == name).ToList();
+    }
 
     [Fact]
-    public void AppEventsReachTheAnalyticsServiceAndTheUserInformationIsSentOnceAfterStart()
+    public void TheRoundsEventsReachTheAnalyticsServiceAndTheUserInformationIsSentOnceAfterStart()
     {
         Bedrock.LoggedEvents.Clear();
-        ToMainMenu();
-        Assert.Single(Logged("user_info", "GamesPlayed"));
+        ToRound("WipeoutButton");
+        ToRacing();
+        Assert.Single(Logged("user_info", "OsVersion"));
         Assert.Single(Logged("event", "Session.FirstPlay"));
+        Assert.Equal("1", Logged("user_info", "GamesPlayed").Last().parameters["value"]);
 
-        Press("BuyHardCurrencyButton");
-        Press("CloseButton");
-        Assert.Single(Logged("event", "UI.CurrencyPurchase.Entered"));
-        Assert.Equal("False", Logged("event", "UI.CurrencyPurchase.Exited").Single().parameters["Purchase"]);
-
-        Press("PlayAShowButton");
-        Press("NoButton");
-        Press("YesButton");
-        Press("Slot2/TV/BuyStarButton/SC_IconParent/HitBox");
-        Press("PopupBuyButton");
-        Bedrock.LoggedEvent bought = Logged("virtual_purchase", "Show2").Single();
-        Assert.Equal("300", bought.parameters["cost"]);
-        Assert.Equal("Show2", Logged("event", "Progression.Unlocks.ShowUnlocked").Single().parameters["ShowId"]);
+        Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Shown("WipeoutScreen(Clone)"));
+        Bedrock.LoggedEvent wipeout = Logged("event", "Gameplay.Game.Wipeout").Single();
+        Assert.Equal("WipeoutZone", wipeout.parameters["RoundId"]);
+        Assert.Equal("Gap(Clone)", wipeout.parameters["ObstacleId"]);
+        ToRacing();
+        Press("SkipButton", 0.1f);
+        Key(KeyCode.RightArrow);
+        WaitFor(() => Shown("RoundResults(Clone)"));
+        Assert.Equal("1", Logged("event", "Gameplay.Round.Completed_WipeoutZone").Single().parameters["Wipeouts"]);
 
         Engine.Quit();
         Bedrock.LoggedEvents.Clear();
         Restart();
-        ToMainMenu();
-        Assert.Single(Logged("user_info", "GamesPlayed"));
+        Engine.Start("Splash");
+        Wait(7f);
+        Assert.Single(Logged("user_info", "OsVersion"));
         Assert.Empty(Logged("event", "Session.FirstPlay"));
     }
 }
