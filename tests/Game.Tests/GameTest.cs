@@ -16,6 +16,9 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         Engine.EchoLog = false;
+        // The services' side starts afresh too: a store with nothing listed or owned, no events logged.
+        GoogleIAB.TestReset();
+        Bedrock.LoggedEvents.Clear();
         Restart();
     }
 

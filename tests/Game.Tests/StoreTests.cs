@@ -21,8 +21,6 @@ public partial class FrontendTests
     [Fact]
     public void TheCurrencyShopShowsTheStorePricesAndGrantsOnlyAPurchaseTheStoreLetsThroughOnce()
     {
-        GoogleIAB.TestReset();
-        Bedrock.LoggedEvents.Clear();
         GoogleIAB.TestSetProducts(new Dictionary<string, string> { { "hc_pack_1", "0.99" }, { "style_bonus", "1.99" } });
         ToMainMenu();
         Application.internetReachability = NetworkReachability.NotReachable;
@@ -59,7 +57,6 @@ public partial class FrontendTests
     [Fact]
     public void AtStartWhatTheStoreReportsOwnedIsGrantedAndConsumedOnce()
     {
-        GoogleIAB.TestReset();
         ToMainMenu();
         Assert.Equal(5f, HardCurrency);
 
@@ -109,6 +106,8 @@ public partial class RaceTests
         Press("SocialPopup(Clone)/YesButton");
         Assert.Equal(coins + 50, Game.SoftCurrency.m_value);
         Assert.True(bragging.isCompleted);
+        Assert.Equal("bragging_rights", Logged("event", "Metagame.Achievements.Awarded").Single().parameters["AchievementId"]);
+        Assert.Equal("Qualifier", Logged("event", "Metagame.Social.Posted.Twitter").Single().parameters["Level"]);
         Press("ShareScore(Clone)/TwitterButton");
         Assert.False(Shown("SocialPopup(Clone)"));
 
@@ -126,7 +125,6 @@ public partial class RaceTests
     [Fact]
     public void TheRoundsEventsReachTheAnalyticsServiceAndTheUserInformationIsSentOnceAfterStart()
     {
-        Bedrock.LoggedEvents.Clear();
         ToRound("WipeoutButton");
         ToRacing();
         Assert.Single(Logged("user_info", "OsVersion"));
