@@ -188,7 +188,7 @@ public class ReplayTests : GameTest
         using (ReplayServer server = new ReplayServer(Path.Combine(SaveFolder, "server"), 0))
         {
             Replay replay = ToWipeoutReplay();
-            ((ReplayTransfer)Object.FindObjectOfType(typeof(ReplayTransfer))).m_serverUrl = server.Url;
+            GameObject.Find("ReplayHUD(Clone)/ReplayTransfer").GetComponent<ReplayTransfer>().m_serverUrl = server.Url;
             Press("PostReplay", 0.2f);
 
             ReplaySystem uploaded = new ReplaySystem();

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using Prime31;
+using Servers;
 using UnityEngine;
 using Xunit;
 
@@ -86,13 +88,20 @@ public partial class RaceTests
         WaitFor(() => Shown("Outro"));
         Achievement bragging = AchievementManager.Instance.Achievements.Single(a => a.id == "bragging_rights");
         float coins = Game.SoftCurrency.m_value;
-        // Not signed in to Facebook: the login fails and nothing is given.
-        Press("Outro/FacebookButton", 0.3f);
-        Assert.Equal(coins, Game.SoftCurrency.m_value);
+        // Facebook: the login opens the social stand-in's session; a screenshot goes to the replay
+        // server and is posted with its address.
+        using (ReplayServer server = new ReplayServer(System.IO.Path.Combine(SaveFolder, "server"), 0))
+        {
+            GameObject.Find("Outro").transform.Find("ReplayTransfer").GetComponent<ReplayTransfer>().m_serverUrl = server.Url;
+            int posts = Facebook.Posts.Count;
+            Press("Outro/FacebookButton", 0f);
+            WaitFor(() => Facebook.Posts.Count > posts);
+            Assert.EndsWith(" image " + server.Url + "pictures/1.jpg", Facebook.Posts.Last());
+        }
         Press("Outro/TwitterButton", 0.3f);
         Press("Outro/TwitterButton", 0.3f);
-        Assert.Equal(coins + 50, Game.SoftCurrency.m_value);
-        Assert.Equal(1, bragging.currentValue);
+        Assert.Equal(coins + 100, Game.SoftCurrency.m_value);
+        Assert.Equal(2, bragging.currentValue);
 
         WaitFor(() => Shown("ShareScore(Clone)"));
         Wait(7f);
@@ -114,7 +123,8 @@ public partial class RaceTests
         Press("ShareScore(Clone)/FacebookButton");
         Assert.Equal("POST THIS TO FACEBOOK?", Text("SocialPopup(Clone)/Prompt"));
         Press("SocialPopup(Clone)/YesButton");
-        Assert.Equal(coins + 50, Game.SoftCurrency.m_value);
+        Assert.Equal(coins + 100, Game.SoftCurrency.m_value);
+        Assert.StartsWith("post \"I finished LEVEL_QUALIFIER", Facebook.Posts.Last());
     }
 
     static List<Bedrock.LoggedEvent> Logged(string kind, string name)
