@@ -146,8 +146,8 @@ public class ReplayTests : GameTest
         Assert.Equal(new Vector3(4f, 0.75f, 0f), Contestant);
     }
 
-    // ReplayLoader (scene ReplayLoader) downloads replay 110 and plays it in the race scene: here a
-    // replay of the game manager's object moving along x in the wipe-out round with the second character.
+    // ReplayLoader (scene ReplayLoader) downloads replay 110 and plays it in the race scene: here the
+    // game manager's object moving along x, in the wipe-out round with the second character.
     [Fact]
     public void TheReplayLoaderDownloadsReplay110AndTheRaceScenePlaysItBackInItsLevel()
     {
@@ -192,7 +192,7 @@ public class ReplayTests : GameTest
             Press("PostReplay", 0.2f);
 
             ReplaySystem uploaded = new ReplaySystem();
-            Assert.True(ReplaySystem.Load(File.OpenRead(Path.Combine(server.Folder, "replays", "1")), uploaded));
+            Assert.True(ReplaySystem.Load(new MemoryStream(File.ReadAllBytes(Path.Combine(server.Folder, "replays", "1"))), uploaded));
             Assert.Equal(replay.ReplayLength, uploaded.LengthInSeconds());
             Assert.StartsWith("post \"msg\" link http://www.replayhost.example/replay-app/index.php?id=1 ", Facebook.Posts.Last());
             Assert.True(GameManager.Instance.m_userData.m_HasBeenSocial);
