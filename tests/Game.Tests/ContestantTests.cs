@@ -23,7 +23,8 @@ public class ContestantTests : GameTest
         return RagdollBlend.activePlayer.animClone.animation.IsPlaying(clip);
     }
 
-    static void Key(KeyCode key, int times = 1)
+    /// A key press, without another held.
+    static void KeyPress(KeyCode key, int times = 1)
     {
         for (int i = 0; i < times; i++)
         {
@@ -105,24 +106,24 @@ public class ContestantTests : GameTest
         Input.QueueDrag(new Vector2(300, 400), new Vector2(360, 400), 5);
         Engine.RunFrames(8);
         Assert.Equal(PlayerBehaviour.eWalk, State);
-        Key(KeyCode.RightArrow);
+        KeyPress(KeyCode.RightArrow);
         Assert.Equal(PlayerBehaviour.eJog, State);
-        Key(KeyCode.RightArrow);
+        KeyPress(KeyCode.RightArrow);
         Assert.Equal(PlayerBehaviour.eRun, State);
         Wait(0.5f);
         Assert.True(Contestant.x > start + 2f);
 
         // Left steps down through walk to backtrack, which stops at the start.
-        Key(KeyCode.LeftArrow, 2);
+        KeyPress(KeyCode.LeftArrow, 2);
         Assert.Equal(PlayerBehaviour.eWalk, State);
-        Key(KeyCode.LeftArrow);
+        KeyPress(KeyCode.LeftArrow);
         Assert.Equal(PlayerBehaviour.eBacktrack, State);
         Wait(4f);
         Assert.Equal(PlayerBehaviour.eIdle, State);
         Assert.InRange(Contestant.x, start - 0.55f, start - 0.45f);
 
         // No key held: the jog skids to a stop.
-        Key(KeyCode.RightArrow, 2);
+        KeyPress(KeyCode.RightArrow, 2);
         Wait(1f);
         Assert.Equal(PlayerBehaviour.eJog, State);
         Input.HoldKey(KeyCode.LeftShift, false);
@@ -158,30 +159,30 @@ public class ContestantTests : GameTest
         Assert.Equal(PlayerBehaviour.eIdle, State);
 
         // Jogging off the ledge of the gap: a fall, below the course a wipe-out.
-        Run(2);
+        Key(KeyCode.RightArrow, 2);
         WaitFor(() => State == PlayerBehaviour.eFalling);
         Assert.InRange(Contestant.x, 5f, 6f);
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
         Assert.Equal(1, Stage.m_numWipedout);
-        Key(KeyCode.Return);
+        KeyPress(KeyCode.Return);
         Wait(1f);
-        Key(KeyCode.Return);
+        KeyPress(KeyCode.Return);
         WaitFor(() => In<StageStateRacing>() && Stage.Character.GetComponent<InputHandler>().InputState);
 
         // A jog jump from the ledge's edge lands beyond the gap, jogging on; a running jump and a
         // dive carry the contestant over the finish.
         Engine.RunFrames(2);
-        Run(2);
+        Key(KeyCode.RightArrow, 2);
         WaitFor(() => Contestant.x > 4.8f);
-        Key(KeyCode.UpArrow);
+        KeyPress(KeyCode.UpArrow);
         Assert.Equal(PlayerBehaviour.eJogJumpStart, State);
         WaitFor(() => State != PlayerBehaviour.eJogJumpStart, 2f);
         Assert.Equal(PlayerBehaviour.eJog, State);
         Assert.InRange(Contestant.x, 8f, 10.5f);
-        Run();
+        Key(KeyCode.RightArrow);
         WaitFor(() => Contestant.x > 12f);
-        Key(KeyCode.UpArrow);
-        Key(KeyCode.DownArrow);
+        KeyPress(KeyCode.UpArrow);
+        KeyPress(KeyCode.DownArrow);
         Assert.Equal(PlayerBehaviour.eDiveJumpStart, State);
         Assert.True(Playing("Dive"));
         WaitFor(() => In<StageStateOutro>());
@@ -233,9 +234,9 @@ public class ContestantTests : GameTest
         ToRacing();
 
         // A walking jump from the ledge falls short: the chest strikes the landing's wall.
-        Run();
+        Key(KeyCode.RightArrow);
         WaitFor(() => Contestant.x > 4f);
-        Key(KeyCode.UpArrow);
+        KeyPress(KeyCode.UpArrow);
         WaitFor(() => Contestant.x > 7.7f, 5f);
         Assert.True(Contestant.y < 0f);
         Collider wall = GameObject.Find("Landing").collider;
@@ -253,18 +254,18 @@ public class ContestantTests : GameTest
         Assert.Equal("FacePain", face.transform.Find("Head").GetComponent<SkinnedMeshRenderer>().sharedMesh.name);
         Assert.True(Splash("SCORE_IMPACT_") && Splash("+10") && Splash("SCORE_BIG_AIR"));
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
-        Key(KeyCode.Return);
+        KeyPress(KeyCode.Return);
         Wait(1f);
-        Key(KeyCode.Return);
+        KeyPress(KeyCode.Return);
         WaitFor(() => In<StageStateRacing>() && Stage.Character.GetComponent<InputHandler>().InputState);
 
         // A jog jump and a dive onto the landing: the contestant lands a ragdoll, its limbs still
         // jiggling: stuck, a tap shoves it, and a little later a popup shows what to do.
         Engine.RunFrames(2);
-        Run(2);
+        Key(KeyCode.RightArrow, 2);
         WaitFor(() => Contestant.x > 4.95f);
-        Key(KeyCode.UpArrow);
-        Key(KeyCode.DownArrow);
+        KeyPress(KeyCode.UpArrow);
+        KeyPress(KeyCode.DownArrow);
         WaitFor(() => State == PlayerBehaviour.eAirborne, 3f);
         Contact(LimbColliderType.LCStomach, GameObject.Find("Landing").collider, Vector3.up, new Vector3(0f, -0.5f, 0f));
         Lie(1.2f, false);
@@ -304,17 +305,17 @@ public class ContestantTests : GameTest
         ToRacing();
 
         // A jump's air time.
-        Key(KeyCode.UpArrow);
+        KeyPress(KeyCode.UpArrow);
         WaitFor(() => State == PlayerBehaviour.eIdle, 2f);
         Assert.True(Splash("SCORE_BIG_AIR") && Splash("+14"));
         Assert.Equal(14, StylePoints);
 
         // A dive lands the contestant a ragdoll: the floor's blow ends the dive's air time and is an
         // impact, doubled by the hat; the tumble's turns are spins.
-        Run(2);
+        Key(KeyCode.RightArrow, 2);
         Wait(0.5f);
-        Key(KeyCode.UpArrow);
-        Key(KeyCode.DownArrow);
+        KeyPress(KeyCode.UpArrow);
+        KeyPress(KeyCode.DownArrow);
         WaitFor(() => State == PlayerBehaviour.eAirborne, 3f);
         int points = StylePoints;
         Contact(LimbColliderType.LCHead, Floor, Vector3.up, new Vector3(3f, -4f, 0f));
@@ -354,7 +355,7 @@ public class ContestantTests : GameTest
         Input.QueueDrag(new Vector2(600, 400), new Vector2(660, 400), 5);
         Engine.RunFrames(6);
         Assert.Equal(PlayerBehaviour.eWalk, State);
-        Key(KeyCode.UpArrow);
+        KeyPress(KeyCode.UpArrow);
         Assert.Equal(PlayerBehaviour.eIdleJumpForward, State);
     }
 }

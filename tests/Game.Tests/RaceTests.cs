@@ -6,7 +6,7 @@ using Xunit;
 
 // A round from the start: the menu's choice loads scene game, the course is built from its XML and
 // the contestant is raced with the arrow keys, as a player on a keyboard does.
-public class RaceTests : GameTest
+public partial class RaceTests : GameTest
 {
     internal static void Press(string button, float wait = 1.5f)
     {
@@ -14,15 +14,15 @@ public class RaceTests : GameTest
         Wait(wait);
     }
 
-    /// Steps the contestant up with the right arrow while another key is held: with no key held
-    /// (and no finger on the screen) it skids to a stop.
-    internal static void Run(int steps = 1)
+    /// Presses the key while another is held all along (LeftShift): the contestant keeps its pace
+    /// only while a key is held (or a finger is on the screen) and skids to a stop otherwise.
+    internal static void Key(KeyCode key, int times = 1)
     {
         Input.HoldKey(KeyCode.LeftShift, true);
         Engine.Frame();
-        for (int i = 0; i < steps; i++)
+        for (int i = 0; i < times; i++)
         {
-            Input.QueueKey(KeyCode.RightArrow);
+            Input.QueueKey(key);
             Engine.RunFrames(2);
         }
     }
@@ -47,7 +47,7 @@ public class RaceTests : GameTest
         return Stage != null && Stage.GetComponent<T>() != null;
     }
 
-    internal static GameManager Game
+    static GameManager Game
     {
         get { return GameManager.Instance; }
     }
@@ -134,7 +134,7 @@ public class RaceTests : GameTest
         Assert.Null(GameObject.Find("Countdown(Clone)"));
         Wait(1f);
         Assert.Equal("0:01:04", Text("LeftTimeSplash/RaceTime"));
-        Run(3);
+        Key(KeyCode.RightArrow, 3);
         Assert.Equal(PlayerBehaviour.eRun, Stage.Character.GetComponent<PlayerController>().CurrentState);
 
         // Past the end trigger: the outro, then the results with the time and the three trophies.
@@ -170,7 +170,7 @@ public class RaceTests : GameTest
     {
         ToRound("WipeoutButton");
         ToRacing();
-        Run(2);
+        Key(KeyCode.RightArrow, 2);
 
         // The second obstacle has a gap the contestant runs into.
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
@@ -189,7 +189,7 @@ public class RaceTests : GameTest
         Assert.Equal(time + 5f + 0.1f, Stage.HUD.GetComponent<MainHUD>().RaceTime, 2);
         Assert.Equal(10.5f, Contestant.x);
 
-        Run();
+        Key(KeyCode.RightArrow);
         WaitFor(() => In<StageStateOutro>());
         Assert.True(Game.CurrentLevel.m_lastTime > 5f);
     }
@@ -199,7 +199,7 @@ public class RaceTests : GameTest
     {
         ToRound("QualifierButton");
         ToRacing();
-        Run();
+        Key(KeyCode.RightArrow);
         Press("Pause", 0.5f);
         Assert.Equal(0f, Time.timeScale);
         float x = Contestant.x;
@@ -234,7 +234,7 @@ public class RaceTests : GameTest
     static void FinishShowRound(int rightKeys)
     {
         ToRacing();
-        Run(rightKeys);
+        Key(KeyCode.RightArrow, rightKeys);
         WaitFor(() => Shown("ShowRoundResults(Clone)"), 30f);
         Wait(5f);
     }
@@ -280,11 +280,11 @@ public class RaceTests : GameTest
         ToRacing();
         Assert.Equal("WipeoutZone", Game.CurrentLevel.m_name);
         coins = Game.SoftCurrency.m_value;
-        Run(2);
+        Key(KeyCode.RightArrow, 2);
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
         Press("SkipHammer", 2f);
         Press("SkipButton", 0.5f);
-        Run();
+        Key(KeyCode.RightArrow);
         WaitFor(() => Shown("ShowResults(Clone)"));
         Wait(2f);
         Assert.Equal("BANNER_SHOW_WIN", Text("ShowResults(Clone)/Title"));
@@ -313,7 +313,7 @@ public class RaceTests : GameTest
         Assert.Equal("TUTO_WELCOME", Text("TutorialMessage(Clone)/Text"));
         WaitFor(() => Text("TutorialMessage(Clone)/Text") == "TUTO_RUN");
 
-        Run();
+        Key(KeyCode.RightArrow);
         WaitFor(() => Shown("TutorialMessage(Clone)") && Text("TutorialMessage(Clone)/Text") == "TUTO_KEEP_RUNNING");
 
         // A moving obstacle knocking the contestant off: the stand-in has no such physics, so the
@@ -324,7 +324,7 @@ public class RaceTests : GameTest
         WaitFor(() => Stage.Character.GetComponent<InputHandler>().InputState);
         Assert.Equal(new Vector3(-2f, 0.75f, 0f), Contestant);
 
-        Run(2);
+        Key(KeyCode.RightArrow, 2);
         WaitFor(() => Shown("TutorialMessage(Clone)") && Text("TutorialMessage(Clone)/Text") == "TUTO_WELL_DONE");
         WaitFor(() => DialogueManager.PopupOpen());
         Wait(0.5f);
