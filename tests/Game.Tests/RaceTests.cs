@@ -47,7 +47,7 @@ public partial class RaceTests : GameTest
         return Stage != null && Stage.GetComponent<T>() != null;
     }
 
-    static GameManager Game
+    internal static GameManager Game
     {
         get { return GameManager.Instance; }
     }
