@@ -15,20 +15,12 @@ public enum ERoundType
 public static class RoundType
 {
     /// <summary>
-    /// The round's name as the player reads it; the tutorial has none.
+    /// The round's name as the player reads it (RoundInfo's subtitle line); the tutorial has none.
     /// </summary>
     public static string FromEnum(ERoundType type)
     {
-        switch (type)
-        {
-            case ERoundType.Qualifiers:
-                return Language.Get("ROUND_TYPE_QUALIFIER");
-            case ERoundType.Knockout:
-                return Language.Get("ROUND_TYPE_ELIMINATOR");
-            case ERoundType.WipeoutZone:
-                return Language.Get("ROUND_TYPE_WIPEOUTZONE");
-            default:
-                return "";
-        }
+        LevelData level = new LevelData();
+        level.m_type = type;
+        return RoundInfo.GetRoundTypeString(level);
     }
 }
