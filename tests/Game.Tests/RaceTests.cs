@@ -230,6 +230,20 @@ public partial class RaceTests : GameTest
         Assert.Equal(1f, Time.timeScale);
     }
 
+    /// Main menu, Play A Show (the tutorial offer declined), the first show, its first character.
+    static void ToShow()
+    {
+        Engine.Start("Splash");
+        Wait(7f);
+        Press("PlayAShowButton");
+        Press("NoButton");
+        Press("YesButton");
+        Press("Slot1/TV/HitBox");
+        Press("PlayButton");
+        Press("YesButton", 2.5f);
+        Press("PlayButton", 0.5f);
+    }
+
     /// The round's results after a finish in a show (the results list the contestants one by one).
     static void FinishShowRound(int rightKeys)
     {
@@ -242,15 +256,7 @@ public partial class RaceTests : GameTest
     [Fact]
     public void AShowGoesThroughItsThreeRoundsRankingThePlayerAmongTheContestantsThenPaysItsPrize()
     {
-        Engine.Start("Splash");
-        Wait(7f);
-        Press("PlayAShowButton");
-        Press("NoButton");
-        Press("YesButton");
-        Press("Slot1/TV/HitBox");
-        Press("PlayButton");
-        Press("YesButton", 2.5f);
-        Press("PlayButton", 0.5f);
+        ToShow();
 
         // Walked, the qualifier is too slow: out, with a retry for coins.
         FinishShowRound(1);
@@ -338,15 +344,7 @@ public partial class RaceTests : GameTest
     [Fact]
     public void AchievementsEarnedInTheRaceRaiseTheirProgressShowTheirToastAndAreSaved()
     {
-        Engine.Start("Splash");
-        Wait(7f);
-        Press("PlayAShowButton");
-        Press("NoButton");
-        Press("YesButton");
-        Press("Slot1/TV/HitBox");
-        Press("PlayButton");
-        Press("YesButton", 2.5f);
-        Press("PlayButton", 0.5f);
+        ToShow();
         FinishShowRound(3);
         Press("ContinueButton", 1f);
         FinishShowRound(3);
