@@ -1,4 +1,4 @@
-// Stand-in for the engine's Color and Color32 (UnityEngine), written for this project's game scripts.
+// Stand-in for the engine's Color (UnityEngine), written for this project's game scripts.
 using System;
 using System.Globalization;
 
@@ -98,82 +98,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-        }
-    }
-
-    public struct Color32 : IEquatable<Color32>
-    {
-        public byte r;
-        public byte g;
-        public byte b;
-        public byte a;
-
-        public Color32(byte r, byte g, byte b, byte a)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
-
-        public static implicit operator Color32(Color c)
-        {
-            return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-        }
-
-        public static implicit operator Color(Color32 c)
-        {
-            return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        }
-
-        private static byte ToByte(float f)
-        {
-            return (byte)System.Math.Round(Mathf.Clamp01(f) * 255f);
-        }
-
-        public static Color32 Lerp(Color32 a, Color32 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color32(
-                (byte)(a.r + (b.r - a.r) * t),
-                (byte)(a.g + (b.g - a.g) * t),
-                (byte)(a.b + (b.b - a.b) * t),
-                (byte)(a.a + (b.a - a.a) * t));
-        }
-
-        public byte this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-                }
-            }
-        }
-
-        public bool Equals(Color32 other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
-        public override bool Equals(object other) { return other is Color32 c && Equals(c); }
-        public override int GetHashCode() { return r | (g << 8) | (b << 16) | (a << 24); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0}, {1}, {2}, {3})", r, g, b, a);
         }
     }
 }
