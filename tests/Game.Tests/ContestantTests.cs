@@ -113,6 +113,16 @@ public class ContestantTests : GameTest
         Wait(0.5f);
         Assert.True(Contestant.x > start + 2f);
 
+        // Down ends the run: a stop for the run-end's clip, a jog, then the held level runs again.
+        KeyPress(KeyCode.DownArrow);
+        Assert.Equal(PlayerBehaviour.eRunEnd, State);
+        Assert.True(Playing("RunEnd"));
+        Assert.Equal(0f, Stage.Character.GetComponent<VelocityHandler>().XSpeed);
+        WaitFor(() => State != PlayerBehaviour.eRunEnd, 1f);
+        Assert.Equal(PlayerBehaviour.eJog, State);
+        Engine.RunFrames(2);
+        Assert.Equal(PlayerBehaviour.eRun, State);
+
         // Left steps down through walk to backtrack, which stops at the start.
         KeyPress(KeyCode.LeftArrow, 2);
         Assert.Equal(PlayerBehaviour.eWalk, State);
