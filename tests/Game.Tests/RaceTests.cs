@@ -275,6 +275,21 @@ public partial class RaceTests : GameTest
         Assert.Equal("Qualifier", Game.CurrentLevel.m_name);
         float showTime = Game.CurrentLevel.m_lastTime;
         Assert.Equal("UI_RESULT_WIN_QUALIFIER", Text("ShowRoundResults(Clone)/Title"));
+        // Between rounds the hat panel slides in, a hat is bought there, and the panel slides out.
+        Animation results = GameObject.Find("ShowRoundResults(Clone)").animation;
+        Press("HatPanelButton", 0.3f);
+        Assert.True(results.IsPlaying("HatPanelEnter"));
+        Wait(1.5f);
+        Assert.True(UIScrollList.Drag("HatList", 2));
+        Wait(0.5f);
+        Assert.Equal("HAT_IMPACTBOOST", Text("ShowRoundResults(Clone)/HatName"));
+        coins = Game.SoftCurrency.m_value;
+        Press("HatBuySC");
+        Assert.Equal(coins - 100, Game.SoftCurrency.m_value);
+        Assert.Equal(1f, ItemDataBank.Instance.GetHat("ImpactBoostHat").Count);
+        Press("HatPanelButton", 0.3f);
+        Assert.True(results.IsPlaying("HatPanelExit"));
+        Wait(1f);
         Press("ContinueButton", 1f);
         FinishShowRound(3);
         Assert.Equal("Knockout", Game.CurrentLevel.m_name);
