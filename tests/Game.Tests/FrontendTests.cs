@@ -172,6 +172,9 @@ public partial class FrontendTests : GameTest
         // Too little hard currency for the character: the currency shop opens instead.
         Scroll("CharacterList", 3);
         Assert.Equal("CHAR2_NAME", Text("CharacterName"));
+        // The stats view shows the character's ratings.
+        Assert.Equal("High Low Medium", Text("Speed") + " " + Text("Agility") + " " + Text("Stamina"));
+        Assert.DoesNotContain(Log, line => line.Contains("OnCharacterChange"));
         Press("CharacterBuyHC");
         Assert.True(GameObject.Find("BuyCurrencyPopup(Clone)").active);
         Assert.True(Game.GetCharacter("Char2").m_isLocked);
