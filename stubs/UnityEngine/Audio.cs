@@ -1,5 +1,6 @@
 // Stand-in for the engine's audio (AudioSource, AudioClip, AudioListener): no sound; a source is
-// "playing" for its clip's length in game time (forever when it loops), the rest only holds values.
+// "playing" for its clip's length in game time (forever when it loops), a one-shot is logged, the
+// rest only holds values.
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -133,10 +134,15 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip)
         {
+            PlayOneShot(clip, 1f);
         }
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
+            if (clip != null)
+            {
+                Debug.Log("[audio] one-shot " + clip.name + " on " + gameObject.name);
+            }
         }
     }
 }

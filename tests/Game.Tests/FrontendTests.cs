@@ -71,6 +71,19 @@ public partial class FrontendTests : GameTest
         Assert.Equal("MainMenu", Application.loadedLevelName);
         Assert.Equal(FrontendManager.ePages.MainMenu, Page);
         Assert.Equal("400", Text("SoftCurrency"));
+        // The intro clip's sound cues.
+        Assert.Contains("[audio] one-shot IntroBase on MainMenu(Clone)", Log);
+        Assert.Contains("[audio] one-shot IntroArms on MainMenu(Clone)", Log);
+
+        // No player signed in to the leaderboards, then no network.
+        Press("LeaderboardsButton");
+        Assert.Equal("GC_LOGIN_FAIL_MESSAGE", Popup);
+        Press("YesButton");
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Press("LeaderboardsButton");
+        Assert.Equal("NO_NET_MESSAGE", Popup);
+        Press("YesButton");
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         Press("OptionsButton");
         Assert.Equal(FrontendManager.ePages.Options, Page);
@@ -227,6 +240,9 @@ public partial class FrontendTests : GameTest
         Assert.Equal(FrontendManager.ePages.SelectARound, Page);
         Press("KnockoutButton", 1.5f);
         Assert.Equal(FrontendManager.ePages.RoundInfo, Page);
+        // The round page's hammer clips cue their sounds as it comes and goes.
+        Assert.Contains("[audio] one-shot HammerIntro on PlayARound(Clone)", Log);
+        Assert.Contains("[audio] one-shot HammerOutro on PlayARound(Clone)", Log);
         Assert.Equal("0:30:00", Text("Targets/Gold"));
         Press("PlayButton", 3f);
         // With a round played, the character page offers free hard currency first, then shows the
