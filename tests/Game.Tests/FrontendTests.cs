@@ -71,6 +71,19 @@ public partial class FrontendTests : GameTest
         Assert.Equal("MainMenu", Application.loadedLevelName);
         Assert.Equal(FrontendManager.ePages.MainMenu, Page);
         Assert.Equal("400", Text("SoftCurrency"));
+        // The intro clip's sound cues.
+        Assert.Contains("[audio] one-shot IntroBase on MainMenu(Clone)", Log);
+        Assert.Contains("[audio] one-shot IntroArms on MainMenu(Clone)", Log);
+
+        // No player signed in to the leaderboards, then no network.
+        Press("LeaderboardsButton");
+        Assert.Equal("GC_LOGIN_FAIL_MESSAGE", Popup);
+        Press("YesButton");
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Press("LeaderboardsButton");
+        Assert.Equal("NO_NET_MESSAGE", Popup);
+        Press("YesButton");
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         Press("OptionsButton");
         Assert.Equal(FrontendManager.ePages.Options, Page);
@@ -172,6 +185,9 @@ public partial class FrontendTests : GameTest
         // Too little hard currency for the character: the currency shop opens instead.
         Scroll("CharacterList", 3);
         Assert.Equal("CHAR2_NAME", Text("CharacterName"));
+        // The stats view shows the character's ratings.
+        Assert.Equal("High Low Medium", Text("Speed") + " " + Text("Agility") + " " + Text("Stamina"));
+        Assert.DoesNotContain(Log, line => line.Contains("OnCharacterChange"));
         Press("CharacterBuyHC");
         Assert.True(GameObject.Find("BuyCurrencyPopup(Clone)").active);
         Assert.True(Game.GetCharacter("Char2").m_isLocked);
@@ -224,6 +240,9 @@ public partial class FrontendTests : GameTest
         Assert.Equal(FrontendManager.ePages.SelectARound, Page);
         Press("KnockoutButton", 1.5f);
         Assert.Equal(FrontendManager.ePages.RoundInfo, Page);
+        // The round page's hammer clips cue their sounds as it comes and goes.
+        Assert.Contains("[audio] one-shot HammerIntro on PlayARound(Clone)", Log);
+        Assert.Contains("[audio] one-shot HammerOutro on PlayARound(Clone)", Log);
         Assert.Equal("0:30:00", Text("Targets/Gold"));
         Press("PlayButton", 3f);
         // With a round played, the character page offers free hard currency first, then shows the
