@@ -179,6 +179,7 @@ public class ReplayTests : GameTest
             float x = GameManager.Instance.transform.localPosition.x;
             Wait(0.4f);
             Assert.Equal(x + 0.6f, GameManager.Instance.transform.localPosition.x, 1);
+            Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
         }
     }
 
