@@ -39,7 +39,9 @@ public class StageStateRacing : StageState
             break;
 
         case EStageEvent.SkipObstacle:
-            StateMachine.AddTimePenalty();
+            // The HUD hides its last penalty splash once the skip event has gone round, so the
+            // penalty (and its splash) is added after that.
+            Invoke("AddTimePenalty", 0f);
             StateMachine.CourseDescriptor.GoToNextObstacle();
             StateMachine.DestroySkippableObstacle();
             break;
@@ -60,5 +62,10 @@ public class StageStateRacing : StageState
             hud.SetActive(true);
             break;
         }
+    }
+
+    private void AddTimePenalty()
+    {
+        StateMachine.AddTimePenalty();
     }
 }

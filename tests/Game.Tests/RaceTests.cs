@@ -187,6 +187,10 @@ public partial class RaceTests : GameTest
         float time = Stage.HUD.GetComponent<MainHUD>().RaceTime;
         Press("SkipButton", 0.1f);
         Assert.Equal(time + 5f + 0.1f, Stage.HUD.GetComponent<MainHUD>().RaceTime, 2);
+        // The penalty's splash shows for its clip.
+        Assert.Equal("+5s", Text("HUD(Clone)/TimePenalty"));
+        Wait(1f);
+        Assert.False(Shown("HUD(Clone)/TimePenalty"));
         Assert.Equal(10.5f, Contestant.x);
 
         Key(KeyCode.RightArrow);
