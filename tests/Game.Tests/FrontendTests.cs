@@ -174,7 +174,7 @@ public partial class FrontendTests : GameTest
         Assert.Equal("CHAR2_NAME", Text("CharacterName"));
         Press("CharacterBuyHC");
         Assert.True(GameObject.Find("BuyCurrencyPopup(Clone)").active);
-        Assert.True(Game.GetCharacter("Char2").m_isLocked);
+        Assert.True(Game.GetCharacter("char_Child").m_isLocked);
         Press("CloseButton");
         Assert.Null(GameObject.Find("BuyCurrencyPopup(Clone)"));
 
@@ -213,7 +213,7 @@ public partial class FrontendTests : GameTest
         Wait(1f);
         Assert.Equal("game", Application.loadedLevelName);
         Assert.Equal("Qualifier", Game.CurrentLevel.m_name);
-        Assert.Equal("Char1", Game.CurrentCharacter.id);
+        Assert.Equal("char_WhiteFemale", Game.CurrentCharacter.id);
         Assert.Equal("Show1", Game.CurrentShow.id);
 
         Engine.Quit();
@@ -230,6 +230,7 @@ public partial class FrontendTests : GameTest
         // character to spend it on.
         Assert.Equal("FREE_HC_MESSAGE", Popup);
         Press("YesButton");
+        Assert.Equal("CHAR2_NAME", Text("CharacterName"));
         Scroll("CharacterList", 2);
         Press("PlayButton", 2f);
         Assert.Equal("game", Application.loadedLevelName);

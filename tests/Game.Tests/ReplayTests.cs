@@ -20,7 +20,7 @@ public class ReplayTests : GameTest
         ItemDataBank items = ItemDataBank.Instance;
         Transform tracked = game.transform;
         game.SetCurrentLevel("Knockout");
-        game.SetCharacter("Char2");
+        game.SetCharacter("char_Child");
         items.CurrentHat = items.GetHat("SlowTimeHat");
         ReplaySystem recorded = new ReplaySystem();
         for (int f = 0; f < 3; f++)
@@ -36,14 +36,14 @@ public class ReplayTests : GameTest
         foreach (byte[] saved in new[] { plain, Save(recorded, true) })
         {
             game.SetCurrentLevel("Qualifier");
-            game.SetCharacter("Char1");
+            game.SetCharacter("char_WhiteFemale");
             items.CurrentHat = null;
             ReplaySystem loaded = new ReplaySystem();
             Assert.True(ReplaySystem.Load(new MemoryStream(saved), loaded));
 
             Assert.Equal("Knockout", game.CurrentLevel.m_name);
-            Assert.Equal("Char2", game.CurrentCharacter.id);
-            Assert.Equal("Char2_tex0", game.CurrentCharacter.CurrentOutfit.id);
+            Assert.Equal("char_Child", game.CurrentCharacter.id);
+            Assert.Equal("char_Child_tex0", game.CurrentCharacter.CurrentOutfit.id);
             Assert.Equal("SlowTimeHat", items.CurrentHat.id);
             ReplaySystem.MiscFrameData misc;
             loaded.SetAtTime(0.1f, out misc, false);
@@ -156,7 +156,7 @@ public class ReplayTests : GameTest
             Engine.Start("Splash");
             Wait(0.1f);
             GameManager.Instance.SetCurrentLevel("WipeoutZone");
-            GameManager.Instance.SetCharacter("Char2");
+            GameManager.Instance.SetCharacter("char_Child");
             Transform tracked = GameManager.Instance.transform;
             ReplaySystem recorded = new ReplaySystem();
             for (int f = 0; f <= 30; f++)
@@ -173,7 +173,7 @@ public class ReplayTests : GameTest
             WaitFor(() => Shown("ReplayHUD(Clone)"), 2f);
             Assert.True(In<StageStateReplay>());
             Assert.Equal(ECourseType.WipeoutZone, Stage.CourseDescriptor.CourseType);
-            Assert.NotNull(Stage.Character.transform.Find("Char2(Clone)"));
+            Assert.NotNull(Stage.Character.transform.Find("char_Child(Clone)"));
             Assert.False(Shown("ReplayHUD(Clone)/PostReplay"));
 
             float x = GameManager.Instance.transform.localPosition.x;
