@@ -298,16 +298,23 @@ public partial class RaceTests : GameTest
         WaitFor(() => Shown("ShowResults(Clone)"));
         Wait(2f);
         Assert.Equal("BANNER_SHOW_WIN", Text("ShowResults(Clone)/Title"));
-        Assert.Equal("250", Text("ShowResults(Clone)/Prize"));
+        Assert.Equal("300", Text("ShowResults(Clone)/Prize"));
+        // The grade icon shows the grade the show was played at.
+        Assert.Equal("GradeD", GameObject.Find("ShowResults(Clone)/GradeIcon").renderer.sharedMaterial.name);
         Assert.Equal(TimeUtils.GetTimeString(showTime + Game.CurrentLevel.m_lastTime), Text("ShowResults(Clone)/ShowTime"));
         // The style points' coins are credited once; Continue adds the prize.
         int styleCoins = (int)(Game.CurrentLevel.m_stylePoints * Game.StylePointsExchange);
         Assert.True(styleCoins > 0);
         Assert.Equal(coins + styleCoins, Game.SoftCurrency.m_value);
+        // Continue pays the prize, and the win's better grade its reward, with its popup.
+        float gems = Game.HardCurrency.m_value;
         Press("ContinueButton", 4f);
+        Assert.Equal("GRADE_C_MESSAGE", Text("Message"));
+        Assert.Equal(gems + 1, Game.HardCurrency.m_value);
+        Press("YesButton");
         Press("NoButton", 3f);
         Assert.Equal("MainMenu", Application.loadedLevelName);
-        Assert.Equal(coins + styleCoins + 250, Game.SoftCurrency.m_value);
+        Assert.Equal(coins + styleCoins + 300, Game.SoftCurrency.m_value);
         Assert.True(Game.ShowDataList[0].HasFinished);
     }
 
