@@ -236,6 +236,8 @@ public partial class FrontendTests : GameTest
         Assert.Equal("game", Application.loadedLevelName);
         Assert.Equal("Knockout", Game.CurrentLevel.m_name);
         Assert.Null(Game.CurrentShow);
+        // A knockout round shows the attempt the player is on.
+        Assert.Equal("GUI_INGAME_ATTEMPT_1", Text("KnockoutStartObstacle(Clone)/Attempts"));
     }
 
     [Fact]

@@ -129,6 +129,10 @@ public partial class RaceTests : GameTest
         ToRound("QualifierButton");
         WaitFor(() => Shown("Countdown(Clone)"));
         Assert.Equal("LEVEL_QUALIFIER", Text("Intro/LevelName"));
+        Assert.Equal("GUI_INGAME_YOURBEST " + TimeUtils.NoTimeString, Text("Intro/PlayerDetails/Label"));
+        // Out of a show there is no friend to show.
+        Assert.Equal(string.Empty, Text("Intro/FriendDetails/Label"));
+        Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
         Assert.False(Shown("HUD(Clone)/LeftTimeSplash"));
         ToRacing();
         Assert.Null(GameObject.Find("Countdown(Clone)"));
@@ -141,6 +145,10 @@ public partial class RaceTests : GameTest
         WaitFor(() => In<StageStateOutro>());
         string time = TimeUtils.GetTimeString(Stage.HUD.GetComponent<MainHUD>().RaceTime);
         Assert.Equal(Game.CurrentLevel.m_lastTime, Stage.HUD.GetComponent<MainHUD>().RaceTime);
+        WaitFor(() => Shown("SkipIntro(Clone)/Outro"));
+        Wait(0.1f);
+        Assert.Equal("GUI_INGAME_YOURTIME " + time, Text("Outro/PlayerDetails/Time"));
+        Assert.True(GameObject.Find("SkipIntro(Clone)/Outro/PlayerDetails/IsBest").renderer.enabled);
         WaitFor(() => Shown("RoundResults(Clone)"));
         Wait(4f);
         Assert.Equal(time, Text("RoundResults(Clone)/Time"));
@@ -299,6 +307,7 @@ public partial class RaceTests : GameTest
         Wait(2f);
         Assert.Equal("BANNER_SHOW_WIN", Text("ShowResults(Clone)/Title"));
         Assert.Equal("300", Text("ShowResults(Clone)/Prize"));
+        Assert.Equal("UI_CONTINUE", Text("ShowResults(Clone)/ContinueButton/Label"));
         // The grade icon shows the grade the show was played at.
         Assert.Equal("GradeD", GameObject.Find("ShowResults(Clone)/GradeIcon").renderer.sharedMaterial.name);
         Assert.Equal(TimeUtils.GetTimeString(showTime + Game.CurrentLevel.m_lastTime), Text("ShowResults(Clone)/ShowTime"));
