@@ -190,7 +190,7 @@ public partial class FrontendTests : GameTest
         Assert.DoesNotContain(Log, line => line.Contains("OnCharacterChange"));
         Press("CharacterBuyHC");
         Assert.True(GameObject.Find("BuyCurrencyPopup(Clone)").active);
-        Assert.True(Game.GetCharacter("Char2").m_isLocked);
+        Assert.True(Game.GetCharacter("char_Child").m_isLocked);
         Press("CloseButton");
         Assert.Null(GameObject.Find("BuyCurrencyPopup(Clone)"));
 
@@ -229,7 +229,7 @@ public partial class FrontendTests : GameTest
         Wait(1f);
         Assert.Equal("game", Application.loadedLevelName);
         Assert.Equal("Qualifier", Game.CurrentLevel.m_name);
-        Assert.Equal("Char1", Game.CurrentCharacter.id);
+        Assert.Equal("char_WhiteFemale", Game.CurrentCharacter.id);
         Assert.Equal("Show1", Game.CurrentShow.id);
 
         Engine.Quit();
@@ -249,11 +249,14 @@ public partial class FrontendTests : GameTest
         // character to spend it on.
         Assert.Equal("FREE_HC_MESSAGE", Popup);
         Press("YesButton");
+        Assert.Equal("CHAR2_NAME", Text("CharacterName"));
         Scroll("CharacterList", 2);
         Press("PlayButton", 2f);
         Assert.Equal("game", Application.loadedLevelName);
         Assert.Equal("Knockout", Game.CurrentLevel.m_name);
         Assert.Null(Game.CurrentShow);
+        // A knockout round shows the attempt the player is on.
+        Assert.Equal("GUI_INGAME_ATTEMPT_1", Text("KnockoutStartObstacle(Clone)/Attempts"));
     }
 
     [Fact]

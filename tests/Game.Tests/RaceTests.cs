@@ -129,6 +129,10 @@ public partial class RaceTests : GameTest
         ToRound("QualifierButton");
         WaitFor(() => Shown("Countdown(Clone)"));
         Assert.Equal("LEVEL_QUALIFIER", Text("Intro/LevelName"));
+        Assert.Equal("GUI_INGAME_YOURBEST " + TimeUtils.NoTimeString, Text("Intro/PlayerDetails/Label"));
+        // Out of a show there is no friend to show.
+        Assert.Equal(string.Empty, Text("Intro/FriendDetails/Label"));
+        Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
         Assert.False(Shown("HUD(Clone)/LeftTimeSplash"));
         ToRacing();
         Assert.Null(GameObject.Find("Countdown(Clone)"));
@@ -141,6 +145,10 @@ public partial class RaceTests : GameTest
         WaitFor(() => In<StageStateOutro>());
         string time = TimeUtils.GetTimeString(Stage.HUD.GetComponent<MainHUD>().RaceTime);
         Assert.Equal(Game.CurrentLevel.m_lastTime, Stage.HUD.GetComponent<MainHUD>().RaceTime);
+        WaitFor(() => Shown("SkipIntro(Clone)/Outro"));
+        Wait(0.1f);
+        Assert.Equal("GUI_INGAME_YOURTIME " + time, Text("Outro/PlayerDetails/Time"));
+        Assert.True(GameObject.Find("SkipIntro(Clone)/Outro/PlayerDetails/IsBest").renderer.enabled);
         WaitFor(() => Shown("RoundResults(Clone)"));
         Wait(4f);
         Assert.Equal(time, Text("RoundResults(Clone)/Time"));
@@ -187,6 +195,10 @@ public partial class RaceTests : GameTest
         float time = Stage.HUD.GetComponent<MainHUD>().RaceTime;
         Press("SkipButton", 0.1f);
         Assert.Equal(time + 5f + 0.1f, Stage.HUD.GetComponent<MainHUD>().RaceTime, 2);
+        // The penalty's splash shows for its clip.
+        Assert.Equal("+5s", Text("HUD(Clone)/TimePenalty"));
+        Wait(1f);
+        Assert.False(Shown("HUD(Clone)/TimePenalty"));
         Assert.Equal(10.5f, Contestant.x);
 
         Key(KeyCode.RightArrow);
@@ -309,16 +321,24 @@ public partial class RaceTests : GameTest
         WaitFor(() => Shown("ShowResults(Clone)"));
         Wait(2f);
         Assert.Equal("BANNER_SHOW_WIN", Text("ShowResults(Clone)/Title"));
-        Assert.Equal("250", Text("ShowResults(Clone)/Prize"));
+        Assert.Equal("300", Text("ShowResults(Clone)/Prize"));
+        Assert.Equal("UI_CONTINUE", Text("ShowResults(Clone)/ContinueButton/Label"));
+        // The grade icon shows the grade the show was played at.
+        Assert.Equal("GradeD", GameObject.Find("ShowResults(Clone)/GradeIcon").renderer.sharedMaterial.name);
         Assert.Equal(TimeUtils.GetTimeString(showTime + Game.CurrentLevel.m_lastTime), Text("ShowResults(Clone)/ShowTime"));
         // The style points' coins are credited once; Continue adds the prize.
         int styleCoins = (int)(Game.CurrentLevel.m_stylePoints * Game.StylePointsExchange);
         Assert.True(styleCoins > 0);
         Assert.Equal(coins + styleCoins, Game.SoftCurrency.m_value);
+        // Continue pays the prize, and the win's better grade its reward, with its popup.
+        float gems = Game.HardCurrency.m_value;
         Press("ContinueButton", 4f);
+        Assert.Equal("GRADE_C_MESSAGE", Text("Message"));
+        Assert.Equal(gems + 1, Game.HardCurrency.m_value);
+        Press("YesButton");
         Press("NoButton", 3f);
         Assert.Equal("MainMenu", Application.loadedLevelName);
-        Assert.Equal(coins + styleCoins + 250, Game.SoftCurrency.m_value);
+        Assert.Equal(coins + styleCoins + 300, Game.SoftCurrency.m_value);
         Assert.True(Game.ShowDataList[0].HasFinished);
     }
 
