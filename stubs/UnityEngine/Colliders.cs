@@ -1,6 +1,7 @@
 // Stand-in for the engine's colliders (Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider,
-// PhysicMaterial, Collision, ContactPoint): real shapes for raycasts and trigger overlaps (a box in the
-// object's space, a sphere; a capsule or mesh counts as its box); materials only hold their values.
+// PhysicMaterial, Collision, ContactPoint): real shapes for raycasts, and bounds for trigger and
+// collision overlaps (a box in the object's space, a sphere; a capsule or mesh counts as its box); a
+// material's dynamic friction is the contacts' friction, its other settings only hold their values.
 namespace UnityEngine
 {
     public class Collider : Component
@@ -298,8 +299,7 @@ namespace UnityEngine
         Collider m_ThisCollider;
         Collider m_OtherCollider;
 
-        /// For the code that sends collision messages itself (the engine here sends none).
-        public ContactPoint(Vector3 point, Vector3 normal, Collider thisCollider, Collider otherCollider)
+        internal ContactPoint(Vector3 point, Vector3 normal, Collider thisCollider, Collider otherCollider)
         {
             m_Point = point;
             m_Normal = normal;
@@ -324,8 +324,7 @@ namespace UnityEngine
             m_contacts = new ContactPoint[0];
         }
 
-        /// For the code that sends collision messages itself (the engine here sends none).
-        public Collision(Collider collider, Vector3 relativeVelocity, params ContactPoint[] contacts)
+        internal Collision(Collider collider, Vector3 relativeVelocity, params ContactPoint[] contacts)
         {
             m_collider = collider;
             m_relativeVelocity = relativeVelocity;
@@ -339,7 +338,7 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get { return m_relativeVelocity; } }
         public ContactPoint[] contacts { get { return m_contacts; } }
 
-        /// The impulse of the contact; the code (or a test) that sends the collision sets it.
-        public Vector3 impactForceSum { get; set; }
+        /// The push of the contact on this side: along the normal, by the speed they met at.
+        public Vector3 impactForceSum { get; internal set; }
     }
 }

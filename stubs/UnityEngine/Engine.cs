@@ -436,6 +436,7 @@ namespace UnityEngine
         internal static void ScheduleDestroy(Object obj, float delay)
         {
             s_destroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+            obj.m_leaving |= delay <= 0f;
         }
 
         static void RunDestroys()

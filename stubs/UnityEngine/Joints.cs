@@ -1,6 +1,7 @@
 // Stand-in for the engine's joints (Joint, HingeJoint, ConfigurableJoint, JointDrive, JointDriveMode,
 // JointMotor, JointSpring, JointLimits, SoftJointLimit, ConfigurableJointMotion, RotationDriveMode,
-// JointProjectionMode): they only hold their values; a body with a joint stays put (see Rigidbody).
+// JointProjectionMode): they only hold their values; a body with a joint stays put, or moves with the
+// body it is joined to (see Rigidbody and PhysicsWorld).
 namespace UnityEngine
 {
     public enum JointDriveMode

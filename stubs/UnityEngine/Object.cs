@@ -11,6 +11,8 @@ namespace UnityEngine
         int m_instanceId;
         string m_name = string.Empty;
         internal bool m_destroyed;
+        /// Destroyed at the end of this frame: the physics leaves it out already.
+        internal bool m_leaving;
 
         public virtual string name
         {
@@ -33,6 +35,7 @@ namespace UnityEngine
         {
             m_instanceId = 0;
             m_destroyed = false;
+            m_leaving = false;
         }
 
         static bool IsNull(Object o)

@@ -1,6 +1,8 @@
 // Stand-in for the engine's Physics and RaycastHit (UnityEngine): real raycasts and sphere casts against
 // the scene's enabled colliders, and the fixed step (PhysicsWorld) that moves free rigidbodies by their
-// velocity and gravity and sends OnTriggerEnter/Stay/Exit; no collision response, no collision messages.
+// velocity and gravity, finds overlaps by the colliders' bounds and sends OnTriggerEnter/Stay/Exit and
+// OnCollisionEnter/Stay/Exit; a non-kinematic body is pushed back out of what it meets, losing its
+// speed into it and, by friction, along it; no rotation solver beyond a fast blow's turn.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -206,8 +208,11 @@ namespace UnityEngine
         {
             public Collider a;
             public Collider b;
+            public bool trigger;
             public int seen;
             public bool entered;
+            public Collision toA;
+            public Collision toB;
         }
 
         static readonly Dictionary<long, Contact> s_contacts = new Dictionary<long, Contact>();
@@ -237,20 +242,21 @@ namespace UnityEngine
             return c != null && c.gameObject != null && !c.gameObject.m_destroyed && c.gameObject.m_active;
         }
 
-        /// The enabled colliders on active scene objects, in scene order.
+        /// The enabled colliders on active scene objects, in scene order (none that is being
+        /// destroyed at the end of this frame).
         internal static List<Collider> Colliders()
         {
             List<Collider> list = new List<Collider>();
             foreach (GameObject go in Engine.SceneObjects())
             {
-                if (!go.m_active)
+                if (!go.m_active || go.m_leaving)
                 {
                     continue;
                 }
                 foreach (Component c in go.m_components)
                 {
                     Collider col = c as Collider;
-                    if (col != null && !col.m_destroyed && col.enabled)
+                    if (col != null && !col.m_destroyed && !col.m_leaving && col.enabled)
                     {
                         list.Add(col);
                     }
@@ -272,7 +278,9 @@ namespace UnityEngine
         static void Step()
         {
             float dt = Time.fixedDeltaTime;
+            int step = StepCount;
             List<KeyValuePair<Rigidbody, int>> bodies = new List<KeyValuePair<Rigidbody, int>>();
+            List<KeyValuePair<Rigidbody, int>> held = new List<KeyValuePair<Rigidbody, int>>();
             foreach (GameObject go in Engine.SceneObjects())
             {
                 if (!go.m_active)
@@ -282,9 +290,17 @@ namespace UnityEngine
                 foreach (Component c in go.m_components)
                 {
                     Rigidbody rb = c as Rigidbody;
-                    if (rb != null && !rb.m_destroyed && !rb.Held && !rb.IsSleeping())
+                    if (rb == null || rb.m_destroyed)
+                    {
+                        continue;
+                    }
+                    if (!rb.Held && !rb.IsSleeping())
                     {
                         bodies.Add(new KeyValuePair<Rigidbody, int>(rb, Depth(go.transform)));
+                    }
+                    else if (!rb.isKinematic && rb.m_movedStep != step)
+                    {
+                        held.Add(new KeyValuePair<Rigidbody, int>(rb, Depth(go.transform)));
                     }
                 }
             }
@@ -303,17 +319,47 @@ namespace UnityEngine
                 t.position = positions[i];
                 t.rotation = rotations[i];
             }
+            // A body held by a joint to another body moves with it, at its speed (parents first).
+            held.Sort((x, y) => x.Value.CompareTo(y.Value));
+            foreach (KeyValuePair<Rigidbody, int> h in held)
+            {
+                Joint joint = h.Key.GetComponent<Joint>();
+                if (joint != null && joint.connectedBody != null)
+                {
+                    h.Key.velocity = joint.connectedBody.velocity;
+                    h.Key.angularVelocity = joint.connectedBody.angularVelocity;
+                }
+            }
             StepCount++;
-            Triggers();
+            Contacts();
         }
 
-        static void Triggers()
+        /// The speed into a surface above which a contact is a blow rather than a body lying on it.
+        const float BlowSpeed = 1f;
+
+        static bool Dynamic(Rigidbody rb)
+        {
+            return rb != null && !rb.isKinematic;
+        }
+
+        /// Bodies joined by a joint don't collide with each other.
+        static bool Joined(Rigidbody a, Rigidbody b)
+        {
+            if (a == null || b == null)
+            {
+                return false;
+            }
+            Joint ja = a.GetComponent<Joint>();
+            Joint jb = b.GetComponent<Joint>();
+            return (ja != null && ja.connectedBody == b) || (jb != null && jb.connectedBody == a);
+        }
+
+        /// Trigger overlaps (one side with a rigidbody), and collisions between solid colliders where
+        /// one side is a non-kinematic rigidbody, found by their bounds; each pair's messages go out
+        /// after all pairs are found.
+        static void Contacts()
         {
             List<Collider> colliders = Colliders();
-            if (s_contacts.Count == 0 && !colliders.Exists(c => c.isTrigger))
-            {
-                return;
-            }
             int n = colliders.Count;
             Bounds[] bounds = new Bounds[n];
             Rigidbody[] bodies = new Rigidbody[n];
@@ -329,7 +375,8 @@ namespace UnityEngine
                 {
                     Collider a = colliders[i];
                     Collider b = colliders[j];
-                    if (!(a.isTrigger || b.isTrigger) || (bodies[i] == null && bodies[j] == null) || bodies[i] == bodies[j])
+                    bool trigger = a.isTrigger || b.isTrigger;
+                    if (bodies[i] == bodies[j] || (trigger ? false : !(Dynamic(bodies[i]) || Dynamic(bodies[j])) || Joined(bodies[i], bodies[j])))
                     {
                         continue;
                     }
@@ -343,46 +390,133 @@ namespace UnityEngine
                         continue;
                     }
                     Contact contact;
-                    if (s_contacts.TryGetValue(key, out contact))
+                    if (!s_contacts.TryGetValue(key, out contact))
                     {
-                        contact.seen = step;
-                    }
-                    else
-                    {
-                        s_contacts[key] = new Contact { a = a, b = b, seen = step };
+                        contact = new Contact { a = a, b = b, trigger = trigger };
+                        s_contacts[key] = contact;
                         s_order.Add(key);
+                    }
+                    contact.seen = step;
+                    if (!trigger)
+                    {
+                        Touch(contact, bodies[i], bodies[j]);
                     }
                 }
             }
             foreach (long key in s_order.ToArray())
             {
                 Contact c = s_contacts[key];
+                string kind = c.trigger ? "OnTrigger" : "OnCollision";
                 if (c.seen == step && !c.entered)
                 {
                     c.entered = true;
-                    Send(c, "OnTriggerEnter");
+                    Send(c, kind + "Enter");
                 }
                 else if (c.seen == step)
                 {
-                    Send(c, "OnTriggerStay");
+                    Send(c, kind + "Stay");
                 }
                 else
                 {
                     s_contacts.Remove(key);
                     s_order.Remove(key);
-                    Send(c, "OnTriggerExit");
+                    Send(c, kind + "Exit");
                 }
             }
+        }
+
+        /// The contact of two solid colliders: a point in the middle of their overlap and the normal
+        /// of its least-penetration axis (from b towards a), what each side is told (the other's
+        /// collider, its speed relative to it, the push it took), and, where one side is a
+        /// non-kinematic body and the other is not, that body pushed back out, losing its speed
+        /// into the other and, by the colliders' friction, some of its speed along it.
+        static void Touch(Contact c, Rigidbody ra, Rigidbody rb)
+        {
+            Bounds ba = c.a.bounds;
+            Bounds bb = c.b.bounds;
+            Vector3 lo = Vector3.Max(ba.min, bb.min);
+            Vector3 hi = Vector3.Min(ba.max, bb.max);
+            Vector3 depth = hi - lo;
+            int axis = depth.x <= depth.y && depth.x <= depth.z ? 0 : depth.y <= depth.z ? 1 : 2;
+            Vector3 normal = Vector3.zero;
+            normal[axis] = ba.center[axis] >= bb.center[axis] ? 1f : -1f;
+            Vector3 point = (lo + hi) * 0.5f;
+            Vector3 va = ra != null ? ra.GetPointVelocity(point) : Vector3.zero;
+            Vector3 vb = rb != null ? rb.GetPointVelocity(point) : Vector3.zero;
+            float closing = Mathf.Max(0f, Vector3.Dot(vb - va, normal));
+            c.toA = new Collision(c.b, vb - va, new ContactPoint(point, normal, c.a, c.b));
+            c.toA.impactForceSum = normal * closing;
+            c.toB = new Collision(c.a, va - vb, new ContactPoint(point, -normal, c.b, c.a));
+            c.toB.impactForceSum = -normal * closing;
+            if (Dynamic(ra) != Dynamic(rb))
+            {
+                bool aMoves = Dynamic(ra);
+                PushOut(aMoves ? ra : rb, aMoves ? normal : -normal, Mathf.Max(0f, depth[axis]), point, aMoves ? vb : va, Friction(c.a, c.b));
+            }
+        }
+
+        static float Friction(Collider a, Collider b)
+        {
+            float fa = a.sharedMaterial != null ? a.sharedMaterial.dynamicFriction : 0.6f;
+            float fb = b.sharedMaterial != null ? b.sharedMaterial.dynamicFriction : 0.6f;
+            return (fa + fb) * 0.5f;
+        }
+
+        /// Moves the body that carries the collider (itself, or the free body that holds it by
+        /// joints) out along the normal by the depth, and takes its speed into the surface away.
+        static void PushOut(Rigidbody body, Vector3 normal, float depth, Vector3 point, Vector3 surfaceVelocity, float friction)
+        {
+            Rigidbody mover = body;
+            Transform t = body.transform;
+            while (mover != null && !mover.isKinematic && mover.Held)
+            {
+                t = t.parent;
+                Rigidbody up = t == null ? null : t.GetComponent<Rigidbody>();
+                if (t == null || up != null)
+                {
+                    mover = up;
+                }
+            }
+            if (mover == null || mover.isKinematic)
+            {
+                return;
+            }
+            mover.transform.position += normal * depth;
+            Vector3 slip = mover.GetPointVelocity(point) - surfaceVelocity;
+            float into = Vector3.Dot(slip, normal);
+            if (into >= 0f)
+            {
+                return;
+            }
+            Vector3 along = slip - normal * into;
+            float speed = along.magnitude;
+            float slowed = speed > 1e-6f ? Mathf.Min(1f, friction * -into / speed) : 0f;
+            Vector3 change = -normal * into - along * slowed;
+            if (-into > BlowSpeed)
+            {
+                // A body coming in fast takes a blow: an impulse at the contact point, the body's
+                // inertia taken as its mass about every axis (as AddForceAtPosition takes it), so
+                // an off-centre blow turns the body.
+                Vector3 arm = point - mover.worldCenterOfMass;
+                change /= 1f + arm.sqrMagnitude;
+                mover.angularVelocity += Vector3.Cross(arm, change);
+            }
+            else
+            {
+                // Lying on it, the body's turning slows as much as its sliding.
+                mover.angularVelocity *= 1f - slowed;
+            }
+            mover.velocity += change;
         }
 
         /// To both colliders' objects, and to the rigidbody's object when a collider sits below it.
         static void Send(Contact c, string message)
         {
-            SendTo(c.a, c.b, message);
-            SendTo(c.b, c.a, message);
+            SendTo(c.a, c.trigger ? (object)c.b : c.toA, message);
+            SendTo(c.b, c.trigger ? (object)c.a : c.toB, message);
         }
 
-        static void SendTo(Collider self, Collider other, string message)
+        static void SendTo(Collider self, object other, string message)
         {
             if (!Live(self) || self.m_destroyed)
             {

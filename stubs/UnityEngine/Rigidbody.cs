@@ -1,7 +1,7 @@
 // Stand-in for the engine's Rigidbody (Rigidbody, ForceMode, RigidbodyConstraints, RigidbodyInterpolation):
 // forces change the velocity and each fixed step moves a dynamic body by its velocity and gravity
-// (PhysicsWorld); a body with a joint is held by it; nothing collides or pushes back. The other settings
-// only hold their values.
+// (PhysicsWorld); a body with a joint is held by it and moves at the speed of the body it is joined to;
+// collisions push a dynamic body back (PhysicsWorld). The other settings only hold their values.
 using System;
 
 namespace UnityEngine

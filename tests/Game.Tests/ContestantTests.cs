@@ -4,8 +4,7 @@ using Xunit;
 using static RaceTests;
 
 // The contestant in a round, driven as a player does: keys (a key held keeps it going), swipes and
-// taps, the HUD's buttons. Where the physics the stand-in does not simulate would act (a blow, the
-// ragdoll's tumble and its rest on the floor), the test raises what the engine would.
+// taps, the HUD's buttons. Blows, falls and rests come from the engine stand-in's contacts.
 public class ContestantTests : GameTest
 {
     static PlayerController Player
@@ -33,55 +32,9 @@ public class ContestantTests : GameTest
         }
     }
 
-    static LimbCollider Limb(LimbColliderType type)
+    static Rigidbody Root
     {
-        return RagdollBlend.activePlayer.physicsClone.GetComponentsInChildren<LimbCollider>().First(l => l.mType == type);
-    }
-
-    /// What the limb's collider reports when it strikes another collider at the given speed: the
-    /// stand-in simulates no collisions, so the test raises the message the engine would send.
-    static void Contact(LimbColliderType type, Collider other, Vector3 normal, Vector3 relativeVelocity)
-    {
-        LimbCollider limb = Limb(type);
-        Collision c = new Collision(other, relativeVelocity, new ContactPoint(limb.transform.position, normal, limb.collider, other));
-        c.impactForceSum = normal * relativeVelocity.magnitude;
-        limb.SendMessage("OnCollisionEnter", c);
-    }
-
-    static Rigidbody[] Bodies
-    {
-        get { return RagdollBlend.activePlayer.physicsClone.GetComponentsInChildren<Rigidbody>(); }
-    }
-
-    /// The ragdoll lying on the floor for the given time (or until the condition holds): the
-    /// stand-in has no collision response, so the test holds the root body where the floor would,
-    /// and, once it has settled, stops its limbs as well.
-    static void Lie(float seconds, bool settled, System.Func<bool> until = null)
-    {
-        Rigidbody root = Bodies[0];
-        RaycastHit floor;
-        Assert.True(Physics.Raycast(root.position, Vector3.down, out floor, 2f, 1 << LayerMask.NameToLayer("Platform")));
-        Vector3 at = floor.point + Vector3.up * 0.2f;
-        for (int i = 0; i < seconds * 50 && (until == null || !until()); i++)
-        {
-            foreach (Rigidbody body in settled ? Bodies : new[] { root })
-            {
-                body.velocity = Vector3.zero;
-            }
-            root.position = at;
-            Engine.Frame();
-        }
-    }
-
-    /// The platform under the contestant.
-    static Collider Floor
-    {
-        get
-        {
-            RaycastHit hit;
-            Assert.True(Physics.Raycast(Contestant, Vector3.down, out hit, 2f, 1 << LayerMask.NameToLayer("Platform")));
-            return hit.collider;
-        }
+        get { return RagdollBlend.activePlayer.physicsClone.GetComponentsInChildren<Rigidbody>()[0]; }
     }
 
     static int StylePoints
@@ -238,61 +191,55 @@ public class ContestantTests : GameTest
     }
 
     [Fact]
-    public void AHitRagdollsTheContestantWithThePainFaceAndAnImpactScoreAStuckOneIsHelpedOnceSettledATapGetsItUp()
+    public void AStuckRagdollIsHelpedAHitRagdollsTheContestantWithThePainFaceAndAnImpactScoreARestingOneGetsUpOnATap()
     {
         ToRound("WipeoutButton");
         ToRacing();
 
-        // A walking jump from the ledge falls short: the chest strikes the landing's wall.
-        Key(KeyCode.RightArrow);
-        WaitFor(() => Contestant.x > 4f);
-        KeyPress(KeyCode.UpArrow);
-        WaitFor(() => Contestant.x > 7.7f, 5f);
-        Assert.True(Contestant.y < 0f);
-        Collider wall = GameObject.Find("Landing").collider;
-        Contact(LimbColliderType.LCChest, wall, Vector3.left, new Vector3(-2.5f, -5f, 0f));
-        Engine.Frame();
-        Assert.Equal(PlayerBehaviour.eAirborne, State);
-        Assert.True(RagdollBlend.activePlayer.mRagdoll);
-        CharacterMoodData face = Stage.Character.GetComponentInChildren<CharacterMoodData>();
-        Assert.Equal(ECharacterMood.Normal, face.GetMood());
-
-        // Tumbling, the head bangs the wall: the pain face, an impact score (and the jump's air time).
-        Contact(LimbColliderType.LCHead, wall, Vector3.left, new Vector3(-2f, -6f, 0f));
-        Engine.Frame();
-        Assert.Equal(ECharacterMood.Pain, face.GetMood());
-        Assert.Equal("FacePain", face.transform.Find("Head").GetComponent<SkinnedMeshRenderer>().sharedMesh.name);
-        Assert.True(Splash("SCORE_IMPACT_") && Splash("+10") && Splash("SCORE_BIG_AIR"));
-        WaitFor(() => Shown("WipeoutScreen(Clone)"));
-        KeyPress(KeyCode.Return);
-        Wait(1f);
-        KeyPress(KeyCode.Return);
-        WaitFor(() => In<StageStateRacing>() && Stage.Character.GetComponent<InputHandler>().InputState);
-
-        // A jog jump and a dive onto the landing: the contestant lands a ragdoll, its limbs still
-        // jiggling: stuck, a tap shoves it, and a little later a popup shows what to do.
-        Engine.RunFrames(2);
+        // A jog jump and a dive that lands on the landing's edge: stuck there, a popup shows what to
+        // do and stops the time; a tap then shoves the ragdoll (into the gap).
         Key(KeyCode.RightArrow, 2);
-        WaitFor(() => Contestant.x > 4.95f);
+        WaitFor(() => Contestant.x > 4f);
         KeyPress(KeyCode.UpArrow);
         KeyPress(KeyCode.DownArrow);
         WaitFor(() => State == PlayerBehaviour.eAirborne, 3f);
-        Contact(LimbColliderType.LCStomach, GameObject.Find("Landing").collider, Vector3.up, new Vector3(0f, -0.5f, 0f));
-        Lie(1.2f, false);
-        Input.QueueKey(KeyCode.Space);
-        Engine.Frame();
-        Assert.True(Bodies[0].velocity.magnitude > 1f);
-        Lie(3f, false, DialogueManager.PopupOpen);
+        WaitFor(DialogueManager.PopupOpen, 4f);
+        Assert.InRange(Root.position.y, 0f, 0.5f);
         Assert.Equal("JIGGLE_MESSAGE", Text("Message"));
         Assert.Equal(0f, Time.timeScale);
         Wait(1f);
         Press("YesButton", 0.5f);
         Assert.Equal(1f, Time.timeScale);
+        Input.QueueTap(600, 400);
+        Engine.RunFrames(2);
+        Assert.True(Root.velocity.magnitude > 1f);
+        RaceAgain();
 
-        // Settled, a tap gets it up.
-        Input.HoldKey(KeyCode.LeftShift, false);
-        Lie(0.5f, true);
+        // From the restart point on the ledge, the same dive falls short: the contestant strikes
+        // the landing's wall, a ragdoll with the pain face, an impact score and the dive's air time.
+        Key(KeyCode.RightArrow, 2);
+        KeyPress(KeyCode.UpArrow);
+        KeyPress(KeyCode.DownArrow);
+        WaitFor(() => RagdollBlend.activePlayer.mRagdoll, 3f);
         Assert.Equal(PlayerBehaviour.eAirborne, State);
+        Assert.True(Contestant.y < 0f);
+        CharacterMoodData face = Stage.Character.GetComponentInChildren<CharacterMoodData>();
+        WaitFor(() => face.GetMood() == ECharacterMood.Pain, 0.5f);
+        Assert.Equal("FacePain", face.transform.Find("Head").GetComponent<SkinnedMeshRenderer>().sharedMesh.name);
+        Assert.True(Splash("SCORE_IMPACT_") && Splash("SCORE_BIG_AIR"));
+        RaceAgain();
+
+        // A dive from the ledge's end onto the landing: the ragdoll comes to rest on it, and a tap
+        // gets it up.
+        Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Contestant.x > 4.95f);
+        KeyPress(KeyCode.UpArrow);
+        KeyPress(KeyCode.DownArrow);
+        WaitFor(() => State == PlayerBehaviour.eAirborne, 3f);
+        Input.HoldKey(KeyCode.LeftShift, false);
+        Wait(1.5f);
+        Assert.Equal(PlayerBehaviour.eAirborne, State);
+        Assert.InRange(Root.position.y, 0f, 1f);
         Input.QueueTap(600, 400);
         Engine.RunFrames(2);
         Assert.Equal(PlayerBehaviour.eGetup, State);
@@ -301,6 +248,19 @@ public class ContestantTests : GameTest
         Assert.Equal(PlayerBehaviour.eIdle, State);
         Assert.False(RagdollBlend.activePlayer.mRagdoll);
         Assert.Equal(0.75f, Contestant.y, 2);
+        Assert.Equal(2, Stage.m_numWipedout);
+    }
+
+    /// After a fall into the gap: the wipe-out screen and the replay skipped, racing again from the
+    /// restart point.
+    static void RaceAgain()
+    {
+        WaitFor(() => Shown("WipeoutScreen(Clone)"));
+        KeyPress(KeyCode.Return);
+        Wait(1f);
+        KeyPress(KeyCode.Return);
+        WaitFor(() => In<StageStateRacing>() && Stage.Character.GetComponent<InputHandler>().InputState);
+        Engine.RunFrames(2);
     }
 
     [Fact]
@@ -321,25 +281,26 @@ public class ContestantTests : GameTest
         Assert.Equal(14, StylePoints);
 
         // A dive lands the contestant a ragdoll: the floor's blow ends the dive's air time and is an
-        // impact, doubled by the hat; the tumble's turns are spins.
+        // impact, doubled by the hat.
         Key(KeyCode.RightArrow, 2);
         Wait(0.5f);
         KeyPress(KeyCode.UpArrow);
         KeyPress(KeyCode.DownArrow);
         WaitFor(() => State == PlayerBehaviour.eAirborne, 3f);
         int points = StylePoints;
-        Contact(LimbColliderType.LCHead, Floor, Vector3.up, new Vector3(3f, -4f, 0f));
-        Engine.Frame();
-        Assert.True(Splash("SCORE_IMPACT_") && Splash("+10") && Splash("+4"));
-        Assert.Equal(points + 4 + 20, StylePoints);
-        Bodies[0].angularVelocity = new Vector3(0f, 0f, -7f);
-        Lie(1.2f, false);
-        Assert.True(Splash("SCORE_SPIN_Z") && Splash("+50"));
-        Assert.Equal(points + 4 + 20 + 25 + 50, StylePoints);
+        WaitFor(() => Splash("SCORE_IMPACT_"), 2f);
+        Assert.True(Splash("+10") && Splash("+7"));
+        Assert.Equal(points + 7 + 20, StylePoints);
+
+        // Thrown up spinning, as a big blow would, its turns in the air are spins.
+        Wait(1f);
+        Root.velocity = Vector3.up * 5f;
+        Root.angularVelocity = new Vector3(0f, 0f, -7f);
+        WaitFor(() => Splash("SCORE_SPIN_Z") && Splash("+50"), 1.5f);
+        Assert.Equal(points + 7 + 20 + 25 + 50, StylePoints);
 
         // The HUD's total counts up to the round's style points.
-        Bodies[0].angularVelocity = Vector3.zero;
-        Lie(1f, true);
+        Wait(1.5f);
         Assert.Equal(StylePoints.ToString(), Text("RightSplash/StylePoints"));
     }
 

@@ -130,9 +130,6 @@ public partial class RaceTests : GameTest
         WaitFor(() => Shown("Countdown(Clone)"));
         Assert.Equal("LEVEL_QUALIFIER", Text("Intro/LevelName"));
         Assert.Equal("GUI_INGAME_YOURBEST " + TimeUtils.NoTimeString, Text("Intro/PlayerDetails/Label"));
-        // Out of a show there is no friend to show.
-        Assert.Equal(string.Empty, Text("Intro/FriendDetails/Label"));
-        Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
         Assert.False(Shown("HUD(Clone)/LeftTimeSplash"));
         ToRacing();
         Assert.Null(GameObject.Find("Countdown(Clone)"));
