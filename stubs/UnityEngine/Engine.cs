@@ -1,6 +1,7 @@
 // Part of the engine stand-in, not an engine type: the frame loop the host and the tests drive.
 // It keeps the scene's objects, calls the scripts' messages in the engine's order, runs
-// coroutines and Invokes, applies Destroy at the end of the frame and loads scenes.
+// coroutines and Invokes, applies Destroy at the end of the frame and loads scenes; a reset (Init)
+// destroys the objects left, as the engine does when it quits.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,12 +48,21 @@ namespace UnityEngine
             public float repeat;
         }
 
-        /// Resets the stand-in: no objects, time zero, the Resources root and the save folder given;
-        /// the script assemblies are where views find their component types.
+        /// Resets the stand-in: no objects (the old ones destroyed), time zero, the Resources root and
+        /// the save folder given; the script assemblies are where views find their component types.
         public static void Init(string resourcesRoot, string persistentDataPath, params System.Reflection.Assembly[] scriptAssemblies)
         {
             Serializer.ScriptAssemblies.Clear();
             Serializer.ScriptAssemblies.AddRange(scriptAssemblies);
+            // The old objects go as they do when the engine quits (OnDisable, OnDestroy), so what
+            // the scripts keep of them in static lists goes with them.
+            foreach (GameObject go in s_objects.ToArray())
+            {
+                if (!go.m_destroyed && go.transform.parent == null)
+                {
+                    DestroyGameObject(go);
+                }
+            }
             foreach (GameObject go in s_objects.ToArray())
             {
                 go.m_destroyed = true;
