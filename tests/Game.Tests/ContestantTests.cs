@@ -42,7 +42,7 @@ public class ContestantTests : GameTest
         get { return Game.CurrentLevel.m_stylePoints; }
     }
 
-    static bool Splash(string text)
+    internal static bool Splash(string text)
     {
         return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().Any(t => t.gameObject.active && t.Text.StartsWith(text));
     }

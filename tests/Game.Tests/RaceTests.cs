@@ -254,11 +254,20 @@ public partial class RaceTests : GameTest
     }
 
     /// The round's results after a finish in a show (the results list the contestants one by one).
+    /// Knocked down on the way (the knockout's obstacles), a key gets the resting contestant up.
     static void FinishShowRound(int rightKeys)
     {
         ToRacing();
         Key(KeyCode.RightArrow, rightKeys);
-        WaitFor(() => Shown("ShowRoundResults(Clone)"), 30f);
+        for (int i = 0; i < 30 && !Shown("ShowRoundResults(Clone)"); i++)
+        {
+            Wait(1f);
+            if (RagdollBlend.activePlayer != null && RagdollBlend.activePlayer.mRagdoll)
+            {
+                Key(KeyCode.RightArrow);
+            }
+        }
+        Assert.True(Shown("ShowRoundResults(Clone)"));
         Wait(5f);
     }
 
