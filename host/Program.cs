@@ -12,7 +12,7 @@
 //   gui LABEL     a press of the on-screen GUI button with that label
 //   type TEXT     text typed into the on-screen text field (the one last tapped)
 //   network on|off the device's network reachable or not
-//   show          the active objects, the pages and the texts they show
+//   show          the active objects, the pages and the texts they show, where the bodies are
 //   quit          the end of the game
 using System;
 using System.Collections.Generic;
@@ -207,6 +207,10 @@ public static class Program
         if (parts.Count > 0)
         {
             line.Append(" [" + string.Join(" ", parts) + "]");
+        }
+        if (t.GetComponent<Rigidbody>() != null)
+        {
+            line.Append(" at " + t.position);
         }
         Console.WriteLine(line);
         foreach (Transform child in t)
