@@ -1,7 +1,8 @@
 // Stand-in for the engine's joints (Joint, HingeJoint, ConfigurableJoint, JointDrive, JointDriveMode,
 // JointMotor, JointSpring, JointLimits, SoftJointLimit, ConfigurableJointMotion, RotationDriveMode,
-// JointProjectionMode): they only hold their values; a body with a joint stays put, or moves with the
-// body it is joined to (see Rigidbody and PhysicsWorld).
+// JointProjectionMode): a HingeJoint turns its body about its axis, by its motor, spring and limits
+// (PhysicsWorld's fixed step); the other joints only hold their values: a body with one stays put, or
+// moves with the body it is joined to (see Rigidbody and PhysicsWorld).
 namespace UnityEngine
 {
     public enum JointDriveMode
@@ -88,15 +89,46 @@ namespace UnityEngine
         public JointLimits limits;
         public bool useLimits;
 
-        /// Nothing turns a hinge here: its angle and speed stay zero.
-        public float angle
+        // The hinge's rest, taken at its first fixed step (PhysicsWorld): the body's rotation and
+        // the anchor's point, in the connected body's space (the world's without one).
+        internal bool m_rested;
+        internal Quaternion m_restRotation;
+        internal Vector3 m_pivot;
+
+        internal Quaternion FrameRotation
         {
-            get { return 0f; }
+            get { return connectedBody != null ? connectedBody.transform.rotation : Quaternion.identity; }
         }
 
+        /// The axis in the connected body's space (the world's without one).
+        internal Vector3 RestAxis
+        {
+            get { return (m_restRotation * axis).normalized; }
+        }
+
+        /// Degrees (-180..180) the body has turned about the axis since its rest.
+        public float angle
+        {
+            get
+            {
+                if (!m_rested)
+                {
+                    return 0f;
+                }
+                Quaternion turn = Quaternion.Inverse(FrameRotation) * transform.rotation * Quaternion.Inverse(m_restRotation);
+                Vector3 a = RestAxis;
+                return Mathf.DeltaAngle(0f, 2f * Mathf.Atan2(turn.x * a.x + turn.y * a.y + turn.z * a.z, turn.w) * Mathf.Rad2Deg);
+            }
+        }
+
+        /// Degrees per second about the axis, against the connected body.
         public float velocity
         {
-            get { return 0f; }
+            get
+            {
+                Vector3 spin = rigidbody.angularVelocity - (connectedBody != null ? connectedBody.angularVelocity : Vector3.zero);
+                return Vector3.Dot(spin, FrameRotation * RestAxis) * Mathf.Rad2Deg;
+            }
         }
     }
 

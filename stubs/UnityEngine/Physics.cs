@@ -1,8 +1,9 @@
 // Stand-in for the engine's Physics and RaycastHit (UnityEngine): real raycasts and sphere casts against
 // the scene's enabled colliders, and the fixed step (PhysicsWorld) that moves free rigidbodies by their
-// velocity and gravity, finds overlaps by the colliders' bounds and sends OnTriggerEnter/Stay/Exit and
-// OnCollisionEnter/Stay/Exit; a non-kinematic body is pushed back out of what it meets, losing its
-// speed into it and, by friction, along it; no rotation solver beyond a fast blow's turn.
+// velocity and gravity, turns bodies on hinges (gravity, motor, spring, limits), finds overlaps by the
+// colliders' bounds and sends OnTriggerEnter/Stay/Exit and OnCollisionEnter/Stay/Exit; a free body is
+// pushed back out of what it meets (a body on a hinge, driven by it, is not), losing its speed into
+// it and, by friction, along it; no rotation solver beyond a fast blow's turn and the hinges.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -319,12 +320,17 @@ namespace UnityEngine
                 t.position = positions[i];
                 t.rotation = rotations[i];
             }
-            // A body held by a joint to another body moves with it, at its speed (parents first).
+            // A body on a hinge turns about it; one held by another joint to another body moves
+            // with it, at its speed (parents first).
             held.Sort((x, y) => x.Value.CompareTo(y.Value));
             foreach (KeyValuePair<Rigidbody, int> h in held)
             {
                 Joint joint = h.Key.GetComponent<Joint>();
-                if (joint != null && joint.connectedBody != null)
+                if (joint is HingeJoint)
+                {
+                    Turn(h.Key, (HingeJoint)joint, dt);
+                }
+                else if (joint != null && joint.connectedBody != null)
                 {
                     h.Key.velocity = joint.connectedBody.velocity;
                     h.Key.angularVelocity = joint.connectedBody.angularVelocity;
@@ -334,12 +340,80 @@ namespace UnityEngine
             Contacts();
         }
 
+        /// One fixed step of a non-kinematic body on a hinge: it turns about the joint's axis through
+        /// its anchor (both in the body's space; where they were at the first step is kept, in the
+        /// connected body's space or the world's) at its speed about that axis, which gravity, the
+        /// motor (useMotor: towards targetVelocity, degrees per second, by at most its force; with
+        /// freeSpin it never brakes), the spring (useSpring: a pull towards targetPosition, degrees,
+        /// of spring per radian, less damper times the speed) and its angular drag change, and the
+        /// limits (useLimits, degrees) stop. Its inertia about the axis is its mass (the stand-in's
+        /// inertia about the centre, see AddTorque) plus its mass times the centre's squared
+        /// distance from the axis.
+        static void Turn(Rigidbody body, HingeJoint hinge, float dt)
+        {
+            Transform t = body.transform;
+            Rigidbody frame = hinge.connectedBody;
+            if (!hinge.m_rested)
+            {
+                hinge.m_rested = true;
+                hinge.m_restRotation = Quaternion.Inverse(hinge.FrameRotation) * t.rotation;
+                Vector3 anchor = t.TransformPoint(hinge.anchor);
+                hinge.m_pivot = frame != null ? frame.transform.InverseTransformPoint(anchor) : anchor;
+            }
+            Vector3 axis = hinge.FrameRotation * hinge.RestAxis;
+            Vector3 pivot = frame != null ? frame.transform.TransformPoint(hinge.m_pivot) : hinge.m_pivot;
+            Vector3 frameSpin = frame != null ? frame.angularVelocity : Vector3.zero;
+            float speed = Vector3.Dot(body.angularVelocity - frameSpin, axis);
+            Vector3 arm = body.worldCenterOfMass - pivot;
+            float mass = body.mass > 0f ? body.mass : 1f;
+            float inertia = mass * (1f + Vector3.Cross(arm, axis).sqrMagnitude);
+            if (body.useGravity)
+            {
+                speed += Vector3.Dot(Vector3.Cross(arm, Physics.gravity * mass), axis) * dt / inertia;
+            }
+            if (hinge.useMotor)
+            {
+                float most = hinge.motor.force * dt / inertia;
+                float change = Mathf.Clamp(hinge.motor.targetVelocity * Mathf.Deg2Rad - speed, -most, most);
+                if (!hinge.motor.freeSpin || change * hinge.motor.targetVelocity > 0f)
+                {
+                    speed += change;
+                }
+            }
+            float angle = hinge.angle;
+            if (hinge.useSpring)
+            {
+                // Worked out from the step's end (implicitly), so a stiff spring stays steady.
+                float pull = hinge.spring.spring * dt / inertia;
+                speed = (speed + pull * (hinge.spring.targetPosition - angle) * Mathf.Deg2Rad) / (1f + pull * dt + hinge.spring.damper * dt / inertia);
+            }
+            speed *= Mathf.Clamp01(1f - body.angularDrag * dt);
+            speed = Mathf.Clamp(speed, -body.maxAngularVelocity, body.maxAngularVelocity);
+            float next = angle + speed * dt * Mathf.Rad2Deg;
+            if (hinge.useLimits && next < hinge.limits.min && speed < 0f)
+            {
+                next = Mathf.Min(angle, hinge.limits.min);
+                speed = 0f;
+            }
+            else if (hinge.useLimits && next > hinge.limits.max && speed > 0f)
+            {
+                next = Mathf.Max(angle, hinge.limits.max);
+                speed = 0f;
+            }
+            t.rotation = hinge.FrameRotation * Quaternion.AngleAxis(next, hinge.RestAxis) * hinge.m_restRotation;
+            t.position += pivot - t.TransformPoint(hinge.anchor);
+            Vector3 spin = axis * speed;
+            body.angularVelocity = frameSpin + spin;
+            body.velocity = (frame != null ? frame.GetPointVelocity(body.worldCenterOfMass) : Vector3.zero) + Vector3.Cross(spin, body.worldCenterOfMass - pivot);
+        }
+
         /// The speed into a surface above which a contact is a blow rather than a body lying on it.
         const float BlowSpeed = 1f;
 
+        /// A free body: neither kinematic nor driven by a hinge.
         static bool Dynamic(Rigidbody rb)
         {
-            return rb != null && !rb.isKinematic;
+            return rb != null && !rb.isKinematic && !(rb.GetComponent<Joint>() is HingeJoint);
         }
 
         /// Bodies joined by a joint don't collide with each other.
@@ -355,7 +429,7 @@ namespace UnityEngine
         }
 
         /// Trigger overlaps (one side with a rigidbody), and collisions between solid colliders where
-        /// one side is a non-kinematic rigidbody, found by their bounds; each pair's messages go out
+        /// one side is a free rigidbody, found by their bounds; each pair's messages go out
         /// after all pairs are found.
         static void Contacts()
         {
@@ -363,10 +437,12 @@ namespace UnityEngine
             int n = colliders.Count;
             Bounds[] bounds = new Bounds[n];
             Rigidbody[] bodies = new Rigidbody[n];
+            bool[] free = new bool[n];
             for (int i = 0; i < n; i++)
             {
                 bounds[i] = colliders[i].bounds;
                 bodies[i] = colliders[i].attachedRigidbody;
+                free[i] = Dynamic(bodies[i]);
             }
             int step = StepCount;
             for (int i = 0; i < n; i++)
@@ -376,7 +452,7 @@ namespace UnityEngine
                     Collider a = colliders[i];
                     Collider b = colliders[j];
                     bool trigger = a.isTrigger || b.isTrigger;
-                    if (bodies[i] == bodies[j] || (trigger ? false : !(Dynamic(bodies[i]) || Dynamic(bodies[j])) || Joined(bodies[i], bodies[j])))
+                    if (bodies[i] == bodies[j] || (trigger ? false : !(free[i] || free[j]) || Joined(bodies[i], bodies[j])))
                     {
                         continue;
                     }
@@ -427,8 +503,8 @@ namespace UnityEngine
 
         /// The contact of two solid colliders: a point in the middle of their overlap and the normal
         /// of its least-penetration axis (from b towards a), what each side is told (the other's
-        /// collider, its speed relative to it, the push it took), and, where one side is a
-        /// non-kinematic body and the other is not, that body pushed back out, losing its speed
+        /// collider, its speed relative to it, the push it took), and, where one side is a free
+        /// body and the other is not, that body pushed back out, losing its speed
         /// into the other and, by the colliders' friction, some of its speed along it.
         static void Touch(Contact c, Rigidbody ra, Rigidbody rb)
         {

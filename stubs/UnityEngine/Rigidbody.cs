@@ -1,7 +1,9 @@
 // Stand-in for the engine's Rigidbody (Rigidbody, ForceMode, RigidbodyConstraints, RigidbodyInterpolation):
 // forces change the velocity and each fixed step moves a dynamic body by its velocity and gravity
-// (PhysicsWorld); a body with a joint is held by it and moves at the speed of the body it is joined to;
-// collisions push a dynamic body back (PhysicsWorld). The other settings only hold their values.
+// (PhysicsWorld); a body with a joint is held by it: on a hinge it turns about it (by gravity, the
+// hinge's motor and spring, its mass and angular drag), with another joint it moves at the speed of
+// the body it is joined to; collisions push a free body back (PhysicsWorld). The other settings only
+// hold their values.
 using System;
 
 namespace UnityEngine
@@ -62,7 +64,8 @@ namespace UnityEngine
             PhysicsWorld.Ensure();
         }
 
-        /// Kinematic, or held in place by a joint on its object: forces and gravity don't move it.
+        /// Kinematic, or held by a joint on its object: forces and gravity don't move it freely (a
+        /// hinge turns it, see PhysicsWorld).
         internal bool Held
         {
             get { return isKinematic || GetComponent<Joint>() != null; }
