@@ -12,7 +12,7 @@
 //   gui LABEL     a press of the on-screen GUI button with that label
 //   type TEXT     text typed into the on-screen text field (the one last tapped)
 //   network on|off the device's network reachable or not
-//   show          the active objects, the pages and the texts they show
+//   show          the active objects, the pages and the texts they show, the hinges' angles
 //   quit          the end of the game
 using System;
 using System.Collections.Generic;
@@ -191,6 +191,10 @@ public static class Program
             if (text != null && text.PropertyType == typeof(string))
             {
                 parts.Add("\"" + text.GetValue(c) + "\"");
+            }
+            if (c is HingeJoint)
+            {
+                parts.Add("angle " + ((HingeJoint)c).angle.ToString("0"));
             }
             Animation animation = c as Animation;
             if (animation != null)

@@ -48,7 +48,7 @@ public class ContestantTests : GameTest
     }
 
     [Fact]
-    public void RightStepsTheContestantUpToARunLeftBackToBacktrackNotBehindTheStartAndWithNoInputItSkidsToAStop()
+    public void RightStepsTheContestantUpToARunLeftBackToBacktrackNotBehindTheStartWithNoInputItSkidsToAStopAndADiveCarriesItOverTheFinish()
     {
         ToRound("QualifierButton");
         ToRacing();
@@ -97,10 +97,20 @@ public class ContestantTests : GameTest
         Wait(1f);
         Assert.InRange(Contestant.x, x + 0.3f, x + 1f);
         Assert.Equal(0f, Stage.Character.GetComponent<VelocityHandler>().XSpeed);
+
+        // A running jump and a dive carry the contestant over the finish.
+        Key(KeyCode.RightArrow, 3);
+        WaitFor(() => Contestant.x > 12f);
+        KeyPress(KeyCode.UpArrow);
+        KeyPress(KeyCode.DownArrow);
+        Assert.Equal(PlayerBehaviour.eDiveJumpStart, State);
+        Assert.True(Playing("Dive"));
+        WaitFor(() => In<StageStateOutro>());
+        Assert.True(LevelScores.Instance.DiveFinish);
     }
 
     [Fact]
-    public void TheContestantJumpsOnATapLandsDucksFallsIntoAGapItDoesNotJumpClearsItWithAJumpAndDivesOverTheFinish()
+    public void TheContestantJumpsOnATapLandsDucksFallsIntoAGapItDoesNotJumpAndClearsItWithAJump()
     {
         ToRound("WipeoutButton");
         ToRacing();
@@ -124,7 +134,7 @@ public class ContestantTests : GameTest
         // Jogging off the ledge of the gap: a fall, below the course a wipe-out.
         Key(KeyCode.RightArrow, 2);
         WaitFor(() => State == PlayerBehaviour.eFalling);
-        Assert.InRange(Contestant.x, 5f, 6f);
+        Assert.InRange(Contestant.x, -7f, -6f);
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
         Assert.Equal(1, Stage.m_numWipedout);
         KeyPress(KeyCode.Return);
@@ -132,24 +142,15 @@ public class ContestantTests : GameTest
         KeyPress(KeyCode.Return);
         WaitFor(() => In<StageStateRacing>() && Stage.Character.GetComponent<InputHandler>().InputState);
 
-        // A jog jump from the ledge's edge lands beyond the gap, jogging on; a running jump and a
-        // dive carry the contestant over the finish.
+        // A jog jump from the ledge's edge lands beyond the gap, jogging on.
         Engine.RunFrames(2);
         Key(KeyCode.RightArrow, 2);
-        WaitFor(() => Contestant.x > 4.8f);
+        WaitFor(() => Contestant.x > -7.2f);
         KeyPress(KeyCode.UpArrow);
         Assert.Equal(PlayerBehaviour.eJogJumpStart, State);
         WaitFor(() => State != PlayerBehaviour.eJogJumpStart, 2f);
         Assert.Equal(PlayerBehaviour.eJog, State);
-        Assert.InRange(Contestant.x, 8f, 10.5f);
-        Key(KeyCode.RightArrow);
-        WaitFor(() => Contestant.x > 12f);
-        KeyPress(KeyCode.UpArrow);
-        KeyPress(KeyCode.DownArrow);
-        Assert.Equal(PlayerBehaviour.eDiveJumpStart, State);
-        Assert.True(Playing("Dive"));
-        WaitFor(() => In<StageStateOutro>());
-        Assert.True(LevelScores.Instance.DiveFinish);
+        Assert.InRange(Contestant.x, -4f, -1.5f);
         Assert.Equal(1, Stage.m_numWipedout);
     }
 
@@ -199,7 +200,7 @@ public class ContestantTests : GameTest
         // A jog jump and a dive that lands on the landing's edge: stuck there, a popup shows what to
         // do and stops the time; a tap then shoves the ragdoll (into the gap).
         Key(KeyCode.RightArrow, 2);
-        WaitFor(() => Contestant.x > 4f);
+        WaitFor(() => Contestant.x > -8f);
         KeyPress(KeyCode.UpArrow);
         KeyPress(KeyCode.DownArrow);
         WaitFor(() => State == PlayerBehaviour.eAirborne, 3f);
@@ -232,7 +233,7 @@ public class ContestantTests : GameTest
         // A dive from the ledge's end onto the landing: the ragdoll comes to rest on it, and a tap
         // gets it up.
         Key(KeyCode.RightArrow, 2);
-        WaitFor(() => Contestant.x > 4.95f);
+        WaitFor(() => Contestant.x > -7.05f);
         KeyPress(KeyCode.UpArrow);
         KeyPress(KeyCode.DownArrow);
         WaitFor(() => State == PlayerBehaviour.eAirborne, 3f);

@@ -94,6 +94,28 @@ public partial class RaceTests : GameTest
         Press("PlayButton", 0f);
     }
 
+    /// Races on over the course as a player who keeps going does, until the condition holds: a
+    /// wipe-out's screen and its obstacle (where offered) skipped, the stuck popup answered, the
+    /// keys that step the contestant up to a run also getting a ragdoll up.
+    internal static void RaceOn(Func<bool> until)
+    {
+        for (int i = 0; i < 100 && !until(); i++)
+        {
+            if (Shown("WipeoutScreen(Clone)"))
+            {
+                Press("SkipHammer", 2f);
+                Engine.PressButton("SkipButton");
+            }
+            else if (DialogueManager.PopupOpen())
+            {
+                Press("YesButton", 0.5f);
+            }
+            Key(KeyCode.RightArrow, 3);
+            Wait(0.5f);
+        }
+        Assert.True(until(), "raced on");
+    }
+
     internal static void ToRacing()
     {
         WaitFor(() => In<StageStateRacing>());
@@ -186,7 +208,7 @@ public partial class RaceTests : GameTest
 
         // After the replay the contestant is back at the start of the obstacle, offered a skip.
         ToRacing();
-        Assert.Equal(new Vector3(4f, 0.75f, 0f), Contestant);
+        Assert.Equal(new Vector3(-8f, 0.75f, 0f), Contestant);
         Assert.False(Shown("ReplayHUD(Clone)"));
         Assert.True(Stage.HUD.transform.Find("SkipButton").gameObject.active);
         float time = Stage.HUD.GetComponent<MainHUD>().RaceTime;
@@ -196,10 +218,10 @@ public partial class RaceTests : GameTest
         Assert.Equal("+5s", Text("HUD(Clone)/TimePenalty"));
         Wait(1f);
         Assert.False(Shown("HUD(Clone)/TimePenalty"));
-        Assert.Equal(10.5f, Contestant.x);
+        // The skip puts the contestant at the start of the next obstacle.
+        Assert.Equal(1.5f, Contestant.x);
 
-        Key(KeyCode.RightArrow);
-        WaitFor(() => In<StageStateOutro>());
+        RaceOn(() => In<StageStateOutro>());
         Assert.True(Game.CurrentLevel.m_lastTime > 5f);
     }
 
@@ -314,7 +336,7 @@ public partial class RaceTests : GameTest
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
         Press("SkipHammer", 2f);
         Press("SkipButton", 0.5f);
-        Key(KeyCode.RightArrow);
+        RaceOn(() => In<StageStateOutro>());
         WaitFor(() => Shown("ShowResults(Clone)"));
         Wait(2f);
         Assert.Equal("BANNER_SHOW_WIN", Text("ShowResults(Clone)/Title"));

@@ -128,7 +128,7 @@ public class ReplayTests : GameTest
     {
         Replay replay = ToWipeoutReplay();
         // The contestant, fallen below the course, runs on it again from before the gap.
-        Assert.True(Contestant.x < 0f);
+        Assert.True(Contestant.x < -12f);
         Assert.Equal(0.75f, Contestant.y, 2);
         float x = Contestant.x;
         float position = replay.Position;
@@ -143,7 +143,7 @@ public class ReplayTests : GameTest
         Assert.False(Replay.Playing);
         Assert.Null(GameObject.Find("ReplayHUD(Clone)"));
         Assert.Equal(1f, Time.timeScale);
-        Assert.Equal(new Vector3(4f, 0.75f, 0f), Contestant);
+        Assert.Equal(new Vector3(-8f, 0.75f, 0f), Contestant);
     }
 
     // ReplayLoader (scene ReplayLoader) downloads replay 110 and plays it in the race scene: here the

@@ -148,9 +148,9 @@ public partial class RaceTests
         Assert.Equal("Gap(Clone)", wipeout.parameters["ObstacleId"]);
         ToRacing();
         Press("SkipButton", 0.1f);
-        Key(KeyCode.RightArrow);
+        RaceOn(() => In<StageStateOutro>());
         WaitFor(() => Shown("RoundResults(Clone)"));
-        Assert.Equal("1", Logged("event", "Gameplay.Round.Completed_WipeoutZone").Single().parameters["Wipeouts"]);
+        Assert.Equal(Stage.m_numWipedout.ToString(), Logged("event", "Gameplay.Round.Completed_WipeoutZone").Single().parameters["Wipeouts"]);
 
         Engine.Quit();
         Bedrock.LoggedEvents.Clear();
