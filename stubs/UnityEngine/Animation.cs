@@ -1,7 +1,8 @@
 // Stand-in for the engine's legacy animation (Animation, AnimationState, AnimationClip, AnimationEvent,
 // WrapMode, PlayMode, QueueMode, AnimationBlendMode, AnimationCullingType). Real timing: states advance
 // by deltaTime * speed each frame, stop at the clip's length unless they loop, cross-fade their
-// weights, start queued clips, and fire clip events by SendMessage. Nothing is posed or drawn.
+// weights, start queued clips, and fire clip events by SendMessage. Art is blank, so a clip poses
+// only the bones its view gives it a place for (BonePose); nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -65,6 +66,15 @@ namespace UnityEngine
         }
     }
 
+    /// Where a clip puts a bone: its local position and rotation, both ("path" from the Animation's
+    /// object). A view writes "pose": [{"path": "joints01/bn_spA01", "position": [0, 0.6, 0], "rotation": [0, 0, -90]}].
+    internal sealed class BonePose
+    {
+        public string path;
+        public Vector3 position;
+        public Quaternion rotation = Quaternion.identity;
+    }
+
     public sealed class AnimationClip : Object
     {
         static readonly AnimationEvent[] s_noEvents = new AnimationEvent[0];
@@ -95,6 +105,8 @@ namespace UnityEngine
         {
             events = m_events.Concat(new[] { evt }).ToArray();
         }
+
+        internal BonePose[] pose = new BonePose[0];
 
         // A view may write "loop": true for wrapMode Loop.
         bool loop
@@ -344,6 +356,8 @@ namespace UnityEngine
 
         List<AnimationState> m_states;
         readonly List<AnimationState> m_queue = new List<AnimationState>();
+        readonly Dictionary<Transform, Pose> m_rest = new Dictionary<Transform, Pose>();
+        static readonly BonePose[] s_noPose = new BonePose[0];
 
         static Animation()
         {
@@ -699,6 +713,49 @@ namespace UnityEngine
                 {
                     StartQueued(q);
                 }
+            }
+            PoseBones();
+        }
+
+        struct Pose
+        {
+            public Vector3 position;
+            public Quaternion rotation;
+        }
+
+        /// A bone a clip poses moves from where it was toward the clip's place by its state's
+        /// weight; it goes back once no playing state poses it.
+        void PoseBones()
+        {
+            Dictionary<Transform, Pose> at = null;
+            foreach (AnimationState s in States)
+            {
+                foreach (BonePose p in s.clip == null ? s_noPose : s.clip.pose)
+                {
+                    Transform t = transform.Find(p.path);
+                    if (t == null)
+                    {
+                        continue;
+                    }
+                    at = at ?? new Dictionary<Transform, Pose>();
+                    if (!m_rest.ContainsKey(t))
+                    {
+                        m_rest[t] = new Pose { position = t.localPosition, rotation = t.localRotation };
+                    }
+                    Pose rest = m_rest[t];
+                    Pose from = at.ContainsKey(t) ? at[t] : rest;
+                    float w = s.enabled ? s.weight : 0f;
+                    at[t] = new Pose { position = from.position + (p.position - rest.position) * w, rotation = Quaternion.Slerp(from.rotation, p.rotation, w) };
+                }
+            }
+            if (at == null)
+            {
+                return;
+            }
+            foreach (KeyValuePair<Transform, Pose> bone in at)
+            {
+                bone.Key.localPosition = bone.Value.position;
+                bone.Key.localRotation = bone.Value.rotation;
             }
         }
 
