@@ -42,11 +42,6 @@ public class ContestantTests : GameTest
         get { return Game.CurrentLevel.m_stylePoints; }
     }
 
-    static bool Splash(string text)
-    {
-        return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().Any(t => t.gameObject.active && t.Text.StartsWith(text));
-    }
-
     [Fact]
     public void RightStepsTheContestantUpToARunLeftBackToBacktrackNotBehindTheStartAndWithNoInputItSkidsToAStop()
     {

@@ -349,21 +349,62 @@ public partial class RaceTests : GameTest
         WaitFor(() => In<StageStateTutorial>() && Stage.Character != null);
         WaitFor(() => Shown("TutorialMessage(Clone)"));
         Assert.Equal("TUTO_WELCOME", Text("TutorialMessage(Clone)/Text"));
-        WaitFor(() => Text("TutorialMessage(Clone)/Text") == "TUTO_RUN");
+        WaitFor(() => Tip("TUTO_RUN"));
+        Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Tip("TUTO_KEEP_RUNNING"));
 
-        Key(KeyCode.RightArrow);
-        WaitFor(() => Shown("TutorialMessage(Clone)") && Text("TutorialMessage(Clone)/Text") == "TUTO_KEEP_RUNNING");
-
-        // A moving obstacle knocking the contestant off: the stand-in has no such physics, so the
-        // test raises the wipe-out event it would have led to. The contestant restarts at the
-        // restart point it passed.
-        StageEventManager.Instance.DispatchEvent(Stage, new StageEvent(EStageEvent.CharacterWipedout, null));
+        // Jogging on into the jump's gap: a fall, a wipe-out, and the contestant restarts at the
+        // jump's restart point; there the jump's tip, and a jump clears the gap.
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
         WaitFor(() => Stage.Character.GetComponent<InputHandler>().InputState);
-        Assert.Equal(new Vector3(-2f, 0.75f, 0f), Contestant);
+        Assert.Equal(new Vector3(Step(1) + 0.5f, 0.75f, 0f), Contestant);
+        Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Tip("TUTO_JUMP"));
+        WaitFor(() => Contestant.x > Step(1) + 2f);
+        Key(KeyCode.UpArrow);
+        WaitFor(() => Contestant.x > Step(1) + 5f && Stage.Character.GetComponent<PlatformCharacter>().onGround);
+
+        // Stopped under the sweeper's way: held down, the contestant ducks as it passes over, then
+        // runs on behind it.
+        StopAt(Step(2) + 1.5f, "TUTO_DUCK");
+        HorizontalSweeper sweeper = (HorizontalSweeper)Object.FindObjectOfType(typeof(HorizontalSweeper));
+        Input.HoldKey(KeyCode.DownArrow, true);
+        WaitFor(() => !sweeper.directionRight && sweeper.transform.position.x < Contestant.x - 0.5f);
+        Input.HoldKey(KeyCode.DownArrow, false);
+        Assert.False(RagdollBlend.activePlayer.mRagdoll);
+
+        // A jump and a dive under the ceiling: a ragdoll on the landing, the tip to get up, a tap.
+        Key(KeyCode.RightArrow, 2);
+        StopAt(Step(3) + 1.5f, "TUTO_DIVE");
+        Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Contestant.x > Step(3) + 2.6f);
+        Key(KeyCode.UpArrow);
+        Key(KeyCode.DownArrow);
+        GetUp(Step(3) + 4f);
+
+        // A jump onto the big ball: it bounces the ragdoll over the water onto the landing.
+        Key(KeyCode.RightArrow, 2);
+        StopAt(Step(4) + 0.5f, "TUTO_BIG_BALLS");
+        Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Contestant.x > Step(4) + 0.8f);
+        Key(KeyCode.UpArrow);
+        WaitFor(() => Contestant.y > 4f, 3f);
+        GetUp(Step(4) + 13f);
+
+        // Up again on the landing, the super big ball: a jump as the ragdoll lands on it bounces it
+        // higher, far enough for the landing beyond.
+        Key(KeyCode.RightArrow, 2);
+        StopAt(Step(5) - 3f, "TUTO_SUPER_BOUNCE");
+        Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Contestant.x > Step(5) - 2f);
+        Key(KeyCode.UpArrow);
+        WaitFor(() => RagdollBlend.activePlayer.mRagdoll);
+        Key(KeyCode.UpArrow);
+        WaitFor(() => Splash("SCORE_SUPER_BOUNCE"), 1f);
+        GetUp(Step(5) + 13f, null);
 
         Key(KeyCode.RightArrow, 2);
-        WaitFor(() => Shown("TutorialMessage(Clone)") && Text("TutorialMessage(Clone)/Text") == "TUTO_WELL_DONE");
+        WaitFor(() => Tip("TUTO_WELL_DONE"));
         WaitFor(() => DialogueManager.PopupOpen());
         Wait(0.5f);
         Assert.Equal("TUTORIAL_END_MESSAGE", Text("Message"));
@@ -371,6 +412,43 @@ public partial class RaceTests : GameTest
         Assert.Equal("MainMenu", Application.loadedLevelName);
         Assert.Equal(FrontendManager.ePages.ShowInfo, FrontendManager.Instance.GetCurrentState());
         Assert.Equal("Show1", Game.CurrentShow.id);
+    }
+
+    /// The tutorial's message shows this text id.
+    static bool Tip(string id)
+    {
+        return Shown("TutorialMessage(Clone)") && Text("TutorialMessage(Clone)/Text") == id;
+    }
+
+    /// Where the course's obstacle of that index starts.
+    static float Step(int obstacle)
+    {
+        return ((CourseDescriptor)Object.FindObjectOfType(typeof(CourseDescriptor))).Obstacles[obstacle].transform.position.x;
+    }
+
+    /// Lets go of the keys past x, so the contestant skids to a stop there, and waits for the tip.
+    static void StopAt(float x, string tip)
+    {
+        WaitFor(() => Contestant.x > x);
+        Input.HoldKey(KeyCode.LeftShift, false);
+        WaitFor(() => Tip(tip));
+    }
+
+    /// A ragdoll come to rest beyond x (with the tip to get up, if one is given), up again on a tap.
+    static void GetUp(float x, string tip = "TUTO_GET_UP")
+    {
+        WaitFor(() => RagdollBlend.activePlayer.mRagdoll && Contestant.x > x && Stage.Character.GetComponent<PlatformCharacter>().onGround, 5f);
+        Input.HoldKey(KeyCode.LeftShift, false);
+        Wait(1f);
+        WaitFor(() => tip == null || Tip(tip));
+        Tap(700, 400);
+        WaitFor(() => Stage.Character.GetComponent<PlayerController>().CurrentState == PlayerBehaviour.eIdle, 2f);
+    }
+
+    /// A score splash shows this text.
+    internal static bool Splash(string text)
+    {
+        return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().Any(t => t.gameObject.active && t.Text.StartsWith(text));
     }
 
     [Fact]
