@@ -300,7 +300,8 @@ namespace UnityEngine
                 return map.TryGetValue(obj, out mapped) ? mapped : value;
             }
             Type t = value.GetType();
-            if (t.IsPrimitive || t.IsEnum || value is string || t.Namespace == "UnityEngine" || depth > 6)
+            // An array of the engine's types (its namespace theirs) is copied below, its references mapped.
+            if (t.IsPrimitive || t.IsEnum || value is string || (t.Namespace == "UnityEngine" && !t.IsArray) || depth > 6)
             {
                 return value;
             }
