@@ -13,7 +13,7 @@
 //   type TEXT     text typed into the on-screen text field (the one last tapped)
 //   network on|off the device's network reachable or not
 //   show          the active objects, the pages and the texts they show, where the bodies are,
-//                 the hinges' angles
+//                 the hinges' angles, the sounds playing
 //   quit          the end of the game
 using System;
 using System.Collections.Generic;
@@ -196,6 +196,11 @@ public static class Program
             if (c is HingeJoint)
             {
                 parts.Add("angle " + ((HingeJoint)c).angle.ToString("0"));
+            }
+            AudioSource source = c as AudioSource;
+            if (source != null && source.isPlaying)
+            {
+                parts.Add("playing \"" + source.clip.name + "\"");
             }
             Animation animation = c as Animation;
             if (animation != null)

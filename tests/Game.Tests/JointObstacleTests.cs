@@ -98,12 +98,15 @@ public class JointObstacleTests : GameTest
 
         // Up again and on, the bridge rocks both ways under the contestant, and levels once it
         // has gone.
+        // Still until then, it was silent; each way it rocks, its seesaw's creak plays.
         Input.QueueTap(700, 400);
         Engine.RunFrames(2);
         Key(KeyCode.RightArrow);
+        Assert.DoesNotContain(Log, l => l.StartsWith("[audio] one-shot Seesaw "));
         WaitFor(() => Contestant.x > 11.5f, 5f);
         Assert.True(Angle("Bridge", 0.5f, Mathf.Min) < -15f);
         Assert.True(Angle("Bridge", 0.5f, Mathf.Max) > 15f);
+        Assert.True(Log.Count(l => l.StartsWith("[audio] one-shot Seesaw ")) >= 2);
         WaitFor(() => Contestant.x > 14f, 5f);
         WaitFor(() => Mathf.Abs(Hinge("Bridge").angle) < 1f, 3f);
     }

@@ -158,6 +158,10 @@ public class ObstacleTests : GameTest
         WaitFor(() => pads.All(pad => pad.audio.isPlaying), 1f);
         Assert.All(pads, pad => Assert.Equal("TowerSplash", pad.audio.clip.name));
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
+        // The contestant fell through the pool's water: a big splash, with its sound, and the
+        // water's surface splash.
+        Assert.True(Shown("PooledParticles/BigSplash(Clone)") && Shown("PooledParticles/WaterSurfaceSplash(Clone)"));
+        Assert.Equal(1, Played("BigSplash"));
         Assert.Equal(1, Stage.m_numWipedout);
 
         // A knockout's wipe-out skipped: the round starts again, at its second attempt.

@@ -160,8 +160,11 @@ public partial class RaceTests : GameTest
         Key(KeyCode.RightArrow, 3);
         Assert.Equal(PlayerBehaviour.eRun, Stage.Character.GetComponent<PlayerController>().CurrentState);
 
-        // Past the end trigger: the outro, then the results with the time and the three trophies.
+        // Past the end trigger: the outro, with the finish's fireworks and their sound, then the
+        // results with the time and the three trophies.
+        Assert.False(Shown("RoundObstacles/EndObstacle(Clone)/Finish/Fireworks"));
         WaitFor(() => In<StageStateOutro>());
+        Assert.True(GameObject.Find("RoundObstacles/EndObstacle(Clone)/Finish/Fireworks").audio.isPlaying);
         string time = TimeUtils.GetTimeString(Stage.HUD.GetComponent<MainHUD>().RaceTime);
         Assert.Equal(Game.CurrentLevel.m_lastTime, Stage.HUD.GetComponent<MainHUD>().RaceTime);
         WaitFor(() => Shown("SkipIntro(Clone)/Outro"));
@@ -199,7 +202,13 @@ public partial class RaceTests : GameTest
         ToRacing();
         Key(KeyCode.RightArrow, 2);
 
-        // The second obstacle has a gap the contestant runs into.
+        // The second obstacle has a gap the contestant runs into; falling into it, its slide
+        // volume throws the contestant into the air, a ragdoll.
+        PlayerController controller = Stage.Character.GetComponent<PlayerController>();
+        WaitFor(() => controller.CurrentState == PlayerBehaviour.eFalling);
+        WaitFor(() => controller.CurrentState == PlayerBehaviour.eAirborne, 1f);
+        Assert.True(Contestant.y < 0.75f && Contestant.x > -6.5f);
+        Assert.True(RagdollBlend.activePlayer.mRagdoll);
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
         Assert.Equal(1, Stage.m_numWipedout);
         Assert.True(Contestant.y < -4f);

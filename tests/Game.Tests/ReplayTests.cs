@@ -113,22 +113,41 @@ public class ReplayTests : GameTest
         Engine.RunFrames(3);
     }
 
-    /// A wipe-out in the wipe-out round (its second obstacle has a gap), up to its replay.
-    static Replay ToWipeoutReplay()
+    /// A wipe-out in the wipe-out round (its second obstacle has a gap), up to its replay (what is
+    /// given done as the wipe-out screen shows).
+    static Replay ToWipeoutReplay(System.Action atWipeout = null)
     {
         ToRound("WipeoutButton");
         ToRacing();
         Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Shown("WipeoutScreen(Clone)"));
+        if (atWipeout != null)
+        {
+            atWipeout();
+        }
         WaitFor(() => Shown("ReplayHUD(Clone)"));
         return Stage.Character.GetComponent<Replay>();
+    }
+
+    /// The angles of the later obstacles' hinged parts.
+    static float[] Angles()
+    {
+        return new[] { "Drum", "Door", "Blade", "Log", "Punch" }.Select(part => GameObject.Find(part).GetComponent<HingeJoint>().angle).ToArray();
     }
 
     [Fact]
     public void AfterAWipeoutItsLastSecondsPlayBackAtHalfSpeedUnderTheReplayHudAndTheSkipReturnsToTheRace()
     {
-        Replay replay = ToWipeoutReplay();
+        float[] fell = null;
+        float fellAt = 0f;
+        Replay replay = ToWipeoutReplay(() =>
+        {
+            fell = Angles();
+            fellAt = Time.time;
+        });
+        float replayed = Time.time;
         // The contestant, fallen below the course, runs on it again from before the gap.
-        Assert.True(Contestant.x < -12f);
+        Assert.True(Contestant.x < -6.5f);
         Assert.Equal(0.75f, Contestant.y, 2);
         float x = Contestant.x;
         float position = replay.Position;
@@ -137,6 +156,11 @@ public class ReplayTests : GameTest
         Assert.Equal(position + 0.5f, replay.Position, 2);
         Assert.True(Contestant.x > x);
         Assert.True(GameObject.Find("ReplayHUD(Clone)/Fillbar").GetComponent<PackedSprite>().width > bar);
+
+        // At the moment of the fall (its last frame recorded a frame or two before the replay
+        // began), the obstacles' moving parts are where they were then.
+        WaitFor(() => replay.Position >= replay.ReplayLength - (replayed - fellAt) + 0.04f, 6f);
+        Assert.All(Angles().Zip(fell, (angle, then) => angle - then), turned => Assert.InRange(turned, -3f, 3f));
 
         Press("SkipHammer", 0f);
         ToRacing();
