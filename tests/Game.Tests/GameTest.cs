@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +20,9 @@ public abstract class GameTest : IDisposable
         // The services' side starts afresh too: a store with nothing listed or owned, no events logged.
         GoogleIAB.TestReset();
         Bedrock.LoggedEvents.Clear();
+        // A test is a new run of the game, but its statics live on in this process: the HUD's last
+        // hat press, timed by the clock that starts again at zero, would pass for a double press.
+        typeof(MainHUD).GetField("s_lastHatTrigger", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
         Restart();
     }
 
