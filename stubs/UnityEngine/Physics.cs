@@ -452,7 +452,7 @@ namespace UnityEngine
                     Collider a = colliders[i];
                     Collider b = colliders[j];
                     bool trigger = a.isTrigger || b.isTrigger;
-                    if (bodies[i] == bodies[j] || (trigger ? false : !(free[i] || free[j]) || Joined(bodies[i], bodies[j])))
+                    if (bodies[i] == bodies[j] || (!trigger && (!(free[i] || free[j]) || Joined(bodies[i], bodies[j]))))
                     {
                         continue;
                     }

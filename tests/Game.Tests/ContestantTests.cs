@@ -132,13 +132,9 @@ public class ContestantTests : GameTest
         Assert.InRange(Contestant.x, -7f, -6f);
         WaitFor(() => Shown("WipeoutScreen(Clone)"));
         Assert.Equal(1, Stage.m_numWipedout);
-        KeyPress(KeyCode.Return);
-        Wait(1f);
-        KeyPress(KeyCode.Return);
-        WaitFor(() => In<StageStateRacing>() && Stage.Character.GetComponent<InputHandler>().InputState);
+        RaceAgain();
 
         // A jog jump from the ledge's edge lands beyond the gap, jogging on.
-        Engine.RunFrames(2);
         Key(KeyCode.RightArrow, 2);
         WaitFor(() => Contestant.x > -7.2f);
         KeyPress(KeyCode.UpArrow);
