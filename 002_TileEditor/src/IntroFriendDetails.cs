@@ -9,7 +9,7 @@ public class IntroFriendDetails : MonoBehaviour
 	void Start () 
 	{
 		GameManager gameManager = GameManager.Instance;
-		if (gameManager!=null)
+		if (gameManager!=null && gameManager.CurrentShow!=null)
 		{
 			ShowData showData = gameManager.CurrentShow;
 			// Prefers the nearest faster friend as a target, falling back to the fastest friend.
