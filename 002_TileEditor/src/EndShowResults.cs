@@ -570,6 +570,7 @@ public class EndShowResults : ResultsBase
 		}
 
 		gm.IncrementHardCurrency( hcGradeReward );
+		gm.SaveGame();
 		
 		if( m_gradePopup != null ) // if they got a grade bonus
 		{

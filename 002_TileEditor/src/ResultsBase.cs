@@ -203,6 +203,7 @@ public class ResultsBase : UIPage
 			// Both amounts are credited at once; the first ticker stops short of otherCurrency so
 			// the second stage can count up the rest.
 			gameManager.IncrementSoftCurrency(currency+otherCurrency);
+			gameManager.SaveGame();
 			
 			NumberTicker.TickNumber(TotalSoftCurrencyText, (int)startValue, (int)gameManager.SoftCurrency.m_value-otherCurrency, 2, scoreTickerDelay);
 			NumberTicker.TickDown(SoftCurrencyText, currency, 2, scoreTickerDelay);

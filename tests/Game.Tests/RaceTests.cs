@@ -181,6 +181,8 @@ public partial class RaceTests : GameTest
         // Once the trophies have been shown, the style points' coins.
         Wait(3f);
         Assert.Equal(1650f + 172, Game.SoftCurrency.m_value);
+        // Saved as they are credited, so a quit right after keeps them.
+        Assert.Equal(1650f + 172, PlayerPrefs.GetFloat("SoftCurrency.value"));
 
         // Continue asks once for a rating and goes back to the main menu.
         Press("ContinueButton");
@@ -372,6 +374,8 @@ public partial class RaceTests : GameTest
         Press("ContinueButton", 4f);
         Assert.Equal("GRADE_C_MESSAGE", Text("Message"));
         Assert.Equal(gems + 1, Game.HardCurrency.m_value);
+        // The prize is saved as it is paid, before the popup is closed.
+        Assert.Equal(coins + styleCoins + 300, PlayerPrefs.GetFloat("SoftCurrency.value"));
         Press("YesButton");
         Press("NoButton", 3f);
         Assert.Equal("MainMenu", Application.loadedLevelName);
