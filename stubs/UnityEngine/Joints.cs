@@ -94,6 +94,7 @@ namespace UnityEngine
         internal bool m_rested;
         internal Quaternion m_restRotation;
         internal Vector3 m_pivot;
+        internal float m_turned;
 
         internal Quaternion FrameRotation
         {

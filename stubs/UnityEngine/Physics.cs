@@ -380,7 +380,8 @@ namespace UnityEngine
                     speed += change;
                 }
             }
-            float angle = hinge.angle;
+            // Unwrapped (the angle turned since the first step), so limits at a half turn hold.
+            float angle = hinge.m_turned + Mathf.DeltaAngle(hinge.m_turned, hinge.angle);
             if (hinge.useSpring)
             {
                 // Worked out from the step's end (implicitly), so a stiff spring stays steady.
@@ -400,6 +401,7 @@ namespace UnityEngine
                 next = Mathf.Max(angle, hinge.limits.max);
                 speed = 0f;
             }
+            hinge.m_turned = next;
             t.rotation = hinge.FrameRotation * Quaternion.AngleAxis(next, hinge.RestAxis) * hinge.m_restRotation;
             t.position += pivot - t.TransformPoint(hinge.anchor);
             Vector3 spin = axis * speed;

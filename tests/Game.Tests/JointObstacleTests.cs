@@ -85,15 +85,19 @@ public class JointObstacleTests : GameTest
         PastTheGap();
         Assert.Equal(0f, Angle("Arm", 1f, Mathf.Max));
         Key(KeyCode.RightArrow, 2);
+        WaitFor(() => Contestant.x > 5.5f);
+        Input.HoldKey(KeyCode.LeftShift, false);
         WaitFor(() => Hinge("Arm").angle > 135f, 2f);
 
-        // Stopped on the lingering spot beyond the gap, the other arm stays up for three seconds,
-        // then drives down onto the contestant.
-        WaitFor(() => Contestant.x > 6.3f);
-        Input.HoldKey(KeyCode.LeftShift, false);
-        Assert.True(Angle("Lingerer", 2.8f, Mathf.Min) > -5f);
+        // Stopped at the edge of the lingering spot beyond the gap, the other arm stays up for
+        // three seconds, then drives down to its limit, half a turn, and holds there; walked on,
+        // the contestant meets it.
+        Assert.True(Angle("Lingerer", 2f, Mathf.Min) > -5f);
+        WaitFor(() => Mathf.Abs(Hinge("Lingerer").angle) > 179f, 3f);
+        Wait(1f);
+        Assert.True(Mathf.Abs(Hinge("Lingerer").angle) > 179f);
+        Key(KeyCode.RightArrow);
         WaitFor(() => Ragdoll, 1f);
-        Assert.True(Hinge("Lingerer").angle < -90f);
         WaitFor(() => Hinge("Arm").angle == 0f, 4f);
 
         // Up again and on, the bridge rocks both ways under the contestant, and levels once it
@@ -109,6 +113,8 @@ public class JointObstacleTests : GameTest
         Assert.True(Log.Count(l => l.StartsWith("[audio] one-shot Seesaw ")) >= 2);
         WaitFor(() => Contestant.x > 14f, 5f);
         WaitFor(() => Mathf.Abs(Hinge("Bridge").angle) < 1f, 3f);
+        // The contestant gone, the lingering arm is back up.
+        WaitFor(() => Hinge("Lingerer").angle == 0f, 1f);
     }
 
     [Fact]
