@@ -386,6 +386,14 @@ public partial class RaceTests : GameTest
     [Fact]
     public void TheTutorialShowsItsMessagesRestartsAtItsRestartPointAndEndsWithItsPopup()
     {
+        PlayTutorial(false);
+        // Played again on the same save, after a restart of the game: its end popup shows again.
+        Restart();
+        PlayTutorial(true);
+    }
+
+    static void PlayTutorial(bool jogIntoTheDiveGap)
+    {
         Engine.Start("Splash");
         Wait(7f);
         Press("TutorialButton");
@@ -420,6 +428,14 @@ public partial class RaceTests : GameTest
         // A jump and a dive under the ceiling: a ragdoll on the landing, the tip to get up, a tap.
         Key(KeyCode.RightArrow, 2);
         StopAt(Step(3) + 1.5f, "TUTO_DIVE");
+        if (jogIntoTheDiveGap)
+        {
+            // Jogging on falls into the gap under the ceiling: the contestant restarts.
+            Key(KeyCode.RightArrow, 2);
+            WaitFor(() => Shown("WipeoutScreen(Clone)"));
+            WaitFor(() => Stage.Character.GetComponent<InputHandler>().InputState);
+            Assert.Equal(new Vector3(Step(3) + 0.5f, 0.75f, 0f), Contestant);
+        }
         Key(KeyCode.RightArrow, 2);
         WaitFor(() => Contestant.x > Step(3) + 2.6f);
         Key(KeyCode.UpArrow);
