@@ -407,9 +407,7 @@ public partial class RaceTests : GameTest
 
         // Jogging on into the jump's gap: a fall, a wipe-out, and the contestant restarts at the
         // jump's restart point; there the jump's tip, and a jump clears the gap.
-        WaitFor(() => Shown("WipeoutScreen(Clone)"));
-        WaitFor(() => Stage.Character.GetComponent<InputHandler>().InputState);
-        Assert.Equal(new Vector3(Step(1) + 0.5f, 0.75f, 0f), Contestant);
+        RestartsAt(1);
         Key(KeyCode.RightArrow, 2);
         WaitFor(() => Tip("TUTO_JUMP"));
         WaitFor(() => Contestant.x > Step(1) + 2f);
@@ -432,9 +430,7 @@ public partial class RaceTests : GameTest
         {
             // Jogging on falls into the gap under the ceiling: the contestant restarts.
             Key(KeyCode.RightArrow, 2);
-            WaitFor(() => Shown("WipeoutScreen(Clone)"));
-            WaitFor(() => Stage.Character.GetComponent<InputHandler>().InputState);
-            Assert.Equal(new Vector3(Step(3) + 0.5f, 0.75f, 0f), Contestant);
+            RestartsAt(3);
         }
         Key(KeyCode.RightArrow, 2);
         WaitFor(() => Contestant.x > Step(3) + 2.6f);
@@ -484,6 +480,15 @@ public partial class RaceTests : GameTest
     static float Step(int obstacle)
     {
         return ((CourseDescriptor)Object.FindObjectOfType(typeof(CourseDescriptor))).Obstacles[obstacle].transform.position.x;
+    }
+
+    /// After a fall, the wipe-out screen, then the contestant stands ready at the restart point of
+    /// the course's obstacle of that index.
+    static void RestartsAt(int obstacle)
+    {
+        WaitFor(() => Shown("WipeoutScreen(Clone)"));
+        WaitFor(() => Stage.Character.GetComponent<InputHandler>().InputState);
+        Assert.Equal(new Vector3(Step(obstacle) + 0.5f, 0.75f, 0f), Contestant);
     }
 
     /// Lets go of the keys past x, so the contestant skids to a stop there, and waits for the tip.
