@@ -69,14 +69,15 @@ public class BigBallAnimator : BounceProperties
     public void Update()
     {
         // Stops once t reaches the last key time, leaving the final scale of 1 in place.
-        if ((m_bigBallTrans != null) && (t < m_animCurve.length))
+        float end = m_animCurve[m_animCurve.length - 1].time;
+        if ((m_bigBallTrans != null) && (t < end))
         {            
             // Uses the obstacle time scale so the squash slows or pauses with the obstacles.
             t += Time.deltaTime * ObstacleTimeManager.TimeScale;
-            if (t >= m_animCurve.length)
+            if (t >= end)
             {
                 // Clamps so the last frame samples exactly the final key.
-                t = m_animCurve.length;
+                t = end;
             }
             SetScale(m_animCurve.Evaluate(t));
         }

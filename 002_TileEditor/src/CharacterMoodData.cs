@@ -32,6 +32,7 @@ public class CharacterMoodData : MonoBehaviour {
     public GameObject m_currentHat { get; private set; }
     public float m_hatScale = 1.0f;
 	GameObject m_currentHair;
+	GameObject m_currentHairPrefab;
 	public GameObject CurrentHair { get { return m_currentHair; } private set {
         if (value != m_currentHair) {
             m_currentHair = value;
@@ -62,6 +63,7 @@ public class CharacterMoodData : MonoBehaviour {
 
 			// The hair is placed at the head bone with an identity local pose, and the layer is
 			// copied so it renders with the character.
+			m_currentHairPrefab = prefab;
 			CurrentHair = Instantiate(prefab) as GameObject;
 			CurrentHair.transform.parent = m_hatAttachment;
 			CurrentHair.transform.localPosition = Vector3.zero;
@@ -83,6 +85,7 @@ public class CharacterMoodData : MonoBehaviour {
 		}
 
         if (m_defaultHairPrefab) {
+			m_currentHairPrefab = m_defaultHairPrefab;
 			CurrentHair = Instantiate(m_defaultHairPrefab) as GameObject;
 			CurrentHair.transform.parent = m_hatAttachment;
 			CurrentHair.transform.localPosition = Vector3.zero;
@@ -120,6 +123,7 @@ public class CharacterMoodData : MonoBehaviour {
 			// The previous hat is hidden and detached but not destroyed, so the caller keeps
 			// ownership of it.
 			m_currentHat.transform.parent = null;
+			m_currentHat = null;
 		}
 		if (hat) {
 			hat.SetActiveRecursively(true);
@@ -244,9 +248,9 @@ public class CharacterMoodData : MonoBehaviour {
 
     private void UpdateHairOverrideMaterial() {
         if (CurrentHair != null) {
-            // Without an override material, the hair falls back to the default prefab's material,
-            // so m_defaultHairPrefab must be set when hair exists.
-            CurrentHair.renderer.sharedMaterial = OverrideHairMaterial != null ? OverrideHairMaterial : m_defaultHairPrefab.renderer.sharedMaterial;
+            // Without an override material, the hair falls back to the material of the prefab it
+            // was made from.
+            CurrentHair.renderer.sharedMaterial = OverrideHairMaterial != null ? OverrideHairMaterial : m_currentHairPrefab.renderer.sharedMaterial;
         }
     }
 }

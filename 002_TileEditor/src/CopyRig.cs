@@ -23,10 +23,10 @@ public class CopyRig : MonoBehaviour {
 				CloneSkelSimple(Skeleton.transform, this.transform);
 			} else {
 				GameObject newSkeleton = Instantiate(Skeleton, transform.position, transform.rotation) as GameObject;
-				// The clone's children are moved under this object and the emptied clone root is
-				// then destroyed.
-				foreach (Transform child in newSkeleton.transform) {
-					child.parent = this.transform;
+				// The clone's children are moved under this object, the first one each time since each
+				// move takes it out of the clone, and the emptied clone root is then destroyed.
+				while (newSkeleton.transform.childCount > 0) {
+					newSkeleton.transform.GetChild(0).parent = this.transform;
 				}
 				Destroy(newSkeleton);
 			}
@@ -73,9 +73,12 @@ public class CopyRig : MonoBehaviour {
 	
 
 	void CloneSkelSimple(Transform skel, Transform newParent) {
-		newParent.localScale = skel.localScale;
-		newParent.localRotation = skel.localRotation;
-		newParent.localPosition = skel.localPosition;
+		// This object keeps its own pose; only the cloned bones take the skeleton's.
+		if (newParent != transform) {
+			newParent.localScale = skel.localScale;
+			newParent.localRotation = skel.localRotation;
+			newParent.localPosition = skel.localPosition;
+		}
 		foreach (Transform bone in skel) {
 			GameObject gameObj = new GameObject (bone.name);
 			gameObj.transform.parent = newParent;
@@ -130,7 +133,12 @@ public class CopyRig : MonoBehaviour {
 			newFbx = FromFBX;
 		}
 		m_currentFBX = newFbx;
+		CharacterMoodData mood = GetComponent<CharacterMoodData>();
 		foreach (GameObject go in m_skinnedMeshes) {
+			// The head going with the old meshes, the new FBX's head takes its place below.
+			if (mood && mood.m_headRenderer && mood.m_headRenderer.gameObject == go) {
+				mood.m_headRenderer = null;
+			}
             // Detaching first keeps transform.Find in UpdateMaterials from returning the old mesh
             // before Destroy takes effect at the end of the frame.
             go.transform.parent = null;

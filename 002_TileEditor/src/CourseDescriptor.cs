@@ -146,9 +146,10 @@ public class CourseDescriptor : MonoBehaviour
 		PlatformerCamera platformerCameraController =
 			FindObjectOfType(typeof(PlatformerCamera)) as PlatformerCamera;
 		
-		// This assumes a PlatformerCamera exists in the scene. Without one, the cast yields null
-		// and this line throws.
-		platformerCameraController.m_levelBounds = tmp;
+		if (platformerCameraController)
+		{
+			platformerCameraController.m_levelBounds = tmp;
+		}
 	}
 
 	// Finds the given obstacles index in the list.

@@ -177,7 +177,7 @@ public class DebugInfo : MonoBehaviour
                         {
                             string fileName = reader.ReadElementString();
                             dbgObs.m_filename.Add(fileName);
-                            UnityEngine.Debug.Log(dbgObs.m_name + " " + dbgObs.m_filename);
+                            UnityEngine.Debug.Log(dbgObs.m_name + " " + fileName);
                         }while(reader.ReadToNextSibling("Obstacle"));
                         
                         m_listObs.Add(dbgObs);
@@ -196,7 +196,7 @@ public class DebugInfo : MonoBehaviour
                             dbgObs.m_name = showPrefix + filePostfixKind + 
                                 curColumns[curColumns.Length - 1];
                             m_listObs.Add(dbgObs);
-                            UnityEngine.Debug.Log(dbgObs.m_name + " " + dbgObs.m_filename);
+                            UnityEngine.Debug.Log(dbgObs.m_name + " " + fileName);
                         }while(reader.ReadToNextSibling("Obstacle"));
                     }
                         
@@ -296,7 +296,7 @@ public class DebugInfo : MonoBehaviour
                     // The character is recreated at the start platform so it begins on the newly
                     // placed obstacle.
                     machine.RecreateCharacter(
-                        startTrans.position, startTrans.localRotation);
+                        startTrans.position, startTrans.rotation);
                     
                     // Input is re-enabled because the recreated character gets a new InputHandler.
                     machine.Character.GetComponent<InputHandler>().InputState = true;

@@ -30,7 +30,7 @@ public class Gutbusters : MonoBehaviour
 	
 	private void Start()
 	{
-		StartingY = transform.localPosition.y;	
+		StartingY = transform.position.y;	
 		State = GutState.StateArrived;
 	}
 	

@@ -127,7 +127,7 @@ public class Motivator : MonoBehaviour
 			// Clamp01 makes it 1, so the arm snaps to rest.
 			motivator.localRotation = Quaternion.Lerp(m_lerpStart, m_initialRotation, m_lerpTime);
 			
-			if (m_lerpTime > 1.0f)
+			if (m_lerpTime >= 1.0f)
 			{
 				motivator.localRotation = m_initialRotation;
 				m_interpolating = false;

@@ -29,6 +29,11 @@ public class NanasHousePistonPunch : MonoBehaviour
     void Update()
     {
 		if (trigger.GetComponent<TutorialContains>().containsPlayer){
+			// The punch's sound is played half a second after each rise.
+			if (audioSource && !activate)
+			{
+				Invoke("PlaySFX", 0.5f);
+			}
 			activate = true;}
         if (Replay.Playing)
             return;
@@ -45,11 +50,6 @@ public class NanasHousePistonPunch : MonoBehaviour
             activate = false;
             timer = timeBeforeDown;
             
-        }
-
-        if (audioSource)
-        {
-            Invoke("PlaySFX", 0.5f);
         }
 
         // Runs even during replay playback is skipped above, so the spring keeps its last target

@@ -37,6 +37,7 @@ public class PathFollower : MonoBehaviour {
 				tempRot *= initialRotation;
 				tempRot *= m_path.CalcRotation(pos);
 				transform.rotation = tempRot;
+				oldRot = tempRot;
 			}
 		}
 	}

@@ -542,7 +542,9 @@ public class RagdollBlend : MonoBehaviour {
 
         // Impact data is recorded on the active player's replay, so effects can be recreated
         // through the ImpactData overload.
-        currentPlayerReplay.RegisterEvent(gameObject, "CreateImpactEffects", triggerData);
+        if (currentPlayerReplay) {
+            currentPlayerReplay.RegisterEvent(gameObject, "CreateImpactEffects", triggerData);
+        }
     }
 
     private void CreateImpactEffects(Vector3 point, Vector3 normal, Vector3 relativeVelocity)
@@ -668,7 +670,10 @@ public class RagdollBlend : MonoBehaviour {
                     {
                         clip = LevelSoundManager.Instance.ComedySound;
                     };
-                    GetComponent<Replay>().RegisterSoundPlay(clip);
+                    Replay replay = GetComponent<Replay>();
+                    if (replay) {
+                        replay.RegisterSoundPlay(clip);
+                    }
 
                     m_PreviousCollisionTime = Time.time;
                 }

@@ -50,6 +50,8 @@ public class RotationMovement : MonoBehaviour {
 		// Keeps the angle within (-180, 180] so the float does not grow without bound.
 		if(pos > 180.0f)
 			pos -= 360.0f;
+		else if(pos <= -180.0f)
+			pos += 360.0f;
 		
 		rigidbody.MoveRotation(GetRotation(pos));
 

@@ -7,7 +7,7 @@ public class RoundObstacle : MonoBehaviour
 {
     StartPlatform m_startPlatform;
 
-    public Transform StartPosition { get { return m_startPlatform.SpawnPosition; } }
+    public Transform StartPosition { get { return m_startPlatform ? m_startPlatform.SpawnPosition : null; } }
 
     void Awake()
     {

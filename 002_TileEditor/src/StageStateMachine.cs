@@ -662,14 +662,12 @@ public class StageStateMachine : MonoBehaviour
         else if (m_currentObstacle == m_courseDescriptor.EndObstacle)
         {
             Transform restartTrans = m_courseDescriptor.Obstacles[m_courseDescriptor.NumObstacles - 1].GetComponentInChildren<ObstacleData>().EndObstacleTransform;
-            // The rotation is taken from localRotation, not world rotation, in both respawn
-            // branches.
-            CreateCharacter(restartTrans.position, restartTrans.localRotation);
+            CreateCharacter(restartTrans.position, restartTrans.rotation);
         }
         else if (m_currentObstacle)
         {
             Transform restartTrans = m_courseDescriptor.GetRespawnTransform(m_currentObstacle);
-            CreateCharacter(restartTrans.position, restartTrans.localRotation);
+            CreateCharacter(restartTrans.position, restartTrans.rotation);
         }
         else
         {
@@ -848,6 +846,7 @@ public class StageStateMachine : MonoBehaviour
     {
         m_isFadingIn = m_isFadingOut = false;
         m_currentAlpha = 0;
+        m_currentFadingTime = 0;
         m_fadeCamera.active = false;
         m_fadeFinishedAction = null;
     }
@@ -862,6 +861,10 @@ public class StageStateMachine : MonoBehaviour
         if (m_characterModel != null)
         {
             Destroy(m_characterModel);
+        }
+        if (m_character)
+        {
+            DestroyCharacter();
         }
 
         CreateCharacter().GetComponent<InputHandler>().InputState = false;

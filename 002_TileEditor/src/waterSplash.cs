@@ -14,6 +14,7 @@ public class waterSplash : MonoBehaviour
   	private static ParticlePool splashPool;
 	private static ParticlePool bigSplashPool;
 	private static ParticlePool surfacePool;
+	private static int s_liveSplashes;
 	[SerializeField]
 	private LayerMask splashTriggerMask;
 	private bool m_hasRegistered = false;
@@ -21,6 +22,11 @@ public class waterSplash : MonoBehaviour
 		
 	private GameObject m_splash = null;
 	private GameObject m_waterSplash = null;
+	
+	void Awake()
+	{
+		++s_liveSplashes;
+	}
 	
 	void Start()
 	{
@@ -33,11 +39,19 @@ public class waterSplash : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Destroying any one waterSplash clears and nulls the shared pools for all of them, and the
-	/// next Start builds them again.
+	/// Destroying the last waterSplash clears and nulls the shared pools, and the next Start builds
+	/// them again.
 	/// </summary>
 	void OnDestroy()
 	{
+		if (m_hasRegistered && StageEventManager.Instance != null)
+		{
+			StageEventManager.Instance.onStageEvent -= HandleStageEventManagerInstanceonStageEvent;
+		}
+		if (--s_liveSplashes > 0)
+		{
+			return;
+		}
 		if (splashPool != null)
 		{
 			splashPool.Clear();

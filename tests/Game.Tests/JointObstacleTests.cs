@@ -131,6 +131,8 @@ public class JointObstacleTests : GameTest
         float fell = Time.time;
         WaitFor(() => Hinge("Punch").angle > 30f, 3f);
         Assert.InRange(Time.time - fell, 1.4f, 2.6f);
+        // The Nana piston beside it, its trigger not reached, stays silent.
+        Assert.False(GameObject.Find("Nana").audio.isPlaying);
 
         // While the contestant lies a ragdoll (from a dive), the piston drops and stays down; the
         // contestant up again, it waits its recover time and its first delay before it punches.
