@@ -40,8 +40,14 @@ public class BuyButton : Button
     public override float PlayPress()
     {
         float time = base.PlayPress();
-        // Loop resumes once the press animation's length has passed.
-        Invoke("PlayButtonLoop", time);
+        // Loop resumes once the press animation's length has passed, on an available button only;
+        // the timers of the cycle running before the press are cancelled first.
+        CancelInvoke("PlayAttentionGrab");
+        CancelInvoke("PlayButtonLoop");
+        if (this.enabled)
+        {
+            Invoke("PlayButtonLoop", time);
+        }
 
         // A disabled button means the item cannot be bought, so a press plays the need-more-money
         // sound instead.
@@ -82,7 +88,8 @@ public class BuyButton : Button
 
     private void PlayButtonLoop()
     {
-        animator.Play(loopAnim.name);
+        if(enableLoopAnim)
+            animator.Play(loopAnim.name);
   
         if(enableGrabAnim)
             Invoke("PlayAttentionGrab", Random.Range(grabMinDelay, grabMaxDelay));
