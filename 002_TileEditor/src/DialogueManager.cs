@@ -350,6 +350,7 @@ public class DialogueManager : MonoBehaviour, ISerializable
     private void _doDisplayPopup(object s)
     {
         m_CurrentState = s as TutorialState;
+        m_Popup = m_InstantiatedPopups[m_CurrentState.popupID];
 
         m_Popup.SetActiveRecursively(true);
 
@@ -421,9 +422,6 @@ public class DialogueManager : MonoBehaviour, ISerializable
 
     private bool _shouldShow(string id)
     {
-        if (m_Popup && m_Popup.active)
-            return false;
-
         TutorialState state = _getState(id);
         if(state != null)
             return !state.seen || !state.onlyOnce;

@@ -112,6 +112,21 @@ public partial class FrontendTests : GameTest
     }
 
     [Fact]
+    public void APopupAskedForWhileAnotherIsOpenShowsOnceThatOneCloses()
+    {
+        ToMainMenu();
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Press("LeaderboardsButton");
+        Assert.Equal("NO_NET_MESSAGE", Popup);
+        Press("ClosedGiftBox");
+        Assert.Equal("NO_NET_MESSAGE", Popup);
+        Press("YesButton");
+        Assert.Equal("GIFT_PLAY_GAME_MESSAGE", Popup);
+        Press("YesButton");
+        Assert.Null(Popup);
+    }
+
+    [Fact]
     public void OptionsAreSavedOnLeavingAndKeptAfterARestartAndTheLegalPageListsItsText()
     {
         ToMainMenu();
