@@ -343,17 +343,22 @@ public class ResultsBase : UIPage
 		{
 			GameObject.Destroy(sharePlatform);
 		}
+		if(m_currencyPopup != null)
+		{
+			GameObject.Destroy(m_currencyPopup);
+		}
 	}
 	
     private void Share(SocialNetwork network)
     {
          // Only one social popup at a time; pending popups are cancelled so they do not appear
-         // over the share flow.
+         // over the share flow, and shown once its popup closes.
          if(m_plugin == null)
 			{
 				if(IsInvoking("DisplayPopups"))
 				{
 					CancelInvoke("DisplayPopups");
+					isWaitingToDisplayPopup = true;
 				}
 				if(Application.internetReachability == NetworkReachability.NotReachable)
 				{
@@ -402,6 +407,7 @@ public class ResultsBase : UIPage
 
     void handleNoNetworkPopupClosed(bool result)
     {
+        isWaitingToDisplayPopup = false;
         DisplayPopups();
     }
 
