@@ -448,7 +448,7 @@ public class MainHUD : MonoBehaviour
 		if( ItemDataBank.Instance.CurrentHat.Count == 0 )
 		{
 			PowerupButton.animation.Play();
-			Invoke( "HidePowerupButton", animation.clip.length );
+			Invoke( "HidePowerupButton", PowerupButton.animation.clip.length );
 
 			// NOTE: assuming this is only shown on phone
 			if( !IsIPad && m_skipObstacleEnabled )
