@@ -38,11 +38,10 @@ public class PlayARound : UIPage
     {
         GameManager gameManager = GameManager.Instance;
 
-        // CurrentShowPAR is read before the null check on gameManager below.
-        m_showTitle.Text = Language.Get(gameManager.CurrentShowPAR.NameLoc);
-
         if (gameManager != null)
         {
+            m_showTitle.Text = Language.Get(gameManager.CurrentShowPAR.NameLoc);
+
             // Rounds 0 to 2 must be in qualifier, knockout, wipeout zone order to match this
             // switch.
             for(int i = 0; i < 3; ++i)
