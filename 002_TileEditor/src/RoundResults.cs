@@ -96,7 +96,7 @@ public class RoundResults : ResultsBase
 
         // Read before OnTimeSet changes the stored best. With no earlier best, any positive time
         // is lower than infinity.
-        ShowSocial = (time < oldBest && (gm.m_userData.m_timePlayed > 15 * 60) && (!gm.m_userData.m_HasBeenSocial)); 
+        ShowSocial = (time > 0 && time < oldBest && (gm.m_userData.m_timePlayed > 15 * 60) && (!gm.m_userData.m_HasBeenSocial)); 
 
         // oldBest was captured above, because the level's BestTime may change once the new time is
         // set.
@@ -329,6 +329,9 @@ public class RoundResults : ResultsBase
                     break;
                 }
             }
+            // The last frame's fraction stops short of one, so the trophy is put at its final pose.
+            ta.trophyIcon.transform.localScale = finalScale;
+            ta.trophyIcon.transform.position = finalPos;
 
             if (m_StopAnim)
             {
