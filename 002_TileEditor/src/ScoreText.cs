@@ -173,6 +173,7 @@ public class ScoreText : TextTimer
         if (m_Slot != null)
         {
             m_OpenSlots.Add(m_Slot);
+            m_Slot = null;
             // When every slot is free again, the open list is rebuilt in the sorted order of
             // m_Slots, since slots returned one by one are appended out of order.
             if (m_OpenSlots.Count == m_Slots.Count)
