@@ -79,6 +79,7 @@ public class ShopItemWidget : MonoBehaviour
                 // uses m_values[2]. If the count is negative or there are no values, the slider is
                 // hidden.
                 var val = m_values[Mathf.Clamp((int)count, 0, m_values.Length-1)];
+                m_slider.gameObject.SetActiveRecursively(true);
                 if(animated)
                 {
                     StartCoroutine(AnimateSlider(val, m_sliderAnimTime));
