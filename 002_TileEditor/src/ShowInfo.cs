@@ -84,8 +84,6 @@ public class ShowInfo : UIPage {
 
     void Start()
     {
-        AddPlayer();
-
         if (!GameManager.Instance.CurrentShow.m_waitingForGameCenter)
         {
             PopulateContestants();
