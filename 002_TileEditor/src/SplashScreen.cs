@@ -66,6 +66,7 @@ public class SplashScreen : MonoBehaviour {
     
     void SwitchSplash() {
 		m_tex = m_splash2;
+		m_allowSkip = false;
         Invoke("AllowSkip", 1);
         Invoke("GoMainMenu",3);
     }
