@@ -86,8 +86,10 @@ public class AchievementWidget : MonoBehaviour
             if (m_icon != null && icon.Length > 0)
             {
                 // A copy of the material is made so changing the texture does not affect other
-                // widgets sharing it.
-                m_icon.material = new Material(m_icon.material);
+                // widgets sharing it; the copy made by the previous refresh is destroyed.
+                Material previous = m_icon.material;
+                m_icon.material = new Material(previous);
+                Destroy(previous);
                 m_icon.material.mainTexture = Resources.Load(icon) as Texture2D;
             }
 
