@@ -908,7 +908,7 @@ public class ShowResults : ResultsBase, FancyScrollElement.IListener
         if (m_popupWasClosed && wasActiveHat)
         {
             Invoke("ActivateHatBuyButtons", 1.5f);
-            m_popupWasClosed = true;
+            m_popupWasClosed = false;
         }
     }
 
