@@ -154,6 +154,16 @@ public class DialogueManager : MonoBehaviour, ISerializable
     }
 
     /// <summary>
+    /// Returns whether a popup has been displayed, by identifier.
+    /// </summary>
+    /// <param name="id">Identifier.</param>
+    public static bool PopupSeen(string id)
+    {
+        TutorialState state = Instance ? Instance._getStateIgnoreTime(id) : null;
+        return state != null && state.seen;
+    }
+
+    /// <summary>
     /// Counts a popup as seen, explictly.
     /// </summary>
     /// <param name="id">The popup identifier.</param>

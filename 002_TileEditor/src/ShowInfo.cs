@@ -262,7 +262,8 @@ public class ShowInfo : UIPage {
 
     protected override void OnEnterAnimationFinished()
     {
-        if (!DialogueManager.PopupState("TutoEnd"))
+        // Once the tutorial has been ended, the show's tip is given.
+        if (DialogueManager.PopupSeen("TutoEnd"))
         {
             DialogueManager.DisplayPopup("ShowInfo");
         }

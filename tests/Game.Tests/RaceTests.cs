@@ -468,6 +468,9 @@ public partial class RaceTests : GameTest
         Assert.Equal("MainMenu", Application.loadedLevelName);
         Assert.Equal(FrontendManager.ePages.ShowInfo, FrontendManager.Instance.GetCurrentState());
         Assert.Equal("Show1", Game.CurrentShow.id);
+        // The show after the tutorial gives its tip.
+        WaitFor(() => DialogueManager.PopupOpen(), 1f);
+        Assert.Equal("SHOW_INFO_MESSAGE", Text("Message"));
     }
 
     /// The tutorial's message shows this text id.
