@@ -258,6 +258,8 @@ public class Replay : MonoBehaviour
         }
         
         mReplaySystem.ClearOlderRagdoll();
+        // The hit time is used up by this replay, so the next wipeout starts from no hit.
+        mLastHitTime = -1f;
 
         /*** END TIME MODIFIERS ***/
 
@@ -277,6 +279,7 @@ public class Replay : MonoBehaviour
     {
         if (mWasPlaying)
         {
+            GetComponent<VelocityHandler>().enabled = true;
             GetComponent<PlatformCharacter>().enabled = true;
             GetComponent<RagdollBlend>().enabled = true;
             foreach(Transform t in Track)

@@ -170,6 +170,33 @@ public class ReplayTests : GameTest
         Assert.Equal(new Vector3(-8f, 0.75f, 0f), Contestant);
     }
 
+    // A replay shown and ended on the jogging contestant, then a wipe-out with no hit: after the
+    // first, a key steps the contestant up to a run again, and the second replay shows only the
+    // no-hit window before the wipe-out, not the time since the first one's hit.
+    [Fact]
+    public void AfterAReplayEndsTheContestantIsSteeredAgainAndAWipeoutWithNoHitReplaysItsLastSeconds()
+    {
+        ToRound("QualifierButton");
+        ToRacing();
+        Replay replay = Stage.Character.GetComponent<Replay>();
+        Key(KeyCode.RightArrow, 2);
+        Wait(1f);
+        replay.RegisterHit();
+        Wait(1f);
+        replay.RegisterWipeout();
+        replay.StartReplay();
+        Wait(0.5f);
+        replay.EndReplay();
+        Key(KeyCode.RightArrow);
+        Wait(0.5f);
+        Assert.Equal(PlayerBehaviour.eRun, Stage.Character.GetComponent<PlayerController>().CurrentState);
+
+        Wait(5f);
+        replay.RegisterWipeout();
+        replay.StartReplay();
+        Assert.InRange(replay.ReplayLength, replay.timeToRecordBeforeNoHitFailure - 0.1f, replay.timeToRecordBeforeNoHitFailure);
+    }
+
     // ReplayLoader (scene ReplayLoader) downloads replay 110 and plays it in the race scene: here the
     // game manager's object moving along x, in the wipe-out round with the second character.
     [Fact]
