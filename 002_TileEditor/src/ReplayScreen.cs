@@ -202,10 +202,17 @@ public class ReplayScreen : SocialPoster
                 yield return null;
 
             // The upload flag is cleared before posting so CanStartNewFacebookPost is no longer
-            // blocked.
+            // blocked; a failed upload posts nothing.
             m_creatingReplayEntry = false;
-            StartFacebookPost();
-            Facebook.instance.postMessageWithLinkAndLinkToImage("msg", SocialSettings.Instance.Facebook.LinkURL + "index.php?id=" + replayId, SocialSettings.Instance.Facebook.LinkTitle, GameManager.Instance.WipeoutIconLink, SocialSettings.Instance.Facebook.Caption, FacebookCompletionHandler);
+            if (m_replayUpload.Error != null)
+            {
+                OnFacebookPostFailed(m_replayUpload.Error);
+            }
+            else
+            {
+                StartFacebookPost();
+                Facebook.instance.postMessageWithLinkAndLinkToImage("msg", SocialSettings.Instance.Facebook.LinkURL + "index.php?id=" + replayId, SocialSettings.Instance.Facebook.LinkTitle, GameManager.Instance.WipeoutIconLink, SocialSettings.Instance.Facebook.Caption, FacebookCompletionHandler);
+            }
         }
         else
         {

@@ -1,6 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Prime31;
 using Servers;
 using UnityEngine;
@@ -232,6 +236,56 @@ public class ReplayTests : GameTest
             Assert.Equal(x + 0.6f, GameManager.Instance.transform.localPosition.x, 1);
             Assert.DoesNotContain(Log, line => line.StartsWith("Exception"));
         }
+    }
+
+    // The replay's entry is made, but its upload is refused: no link to a missing replay is posted.
+    [Fact]
+    public void AReplayWhoseUploadFailsIsNotPosted()
+    {
+        string url;
+        using (HttpListener server = RefusingUploads(out url))
+        {
+            ToWipeoutReplay();
+            GameObject.Find("ReplayHUD(Clone)/ReplayTransfer").GetComponent<ReplayTransfer>().m_serverUrl = url;
+            int posts = Facebook.Posts.Count;
+            Press("PostReplay", 0.2f);
+
+            Assert.Contains("Facebook post failed: 500 Internal Server Error", Log);
+            Assert.Equal(posts, Facebook.Posts.Count);
+        }
+    }
+
+    /// A replay server that makes each entry (id 7) but answers every upload with an error.
+    static HttpListener RefusingUploads(out string url)
+    {
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        HttpListener server = new HttpListener();
+        server.Prefixes.Add(url);
+        server.Start();
+        Task.Run(async () =>
+        {
+            while (server.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await server.GetContextAsync();
+                }
+                catch (System.Exception)
+                {
+                    return;
+                }
+                bool entry = context.Request.Url.AbsolutePath == "/createReplayEntry.php";
+                context.Response.StatusCode = entry ? 200 : 500;
+                byte[] body = Encoding.UTF8.GetBytes(entry ? "7" : "Upload failed");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+        });
+        return server;
     }
 
     [Fact]
