@@ -487,6 +487,7 @@ public class ShowData : ItemDataBank.ShopItem
 			m_generatedContestants[pos].m_name = chosen.alias;
 			m_generatedContestants[pos].m_gcPlayerId = chosen.playerId;
 			m_generatedContestants[pos].m_showTime = chosen.value/100f;
+			DistributeRoundTimes(m_generatedContestants[pos]);
 			int cid;
 			int qhid;
 			int khid;
@@ -580,22 +581,22 @@ public class ShowData : ItemDataBank.ShopItem
 	/// </summary>
 	static int SortQualifier(ContestantShowData a, ContestantShowData b)
 	{
-		return (int)Mathf.Sign(a.m_qualifierTime - b.m_qualifierTime);
+		return a.m_qualifierTime.CompareTo(b.m_qualifierTime);
 	}
 	
 	static int SortKnockout(ContestantShowData a, ContestantShowData b)
 	{
-		return (int)Mathf.Sign(a.m_knockoutTime - b.m_knockoutTime);
+		return a.m_knockoutTime.CompareTo(b.m_knockoutTime);
 	}
 	
 	static int SortWipeout(ContestantShowData a, ContestantShowData b)
 	{
-		return (int)Mathf.Sign(a.m_wipeoutzoneTime - b.m_wipeoutzoneTime);
+		return a.m_wipeoutzoneTime.CompareTo(b.m_wipeoutzoneTime);
 	}
 	
 	static int SortShowTime(ContestantShowData a, ContestantShowData b)
 	{
-		return (int)Mathf.Sign(a.m_showTime - b.m_showTime);
+		return a.m_showTime.CompareTo(b.m_showTime);
 	}
 	
 	public int GetPlayerRankForRound(float playerTime, ERoundType type, ref bool isQualified)
@@ -642,7 +643,7 @@ public class ShowData : ItemDataBank.ShopItem
 			
 			if(playerTime < float.Epsilon)
 			{
-				return 5;
+				return 6;
 			}		
 			
 			for(int i = 0; i < 5; i++)

@@ -274,6 +274,22 @@ public partial class FrontendTests : GameTest
         Assert.Equal("GUI_INGAME_ATTEMPT_1", Text("KnockoutStartObstacle(Clone)/Attempts"));
     }
 
+    // The show's page makes its rivals; the leaderboard's scores then put a real player in the
+    // place of the fastest, whose round times add up to the player's show time.
+    [Fact]
+    public void ALeaderboardPlayerInAShowGetsRoundTimesThatAddUpToItsShowTime()
+    {
+        ToShows();
+        Press("Slot1/TV/HitBox");
+        ShowData show = Game.CurrentShow;
+        long score = (long)(show.GeneratedContestants[0].m_showTime * 105);
+        show.ScoresLoaded(new System.Collections.Generic.List<GameCenterScore> { new GameCenterScore { playerId = "G:7", alias = "Seven", value = score, context = 1 } });
+
+        ContestantShowData real = show.GeneratedContestants.Single(c => c.m_gcPlayerId == "G:7");
+        Assert.Equal(score / 100f, real.m_showTime, 2);
+        Assert.Equal(real.m_showTime, real.m_qualifierTime + real.m_knockoutTime + real.m_wipeoutzoneTime, 2);
+    }
+
     [Fact]
     public void TheDailyGiftIsCollectedOnceAfterAShowAndItsNextTimeIsSaved()
     {
