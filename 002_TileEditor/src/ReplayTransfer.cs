@@ -123,7 +123,10 @@ public class ReplayTransfer : MonoBehaviour {
 		
 		// Halves each dimension with caps of 512 by 384. For example, a 2048x1536 source becomes
 		// 512x384 and an 800x600 source becomes 400x300.
-		Texture2D tex = ScaleTexture( www.texture, Mathf.Min(www.texture.width / 2, 512), Mathf.Min(www.texture.height / 2, 384) );
+		// Each read of www.texture makes a new texture, so it is read once and destroyed once scaled.
+		Texture2D source = www.texture;
+		Texture2D tex = ScaleTexture( source, Mathf.Min(source.width / 2, 512), Mathf.Min(source.height / 2, 384) );
+		Destroy(source);
 		
 		JPGEncoder jpgEncoder = new JPGEncoder(tex, 80);
 		

@@ -90,8 +90,9 @@ public class ReplayTests : GameTest
         }
     }
 
+    // The textures it makes on the way are destroyed once it is sent.
     [Fact]
-    public void APhotoIsPostedAsAJpegAtHalfSizeCappedAt512By384AndItsFileDeleted()
+    public void APhotoIsPostedAsAJpegAtHalfSizeCappedAt512By384AndItsFileDeletedAndItsTexturesDestroyed()
     {
         using (ReplayServer server = new ReplayServer(Path.Combine(SaveFolder, "server"), 0))
         {
@@ -99,8 +100,10 @@ public class ReplayTests : GameTest
             transfer.m_serverUrl = server.Url;
             string photo = Path.Combine(SaveFolder, "photo.png");
             File.WriteAllBytes(photo, new Texture2D(1200, 600).EncodeToPNG());
+            int textures = Resources.FindObjectsOfTypeAll(typeof(Texture2D)).Length;
             transfer.UploadPicture(photo);
             Wait(1f);
+            Assert.Equal(textures, Resources.FindObjectsOfTypeAll(typeof(Texture2D)).Length);
 
             byte[] jpeg = File.ReadAllBytes(Path.Combine(server.Folder, "pictures", "1.jpg"));
             Texture2D posted = new Texture2D(2, 2);
