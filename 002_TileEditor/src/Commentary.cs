@@ -46,7 +46,7 @@ public class Commentary : MonoBehaviour
 		}
 	}
 	
-	private void Destroy()
+	private void OnDestroy()
 	{
 		m_source.Stop();
 		CancelInvoke();
@@ -62,13 +62,19 @@ public class Commentary : MonoBehaviour
 		{
 			m_introComment = LoadSound(m_intro);
 		}
+		if(m_introComment == null)
+		{
+			return;
+		}
 		
 		// Stops the current line so two announcer clips never overlap.
 		m_source.Stop();
 		m_source.PlayOneShot(m_introComment);
 		m_nextCommentaryTime = NextCommentaryTime;
         
-		// The loaded clip is unloaded when it finishes, so the next call picks a new random line.
+		// The loaded clip is unloaded when it finishes, so the next call picks a new random line;
+		// an unload still waiting from an earlier call would cut this one short, so it is dropped.
+		CancelInvoke("UnloadIntro");
 		Invoke("UnloadIntro", m_introComment.length);
     }
 
@@ -78,11 +84,16 @@ public class Commentary : MonoBehaviour
 		{
 			m_winningComment = LoadSound(m_winning);
 		}
+		if(m_winningComment == null)
+		{
+			return;
+		}
 		
 		m_source.Stop();
 		m_source.PlayOneShot(m_winningComment);
 		m_nextCommentaryTime = NextCommentaryTime;
         
+		CancelInvoke("UnloadWin");
 		Invoke("UnloadWin", m_winningComment.length);
 	}
 
@@ -92,11 +103,16 @@ public class Commentary : MonoBehaviour
 		{
 			m_losingComment = LoadSound(m_losing);
 		}
+		if(m_losingComment == null)
+		{
+			return;
+		}
 		
 		m_source.Stop();
 		m_source.PlayOneShot(m_losingComment);
 		m_nextCommentaryTime = NextCommentaryTime;
         
+		CancelInvoke("UnloadLose");
 		Invoke("UnloadLose", m_losingComment.length);
     }
 
