@@ -50,15 +50,21 @@ public class ReplaySystem
 	public void TestSave(bool compressed=true)
 	{
 		Stream f = new FileStream("test_replay.dat", FileMode.Create);
-		Save(f);
+		Save(f, compressed);
 		f.Close();
 	}
 
 	public void TestLoad()
 	{
 		Stream f = new FileStream("test_replay.dat", FileMode.Open);
-		Load(f, this);
-		f.Close();
+		try
+		{
+			Load(f, this);
+		}
+		finally
+		{
+			f.Close();
+		}
 	}
 
 	public void Save(Stream f, bool compressed = true)
@@ -163,7 +169,11 @@ public class ReplaySystem
 				rl = 1;
 			}
 		}
-		WriteRun(data, rl, stream);
+		// An empty replay has no run, as the load reads none.
+		if (numFramesValid > 0)
+		{
+			WriteRun(data, rl, stream);
+		}
 		Sentinel(stream);
 
 		stream.Write(events.Count);
