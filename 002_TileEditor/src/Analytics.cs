@@ -480,11 +480,11 @@ public class Analytics : MonoBehaviour {
                 Bedrock.AnalyticsSetCustomUserInformation("CompletedTutorial", ud.m_hasFinishedTutorial.ToString());
             break;
             case AppEvent.Type.Shop_CurrencyPurchased:
-                // The price in m_data[2] is sent in hundredths. For example, 1.99 becomes 199,
-                // because the cast truncates and float rounding can give 198. The other fields
+                // The price in m_data[2] is sent in hundredths. For example, 1.99 becomes 199:
+                // the product is rounded, because float rounding can give 198.99. The other fields
                 // are: m_data[1] the quantity, m_data[3] and m_data[4] the remaining purchase
                 // fields.
-                Bedrock.AnalyticsLogRealPurchase((ulong)(System.Convert.ToSingle(appEvent.m_data[2]) * 100), appEvent.m_data[3], "InAppPurchase", System.Convert.ToUInt64(appEvent.m_data[1]), appEvent.m_data[4]);
+                Bedrock.AnalyticsLogRealPurchase((ulong)Mathf.RoundToInt(System.Convert.ToSingle(appEvent.m_data[2]) * 100), appEvent.m_data[3], "InAppPurchase", System.Convert.ToUInt64(appEvent.m_data[1]), appEvent.m_data[4]);
                 Bedrock.AnalyticsSetCustomUserInformation("TotalHardCollected", ud.m_hardCurrencyCollected.ToString());
                 Bedrock.AnalyticsSetCustomUserInformation("TotalSoftCollected", ud.m_softCurrencyCollected.ToString());
             break;

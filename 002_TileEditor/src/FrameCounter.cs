@@ -51,14 +51,15 @@ public class FrameCounter : MonoBehaviour
 	        frames++;
 	        float timeNow = Time.realtimeSinceStartup;
 			// Carrying the overshoot into nextUpdate keeps each sample window near 0.5 s on
-			// average.
+			// average; an overshoot of a whole window or more (a late start, a long frame) starts
+			// the next window afresh.
 			float delt = timeNow - nextUpdate;
 			
 	        if (delt >= 0)
 	        {
 	            // 30 frames in 0.5 s shows as 60.
 	            guiText.text = (Mathf.Round(frames / updatePeriod) * 100.0f / 100.0f).ToString();
-	            nextUpdate = timeNow + updatePeriod - delt;
+	            nextUpdate = timeNow + updatePeriod - (delt < updatePeriod ? delt : 0f);
 	            frames = 0;
 	        }
 		}

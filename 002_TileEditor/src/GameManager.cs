@@ -807,7 +807,7 @@ public class GameManager : MonoBehaviour {
         yield return www;
         
         // assign texture
-        if ( www.isDone )
+        if ( www.error == null )
         {
             Debug.Log ("Loaded texture: " + www.url + " (" + www.bytes.Length + " bytes)");
             

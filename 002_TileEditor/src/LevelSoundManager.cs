@@ -67,7 +67,7 @@ public class LevelSoundManager : MonoBehaviour {
 		AudioListener.volume = GameManager.Instance.m_userData.m_SFX ? 1f : 0f;
 	}
 
-	void Destroy () {
+	void OnDestroy () {
 		m_Music.Stop();
 		m_Ambience.Stop();
 		m_Effects.Stop();

@@ -41,12 +41,15 @@ public class ReplayTransferSample : MonoBehaviour {
 				m_replaydIdRetrieved = false;
 			}
 			
-			// Once the entry exists, the upload starts under the id it answered.
+			// Once the entry exists, the upload starts under the id it answered; a failed entry
+			// request is shown as the upload's error and nothing is uploaded.
 			if (m_isCreatingEntry && m_replayTransfer.IsDone) {
 				m_isCreatingEntry = false;
 				m_isUploading = true;
-				UTF8Encoding encoding = new UTF8Encoding();
-				m_replayTransfer.UploadReplay(m_facebookUserId, encoding.GetBytes(m_replayData));
+				if (m_replayTransfer.Error == null) {
+					UTF8Encoding encoding = new UTF8Encoding();
+					m_replayTransfer.UploadReplay(m_facebookUserId, encoding.GetBytes(m_replayData));
+				}
 			}
 			
 			if (m_isUploading) {
