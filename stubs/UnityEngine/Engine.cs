@@ -80,7 +80,6 @@ namespace UnityEngine
             s_fixedAccumulator = 0f;
             Resources.Root = resourcesRoot;
             Resources.ClearCache();
-            Texture2D.s_made.Clear();
             Directory.CreateDirectory(persistentDataPath);
             Application.Reset(persistentDataPath);
             PlayerPrefs.Reload();

@@ -31,16 +31,6 @@ namespace UnityEngine
             }
         }
 
-        /// The objects of that type in the scenes and the assets, and the textures made and not
-        /// destroyed.
-        public static Object[] FindObjectsOfTypeAll(Type type)
-        {
-            List<Object> found = new List<Object>(Object.FindObjectsOfTypeIncludingAssets(type));
-            Texture2D.s_made.RemoveAll(t => !t);
-            found.AddRange(Texture2D.s_made.FindAll(t => type.IsInstanceOfType(t) && !found.Contains(t)));
-            return found.ToArray();
-        }
-
         public static Object Load(string path)
         {
             Object cached;

@@ -1,7 +1,6 @@
 // Stand-in for the engine's Texture, Texture2D and TextAsset (UnityEngine). Texture2D holds real
 // pixels, rows bottom-up as in the engine; LoadImage decodes PNG or JPEG through SkiaSharp.
 using System;
-using System.Collections.Generic;
 using SkiaSharp;
 
 namespace UnityEngine
@@ -69,12 +68,8 @@ namespace UnityEngine
         {
         }
 
-        /// The textures made, kept as the engine keeps them until they are destroyed.
-        internal static readonly List<Texture2D> s_made = new List<Texture2D>();
-
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
-            s_made.Add(this);
             m_width = width;
             m_height = height;
             this.format = format;

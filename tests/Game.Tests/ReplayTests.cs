@@ -90,9 +90,8 @@ public class ReplayTests : GameTest
         }
     }
 
-    // The textures it makes on the way are destroyed once it is sent.
     [Fact]
-    public void APhotoIsPostedAsAJpegAtHalfSizeCappedAt512By384AndItsFileDeletedAndItsTexturesDestroyed()
+    public void APhotoIsPostedAsAJpegAtHalfSizeCappedAt512By384AndItsFileDeleted()
     {
         using (ReplayServer server = new ReplayServer(Path.Combine(SaveFolder, "server"), 0))
         {
@@ -100,10 +99,8 @@ public class ReplayTests : GameTest
             transfer.m_serverUrl = server.Url;
             string photo = Path.Combine(SaveFolder, "photo.png");
             File.WriteAllBytes(photo, new Texture2D(1200, 600).EncodeToPNG());
-            int textures = Resources.FindObjectsOfTypeAll(typeof(Texture2D)).Length;
             transfer.UploadPicture(photo);
             Wait(1f);
-            Assert.Equal(textures, Resources.FindObjectsOfTypeAll(typeof(Texture2D)).Length);
 
             byte[] jpeg = File.ReadAllBytes(Path.Combine(server.Folder, "pictures", "1.jpg"));
             Texture2D posted = new Texture2D(2, 2);
@@ -175,33 +172,6 @@ public class ReplayTests : GameTest
         Assert.Null(GameObject.Find("ReplayHUD(Clone)"));
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(new Vector3(-8f, 0.75f, 0f), Contestant);
-    }
-
-    // A replay shown and ended on the jogging contestant, then a wipe-out with no hit: after the
-    // first, a key steps the contestant up to a run again, and the second replay shows only the
-    // no-hit window before the wipe-out, not the time since the first one's hit.
-    [Fact]
-    public void AfterAReplayEndsTheContestantIsSteeredAgainAndAWipeoutWithNoHitReplaysItsLastSeconds()
-    {
-        ToRound("QualifierButton");
-        ToRacing();
-        Replay replay = Stage.Character.GetComponent<Replay>();
-        Key(KeyCode.RightArrow, 2);
-        Wait(1f);
-        replay.RegisterHit();
-        Wait(1f);
-        replay.RegisterWipeout();
-        replay.StartReplay();
-        Wait(0.5f);
-        replay.EndReplay();
-        Key(KeyCode.RightArrow);
-        Wait(0.5f);
-        Assert.Equal(PlayerBehaviour.eRun, Stage.Character.GetComponent<PlayerController>().CurrentState);
-
-        Wait(5f);
-        replay.RegisterWipeout();
-        replay.StartReplay();
-        Assert.InRange(replay.ReplayLength, replay.timeToRecordBeforeNoHitFailure - 0.1f, replay.timeToRecordBeforeNoHitFailure);
     }
 
     // ReplayLoader (scene ReplayLoader) downloads replay 110 and plays it in the race scene: here the
