@@ -31,7 +31,7 @@ public class SlideVolume : RagdollVolume
 			}
 
 			// hack! (current state that is thrown is not as desired if player is running when they hit the felled tree trunk)
-			if(controller.CurrentState == PlayerBehaviour.eRun)
+			if(collider.tag == "Player" && controller.CurrentState == PlayerBehaviour.eRun)
 			{
 				controller.SetState(PlayerBehaviour.eAirborne);
 			}
