@@ -216,6 +216,8 @@ public class VelocityHandler : MonoBehaviour
         {
             return false;
         }
+        // A step up or down ends a skid.
+        m_isDecelerating = false;
 
         //say if we handle the input.
         return BehaviourToX(m_player.CurrentState, 999) != 999;
@@ -232,7 +234,7 @@ public class VelocityHandler : MonoBehaviour
 
     public void Update()
     {
-        bool decelerating = m_isDecelerating = false;
+        bool decelerating = false;
 
         if (sliding)
         {
@@ -254,7 +256,8 @@ public class VelocityHandler : MonoBehaviour
             if (m_isDecelerating || !GetComponent<InputHandler>().InputState || FingerWatcher.Instance.DecelWithNoInput && 
                 !Input.anyKey && ! FingerWatcher.Instance.IsAnyGestureInProgress && Mathf.Abs(m_speed) > float.Epsilon)
             {
-                decelerating = m_isDecelerating = true;
+                // A skid goes on until the speed reaches 0 or a step; a jump or a fall ends it.
+                decelerating = m_isDecelerating = !m_player.IsInAir;
 
                 if (!m_player.IsInAir)
                 {
