@@ -389,7 +389,7 @@ public class PlatformCharacter : MonoBehaviour
 			{
 				m_pController.SetState(BalanceState.eUnsteady);
 			}
-			else if (m_overrideSteadiness == BalanceState.eNone || standingOn.velocity.sqrMagnitude <= unsteadyThreshold * unsteadyThreshold - 0.03f)
+			else if (m_overrideSteadiness == BalanceState.eStable || standingOn.velocity.sqrMagnitude <= unsteadyThreshold * unsteadyThreshold - 0.03f)
 			{
 				if (m_pController.IsUnsteady && m_pController.UnstableTimer == 0)
 					m_pController.SetState(BalanceState.eStable);
@@ -572,10 +572,10 @@ public class PlatformCharacter : MonoBehaviour
 		{
 			GetComponent<ImpactScores>().ScoreLoc("ScoreBounce", "SCORE_BOUNCE", 5, PowerupType.eAirPointBoost);
 		}
-		// Only bounces without a speed floor fade; e stops at 0 once it has gone negative.
+		// Only bounces without a speed floor fade; e stops at 0 rather than going negative.
 		if (bi.Min < Mathf.Epsilon)
 		{
-			if(e < 0)
+			if(e < bounceDecrease)
 			{
 				e = 0;
 			}
