@@ -188,6 +188,7 @@ public class JumpStartBehaviour : StateBehaviour {
 		if (m_grappling)
 		{
 			m_Platformer.PushTowardsLedge();
+			m_grappling = false;
 		}
 	}
 
