@@ -91,7 +91,7 @@ public class AirborneBehaviour : StateBehaviour
 		m_Platformer.ResetBounceCoR();
 		m_Platformer.StopLedgePush();
 		
-		FingerWatcher.Instance.SetGestureSize("LeftUp", 112.0f, 4.0f);
+		FingerWatcher.Instance.SetGestureSize("LeftUp", 112.0f, 120.0f);
 		FingerWatcher.Instance.SetGestureSize("RightUp", 112.0f, 120.0f);
 		FingerWatcher.Instance.SetGestureSize("Up", 112.0f, 120.0f);		
 	}

@@ -30,7 +30,8 @@ public abstract class GestureBase : MonoBehaviour {
 	/// size in pixels
 	public float SwipeSize
 	{
-		// Cached SwipeCutoff times the shared globalScale: a cutoff of 40 gives 20 px.
+		// Cached cutoff (SwipeCutoffPad on a pad) times the shared globalScale: a cutoff of 40
+		// gives 20 px.
 		get { return m_scaledSize * GestureBase.globalScale; }
 	}
 	public float GestureCutoff;
@@ -156,7 +157,8 @@ public abstract class GestureBase : MonoBehaviour {
 	
 	private void SetGestureSize()
 	{
-		m_scaledSize = SwipeCutoff;
+		// A screen 1024 or more wide (a pad) takes the pad cutoff.
+		m_scaledSize = Screen.width >= 1024 ? SwipeCutoffPad : SwipeCutoff;
 	}
 	
 	private Rect m_Area;
