@@ -113,10 +113,10 @@ public class  FingerWatcher
             Vector2 oldDelta = mGestures[fingerIndex].CurrPos -  mGestures[fingerIndex].StartPos;
             Vector2 newDelta = fingerPos -  mGestures[fingerIndex].CurrPos;
 
-            // On a touch pad, a reversal along the axis picked here restarts the movement.
+            // On a touch pad, a reversal along the axis moved most so far restarts the movement.
             // Opposite signs give a negative product: old x +30 and new x -2 give -60, so tracking
             // restarts from the new point.
-            if (oldDelta.x > oldDelta.y)
+            if (Mathf.Abs(oldDelta.x) > Mathf.Abs(oldDelta.y))
             {
                 restart = oldDelta.x * newDelta.x < 0;
             }
