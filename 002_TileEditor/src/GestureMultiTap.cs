@@ -35,10 +35,11 @@ public class GestureMultiTap : GestureBase
 		{
 			bool hasExpired = g.DeltaTime >= m_MinTapTime;
 
-			// Only entries currently owned by this gesture are force-released and dropped.
-			if (g.Gesture == this && hasExpired)
+			// Every expired entry is dropped; only those owned by this gesture are force-released.
+			if (hasExpired)
 			{
-				FingerWatcher.Instance.ForceReleaseGesture(g);
+				if (g.Gesture == this)
+					FingerWatcher.Instance.ForceReleaseGesture(g);
 				released.Add(g);
 				g.UserData = null;
 			}
