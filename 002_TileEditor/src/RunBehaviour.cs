@@ -65,9 +65,12 @@ public class RunBehaviour : StateBehaviour
 
     public void SetAnimSpeed(float n)
     {
-        // Uses the unsteady clip only when the balance is unsteady and that clip is set.
-        AnimationClip stableClipToUse = (m_BalanceState == BalanceState.eUnsteady && UnsteadyAnimation != null) ? UnsteadyAnimation : StableAnimation;
-        m_Animator[stableClipToUse.name].speed = n;
+        // Both balance clips are set, as the balance can change while the state runs.
+        m_Animator[StableAnimation.name].speed = n;
+        if (UnsteadyAnimation != null)
+        {
+            m_Animator[UnsteadyAnimation.name].speed = n;
+        }
         if (UpSlopeAnimation != null)
         {
             m_Animator[UpSlopeAnimation.name].speed = n;

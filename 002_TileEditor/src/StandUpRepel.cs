@@ -40,8 +40,7 @@ public class StandUpRepel : MonoBehaviour
     void Start()
     {        
         all.Add(this);
-        // The comparer returns 1 for equal x values, so ties do not compare as equal.
-        all.Sort((a,b) => { return (int)Mathf.Sign(a.transform.position.x - b.transform.position.x); });
+        all.Sort((a,b) => { return a.transform.position.x.CompareTo(b.transform.position.x); });
 
 		if(all.Count == 4)
 		{
