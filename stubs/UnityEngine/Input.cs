@@ -123,14 +123,24 @@ namespace UnityEngine
         /// Queues a drag from one point to another over the given number of moving frames.
         public static void QueueDrag(Vector2 from, Vector2 to, int moveFrames)
         {
-            Vector2 last = from;
-            s_touchSteps.Enqueue(new[] { new Touch { fingerId = 0, position = from, phase = TouchPhase.Began, tapCount = 1 } });
-            for (int i = 1; i <= moveFrames; i++)
+            QueueDrag(new[] { from, to }, moveFrames);
+        }
+
+        /// Queues a drag through the points in turn, over the given number of moving frames each.
+        public static void QueueDrag(Vector2[] points, int moveFrames)
+        {
+            Vector2 last = points[0];
+            s_touchSteps.Enqueue(new[] { new Touch { fingerId = 0, position = last, phase = TouchPhase.Began, tapCount = 1 } });
+            for (int k = 1; k < points.Length; k++)
             {
-                Vector2 p = Vector2.Lerp(from, to, (float)i / moveFrames);
-                s_touchSteps.Enqueue(new[] { new Touch { fingerId = 0, position = p, deltaPosition = p - last, phase = TouchPhase.Moved, tapCount = 1 } });
-                last = p;
+                for (int i = 1; i <= moveFrames; i++)
+                {
+                    Vector2 p = Vector2.Lerp(points[k - 1], points[k], (float)i / moveFrames);
+                    s_touchSteps.Enqueue(new[] { new Touch { fingerId = 0, position = p, deltaPosition = p - last, phase = TouchPhase.Moved, tapCount = 1 } });
+                    last = p;
+                }
             }
+            Vector2 to = points[points.Length - 1];
             s_touchSteps.Enqueue(new[] { new Touch { fingerId = 0, position = to, deltaPosition = to - last, phase = TouchPhase.Ended, tapCount = 1 } });
         }
 
