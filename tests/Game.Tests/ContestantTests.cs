@@ -146,6 +146,31 @@ public class ContestantTests : GameTest
     }
 
     [Fact]
+    public void ASkidGoesOnAtItsDecelerationWhenAKeyIsHeldAgainBeforeItStops()
+    {
+        ToRound("QualifierButton");
+        ToRacing();
+        Key(KeyCode.RightArrow, 2);
+        Wait(1f);
+        VelocityHandler velocity = Stage.Character.GetComponent<VelocityHandler>();
+        Assert.Equal(4f, velocity.XSpeed, 2);
+
+        // Let go, it skids; a key held again a few frames on leaves the skid at its pace (12 a
+        // second), and a step up then jogs on.
+        Input.HoldKey(KeyCode.LeftShift, false);
+        Engine.RunFrames(3);
+        Assert.Equal(PlayerBehaviour.eIdle, State);
+        Input.HoldKey(KeyCode.LeftShift, true);
+        Engine.RunFrames(2);
+        float speed = velocity.XSpeed;
+        Engine.RunFrames(5);
+        Assert.Equal(speed - 12f * 0.1f, velocity.XSpeed, 2);
+        KeyPress(KeyCode.RightArrow, 2);
+        Wait(0.5f);
+        Assert.Equal(PlayerBehaviour.eJog, State);
+    }
+
+    [Fact]
     public void TheHudsPowerButtonSlowsTimeForTheHatsTimeThenTheHatCoolsDownBeforeItCanBeUsedAgain()
     {
         ToRound("QualifierButton", () =>
@@ -294,6 +319,102 @@ public class ContestantTests : GameTest
         // The HUD's total counts up to the round's style points.
         Wait(1.5f);
         Assert.Equal(StylePoints.ToString(), Text("RightSplash/StylePoints"));
+    }
+
+    static void Swipe(float x, float y, float dx, float dy)
+    {
+        Input.QueueDrag(new Vector2(x, y), new Vector2(x + dx, y + dy), 5);
+        Engine.RunFrames(8);
+    }
+
+    [Fact]
+    public void OnThePadSizedScreenSwipesTakeThePadCutoffsAlsoOnceARagdollIsUp()
+    {
+        ToRound("QualifierButton");
+        ToRacing();
+
+        // The screen is 1024 wide: an up swipe must be 60 px (the pad's 120), not 56.
+        Swipe(300, 300, 0, 58);
+        Assert.Equal(PlayerBehaviour.eIdle, State);
+        Swipe(300, 300, 0, 64);
+        Assert.Equal(PlayerBehaviour.eIdleJumpStart, State);
+        WaitFor(() => State == PlayerBehaviour.eIdle, 2f);
+
+        // A dive lands a ragdoll; up again, an up-left swipe too short for a jump does not jump.
+        Key(KeyCode.RightArrow, 2);
+        Wait(0.5f);
+        KeyPress(KeyCode.UpArrow);
+        KeyPress(KeyCode.DownArrow);
+        WaitFor(() => State == PlayerBehaviour.eAirborne, 3f);
+        Input.HoldKey(KeyCode.LeftShift, false);
+        Wait(2.5f);
+        Tap(700, 400);
+        WaitFor(() => State == PlayerBehaviour.eIdle, 3f);
+        Swipe(300, 300, -30, 30);
+        Assert.Equal(PlayerBehaviour.eIdle, State);
+        Swipe(300, 300, -45, 45);
+        Assert.Equal(PlayerBehaviour.eIdleJumpStart, State);
+    }
+
+    [Fact]
+    public void OnATouchPadAFingerThatTurnsBackStartsItsSwipeAgainFromWhereItTurned()
+    {
+        ToRound("QualifierButton");
+        ToRacing();
+        FingerWatcher.Instance.Values.IsTouchPad = true;
+
+        // 100 px left, then back right 60: a right swipe of 60 from the turn, a walk.
+        Input.QueueDrag(new[] { new Vector2(400, 400), new Vector2(300, 400), new Vector2(360, 400) }, 5);
+        WaitFor(() => State == PlayerBehaviour.eWalk, 0.3f);
+    }
+
+    [Fact]
+    public void AMultiTapTakesASecondTouchOfTheSameFingerOnlyBeforeTheFirstHasExpired()
+    {
+        Engine.Start("Splash");
+        Wait(0.5f);
+        GestureMultiTap taps = new GameObject("Taps").AddComponent<GestureMultiTap>();
+        taps.m_MinTapTime = 0.3f;
+        taps.m_MinTapDistance = 20f;
+        taps.isEnabled = true;
+        taps.EditGestureSize(2f, 2f);
+        Vector2 at = new Vector2(300, 300);
+        FingerMovement finger = new FingerMovement { StartPos = at, CurrPos = at, PrevPos = at, StartTime = Time.time, IsDown = true };
+
+        // A first touch, then the same finger again 0.1 s on: a multi-tap.
+        Assert.Equal(0f, taps.CalculateProbability(finger));
+        Engine.RunFrames(5);
+        finger.StartTime = Time.time;
+        Assert.Equal(1f, taps.CalculateProbability(finger));
+
+        // A touch no gesture took, then the same finger again long after: a first touch again.
+        finger = new FingerMovement { StartPos = at, CurrPos = at, PrevPos = at, StartTime = Time.time, IsDown = true };
+        Assert.Equal(0f, taps.CalculateProbability(finger));
+        Wait(0.5f);
+        finger.StartTime = Time.time;
+        Assert.Equal(0f, taps.CalculateProbability(finger));
+    }
+
+    [Fact]
+    public void ASlideVolumeThrowsTheRunningPlayerOnlyWhenThePlayerIsInIt()
+    {
+        ToRound("QualifierButton");
+        ToRacing();
+
+        // A slide volume beside the course, a crate resting in it.
+        GameObject slide = new GameObject("Slide");
+        slide.transform.position = new Vector3(0f, 1f, 6f);
+        slide.AddComponent<BoxCollider>().isTrigger = true;
+        slide.AddComponent<SlideVolume>();
+        GameObject crate = new GameObject("Crate");
+        crate.transform.position = new Vector3(0f, 1f, 6f);
+        crate.AddComponent<Rigidbody>().isKinematic = true;
+        crate.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+
+        Key(KeyCode.RightArrow, 3);
+        Assert.Equal(PlayerBehaviour.eRun, State);
+        Wait(0.5f);
+        Assert.Equal(PlayerBehaviour.eRun, State);
     }
 
     [Fact]

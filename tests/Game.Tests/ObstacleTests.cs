@@ -132,6 +132,29 @@ public class ObstacleTests : GameTest
     }
 
     [Fact]
+    public void OnALiftRisingFasterThanTheUnsteadySpeedTheContestantStaysUnsteadyTillItStops()
+    {
+        ToRound("KnockoutButton");
+        ToRacing();
+        Transform lift = Part("Lift");
+        lift.GetComponent<Lift>().speed = 2f;
+        PlayerController player = Stage.Character.GetComponent<PlayerController>();
+        Key(KeyCode.RightArrow);
+        WaitFor(() => lift.rigidbody.velocity.y > 0f);
+        WaitFor(() => player.IsUnsteady, 0.2f);
+
+        // Unsteady while it rises; it does not go back to stable until the lift stops.
+        int frames = 0;
+        while (lift.rigidbody.velocity.y > 0f)
+        {
+            Assert.True(player.IsUnsteady);
+            Engine.Frame();
+            frames++;
+        }
+        Assert.True(frames > 3);
+    }
+
+    [Fact]
     public void TheToppleTowersFallOnceTheContestantReachesTheLastSoAWalkerWipesOutAndItsSkipStartsTheNextAttempt()
     {
         ToRound("KnockoutButton");
