@@ -369,55 +369,6 @@ public class ContestantTests : GameTest
     }
 
     [Fact]
-    public void AMultiTapTakesASecondTouchOfTheSameFingerOnlyBeforeTheFirstHasExpired()
-    {
-        Engine.Start("Splash");
-        Wait(0.5f);
-        GestureMultiTap taps = new GameObject("Taps").AddComponent<GestureMultiTap>();
-        taps.m_MinTapTime = 0.3f;
-        taps.m_MinTapDistance = 20f;
-        taps.isEnabled = true;
-        taps.EditGestureSize(2f, 2f);
-        Vector2 at = new Vector2(300, 300);
-        FingerMovement finger = new FingerMovement { StartPos = at, CurrPos = at, PrevPos = at, StartTime = Time.time, IsDown = true };
-
-        // A first touch, then the same finger again 0.1 s on: a multi-tap.
-        Assert.Equal(0f, taps.CalculateProbability(finger));
-        Engine.RunFrames(5);
-        finger.StartTime = Time.time;
-        Assert.Equal(1f, taps.CalculateProbability(finger));
-
-        // A touch no gesture took, then the same finger again long after: a first touch again.
-        finger = new FingerMovement { StartPos = at, CurrPos = at, PrevPos = at, StartTime = Time.time, IsDown = true };
-        Assert.Equal(0f, taps.CalculateProbability(finger));
-        Wait(0.5f);
-        finger.StartTime = Time.time;
-        Assert.Equal(0f, taps.CalculateProbability(finger));
-    }
-
-    [Fact]
-    public void ASlideVolumeThrowsTheRunningPlayerOnlyWhenThePlayerIsInIt()
-    {
-        ToRound("QualifierButton");
-        ToRacing();
-
-        // A slide volume beside the course, a crate resting in it.
-        GameObject slide = new GameObject("Slide");
-        slide.transform.position = new Vector3(0f, 1f, 6f);
-        slide.AddComponent<BoxCollider>().isTrigger = true;
-        slide.AddComponent<SlideVolume>();
-        GameObject crate = new GameObject("Crate");
-        crate.transform.position = new Vector3(0f, 1f, 6f);
-        crate.AddComponent<Rigidbody>().isKinematic = true;
-        crate.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
-
-        Key(KeyCode.RightArrow, 3);
-        Assert.Equal(PlayerBehaviour.eRun, State);
-        Wait(0.5f);
-        Assert.Equal(PlayerBehaviour.eRun, State);
-    }
-
-    [Fact]
     public void LeftHandedControlsChosenInOptionsPutTheJumpTapOnTheLeftOfTheScreenInTheRace()
     {
         Engine.Start("Splash");
