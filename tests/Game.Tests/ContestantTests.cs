@@ -51,8 +51,7 @@ public class ContestantTests : GameTest
 
         // A short right swipe walks; with a key held, the right arrow steps up to a jog and a run.
         Input.HoldKey(KeyCode.LeftShift, true);
-        Input.QueueDrag(new Vector2(300, 400), new Vector2(360, 400), 5);
-        Engine.RunFrames(8);
+        Swipe(300, 400, 60, 0);
         Assert.Equal(PlayerBehaviour.eWalk, State);
         KeyPress(KeyCode.RightArrow);
         Assert.Equal(PlayerBehaviour.eJog, State);
