@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// Queue mode in which new messages are added to TTS queue.
 ///  Add    - new messages are added to end of queue.
