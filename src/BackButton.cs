@@ -26,28 +26,27 @@ public class BackButton : MonoBehaviour
 		bool down	= Input.GetKeyDown(KeyCode.Escape);
 		// True only on the first frame the key is found released after this button took a press,
 		// so one release is sent per press.
-		bool escUp	= m_escapeDown && !Input.GetKey(KeyCode.Escape);
-		bool up		= escUp;
+		bool up		= m_escapeDown && !Input.GetKey(KeyCode.Escape);
 
 		// If the escape key is pressed
 		if (down || up)
 		{
 			// We first need to look for the highest priority active camera
 			// Since this is what the raycasting system will use.
-			int ortho		= 0;
+			int layerMask	= 0;
 			foreach (EZCameraSettings camSettings in UIManager.instance.uiCameras)
 			{
 				if(camSettings.camera.gameObject.active && camSettings.camera == m_button.renderCamera)
 				{
 					// The camera's mask doubles as the raycast layer mask; 0 means no active
 					// camera in uiCameras renders this button.
-					ortho = (int)camSettings.mask;
+					layerMask = (int)camSettings.mask;
 					break;
 				}
 			}
 	
 			// Invalid camera, get out
-			if(ortho == 0)
+			if(layerMask == 0)
 				return;
 			
 			// Can't use the raycast function of Manager due to this is set for use with HUD cameras.  
@@ -61,7 +60,7 @@ public class BackButton : MonoBehaviour
 				Vector3 start	= m_button.renderCamera.transform.position;
 				Ray RaycastRay	= new Ray(start, (collider.transform.position - start).normalized);
 				RaycastHit Hit;	
-				raycastHit 		= Physics.Raycast(RaycastRay,out Hit, float.MaxValue, ortho);
+				raycastHit 		= Physics.Raycast(RaycastRay,out Hit, float.MaxValue, layerMask);
 				// Something else hit first sits in front of this button, so the key counts as off
 				// the button.
 				if(Hit.collider != collider) raycastHit = false;
