@@ -330,25 +330,25 @@ public class BoneBlendData
 				} else if (mLCType == LimbColliderType.LCChest 
 				           || mLCType == LimbColliderType.LCCalf 
 				           || mLCType == LimbColliderType.LCHead) {
-					Quaternion rdiff = Utils.Conjugate(parentRagdollBone.animBone.rotation) * animBone.rotation;
-					Quaternion rdiff2 = Utils.Conjugate(parentRagdollBone.physicsBone.rotation) * physicsBone.rotation;
+					Quaternion animDiff = Utils.Conjugate(parentRagdollBone.animBone.rotation) * animBone.rotation;
+					Quaternion physicsDiff = Utils.Conjugate(parentRagdollBone.physicsBone.rotation) * physicsBone.rotation;
 
 					// Blend the pre-parent to midway between the two bones
 
-					Quaternion mid = Quaternion.Slerp(Quaternion.identity, rdiff2, 0.5f);
+					Quaternion mid = Quaternion.Slerp(Quaternion.identity, physicsDiff, 0.5f);
 					// For these limb types an intermediate bone sits between the ragdoll parent
 					// and this bone; it is set halfway along the physics joint bend.
 					finalBone.parent.localRotation = Quaternion.Slerp(mid, animBone.parent.localRotation, blendAnimWeight);
 
 					// Blend between physics joint angle and re-calculated animation angle
 					finalBone.rotation = parentRagdollBone.finalBone.rotation * 
-						Quaternion.Slerp(rdiff2, rdiff, blendAnimWeight);
+						Quaternion.Slerp(physicsDiff, animDiff, blendAnimWeight);
 				} else {
-					Quaternion rdiff = Utils.Conjugate(parentRagdollBone.animBone.rotation) * animBone.rotation;
-					Quaternion rdiff2 = Utils.Conjugate(parentRagdollBone.physicsBone.rotation) * physicsBone.rotation;
+					Quaternion animDiff = Utils.Conjugate(parentRagdollBone.animBone.rotation) * animBone.rotation;
+					Quaternion physicsDiff = Utils.Conjugate(parentRagdollBone.physicsBone.rotation) * physicsBone.rotation;
 
 					finalBone.rotation = parentRagdollBone.finalBone.rotation * 
-						Quaternion.Slerp(rdiff2, rdiff, blendAnimWeight);
+						Quaternion.Slerp(physicsDiff, animDiff, blendAnimWeight);
 				}
 			}
 		} else {
