@@ -134,13 +134,13 @@ public class CourseDescriptor : MonoBehaviour
 			FindObjectOfType(typeof(CameraController)) as CameraController;
 		
 		// The bounds keep the current camera's y and height, but x and width are set to zero.
-		Rect tmp = new Rect();
-		tmp.x = 0.0f;
-		tmp.y = mainCameraController.m_levelBounds.y;
-		tmp.height = mainCameraController.m_levelBounds.height;
-		tmp.width = 0.0f;
+		Rect levelBounds = new Rect();
+		levelBounds.x = 0.0f;
+		levelBounds.y = mainCameraController.m_levelBounds.y;
+		levelBounds.height = mainCameraController.m_levelBounds.height;
+		levelBounds.width = 0.0f;
 		
-		mainCameraController.m_levelBounds = tmp;
+		mainCameraController.m_levelBounds = levelBounds;
 		
 		// apply the same bounds to platformer camera, if available
 		PlatformerCamera platformerCameraController =
@@ -148,16 +148,16 @@ public class CourseDescriptor : MonoBehaviour
 		
 		if (platformerCameraController)
 		{
-			platformerCameraController.m_levelBounds = tmp;
+			platformerCameraController.m_levelBounds = levelBounds;
 		}
 	}
 
 	// Finds the given obstacles index in the list.
-	public int FindObstacleIndex(GameObject obj)
+	public int FindObstacleIndex(GameObject obstacle)
 	{
 		for(int i = 0; i < m_Obstacles.Count; i++)
 		{
-			if(m_Obstacles[i] == obj) //AFAIK, this compares references for GameObjects.
+			if(m_Obstacles[i] == obstacle) //AFAIK, this compares references for GameObjects.
 			{
 				return i;
 			}
@@ -863,7 +863,7 @@ public class CourseDescriptor : MonoBehaviour
 		// value and the second the scene to load additively.
 		m_courseType = (ECourseType)Enum.Parse(typeof(ECourseType), reader.GetAttribute(0));
 		
-		string levelName = (string)reader.GetAttribute(1);
+		string levelName = reader.GetAttribute(1);
 		Application.LoadLevelAdditive(levelName);
 
 		// populate transitions groups
@@ -947,9 +947,9 @@ public class CourseDescriptor : MonoBehaviour
 		
 		// Only the start obstacle is created here. The obstacles and the end obstacle are created
 		// later, one per frame, in Update.
-		GameObject startPlatform = CreateStartObstacle(Instantiate(m_startObstaclePrefab) as GameObject);
+		GameObject startObstacle = CreateStartObstacle(Instantiate(m_startObstaclePrefab) as GameObject);
 		
-		startPlatform.transform.localPosition = m_startObstaclePosition;
+		startObstacle.transform.localPosition = m_startObstaclePosition;
 		
 		SendMessage("ObstaclesChanged", SendMessageOptions.DontRequireReceiver);
 	}
