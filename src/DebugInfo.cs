@@ -268,10 +268,10 @@ public class DebugInfo : MonoBehaviour
         
         for(int i = 0; i < m_listObs.Count; ++i)
         {
-            int temp = buttonStyle.fontSize;
+            int buttonFontSize = buttonStyle.fontSize;
             // The font shrinks by a factor of 1.5 for each button and is restored after it, so the
             // shared style ends each frame unchanged.
-            buttonStyle.fontSize = (int)(temp/1.5f);
+            buttonStyle.fontSize = (int)(buttonFontSize/1.5f);
             
             if(GUI.Toggle(new Rect(0, i*60, 240, 60), 
                 m_currentObstacle == i, m_listObs[i].m_name, buttonStyle))
@@ -285,10 +285,8 @@ public class DebugInfo : MonoBehaviour
                     CourseDescriptor descrip = FindObjectOfType(
                         typeof(CourseDescriptor)) as CourseDescriptor;
                     
-                    GameObject obj = descrip.DebugReplaceFirstObstacle(
+                    machine.CurrentObstacle = descrip.DebugReplaceFirstObstacle(
                         m_listObs[i].m_filename.ToArray());
-                    
-                    machine.CurrentObstacle = obj;
                     
                     Transform startTrans = 
                         descrip.StartObstacle.GetComponent<StartPlatform>().SpawnPosition; 
@@ -303,7 +301,7 @@ public class DebugInfo : MonoBehaviour
                 }   
             }
             
-            buttonStyle.fontSize = temp;
+            buttonStyle.fontSize = buttonFontSize;
         }
         
         GUI.EndScrollView();
@@ -341,8 +339,8 @@ public class DebugInfo : MonoBehaviour
         dbgAttr = s_charAttr[
             GameManager.Instance.CurrentCharacter.id];
         
-        int tempSize = labelStyle.fontSize;
-        labelStyle.fontSize = (int)(tempSize/1.5f);
+        int labelFontSize = labelStyle.fontSize;
+        labelStyle.fontSize = (int)(labelFontSize/1.5f);
         
         // right side control
         GUILayout.BeginArea(new Rect(Screen.width - 300, 100, 400, 540));
@@ -398,7 +396,7 @@ public class DebugInfo : MonoBehaviour
         GUILayout.EndVertical();
         GUILayout.EndArea();
         
-        labelStyle.fontSize = tempSize;
+        labelStyle.fontSize = labelFontSize;
         
         // Slider values are pushed back to the live component each GUI pass, then applied through
         // UpdateAttributes.
@@ -480,9 +478,9 @@ public class DebugInfo : MonoBehaviour
             
             print(objects.Length);
 
-            foreach (Texture obj in objects)
+            foreach (Texture texture in objects)
             {
-                Debug.Log(obj.name);   
+                Debug.Log(texture.name);   
             }
         }
 
