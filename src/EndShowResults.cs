@@ -139,9 +139,9 @@ public class EndShowResults : ResultsBase
 		
 		int sp = gm.CurrentLevel.m_stylePoints;
 
-		if( (bool)StylePointsText ) StylePointsText.Text = Number.FormatThousand( sp.ToString() );
+		if( StylePointsText ) StylePointsText.Text = Number.FormatThousand( sp.ToString() );
 		
-		if( (bool)StylePointsMultiplierText ) 
+		if( StylePointsMultiplierText ) 
 		{
 			StylePointsMultiplierText.Text = GameManager.Instance.ScoreMultiplier.ToString();
 		}
@@ -525,9 +525,9 @@ public class EndShowResults : ResultsBase
 		
 		ShowData show = gm.CurrentShow;
 		
-		string bits = Language.Get( show.NameLoc );
-		string best = TimeUtils.GetTimeString( show.LastTotalTime );
-		return SocialSettings.Instance.GetMessage( network, true, bits, best, string.Empty );
+		string showName = Language.Get( show.NameLoc );
+		string totalTime = TimeUtils.GetTimeString( show.LastTotalTime );
+		return SocialSettings.Instance.GetMessage( network, true, showName, totalTime, string.Empty );
 	}
 	
 	
@@ -562,7 +562,7 @@ public class EndShowResults : ResultsBase
 		
 		UpdateScore( 0, m_ShowPrice, scGradeReward );
 		
-		if( (bool)TotalHardCurrencyText )
+		if( TotalHardCurrencyText )
 		{
 			// The ticker is started from the current value before the increment, so it counts up
 			// to the new total.
