@@ -392,7 +392,7 @@ public class Analytics : MonoBehaviour {
     /// </summary>
     void HandleApplicationEventManagerInstanceOnAppEvent(AppEvent appEvent) {
         string eventString = string.Empty;
-        string temp;
+        string network;
         UserData ud = GameManager.Instance.m_userData;
         switch(appEvent.m_type) {
             case AppEvent.Type.PAR_Finished:
@@ -458,7 +458,7 @@ public class Analytics : MonoBehaviour {
                 additionalData.size = 0;
                 // m_data[0] is the number of coins awarded. It must parse as a non-negative
                 // integer, otherwise Convert throws.
-                Bedrock.AnalyticsLogVirtualCurrencyAwarded((ulong)System.Convert.ToUInt64(appEvent.m_data[0]), "Coins", additionalData);
+                Bedrock.AnalyticsLogVirtualCurrencyAwarded(System.Convert.ToUInt64(appEvent.m_data[0]), "Coins", additionalData);
                 Bedrock.AnalyticsSetCustomUserInformation("TotalSoftCollected", ud.m_softCurrencyCollected.ToString());
             break;
             case AppEvent.Type.User_SC_Spent:
@@ -552,9 +552,9 @@ public class Analytics : MonoBehaviour {
             break;
             case AppEvent.Type.Meta_Social_Post:
                 // expected[0] = network
-                temp = appEvent.m_data[0];
+                network = appEvent.m_data[0];
                 appEvent.m_data.RemoveAt(0);
-                Bedrock.AnalyticsLogEvent("Metagame.Social.Posted." + temp, BedrockUtils.Hash(appEvent.m_data.ToArray()));
+                Bedrock.AnalyticsLogEvent("Metagame.Social.Posted." + network, BedrockUtils.Hash(appEvent.m_data.ToArray()));
             break;
         }
     }
