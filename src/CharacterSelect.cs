@@ -306,7 +306,7 @@ public class CharacterSelect: UIPage, FancyScrollElement.IListener
                 }
 
                 // avoids duplicate button press bugs
-                if( (object)prevOutfit == (object)m_Outfit )
+                if( prevOutfit == m_Outfit )
                 {
                     return;
                 }
@@ -1106,7 +1106,7 @@ public class CharacterSelect: UIPage, FancyScrollElement.IListener
         m_CharacterModel.transform.localRotation = Quaternion.identity;
 
         CancelInvoke("PlaySigAnim");
-        Invoke( "PlaySigAnim", Random.Range( (float)m_animPlay.x, (float)m_animPlay.y ) );
+        Invoke( "PlaySigAnim", Random.Range( m_animPlay.x, m_animPlay.y ) );
 
         Utils.SetLayerRecursively( m_CharacterModel.transform, LayerMask.NameToLayer( "Player" ) );
 
@@ -1161,7 +1161,7 @@ public class CharacterSelect: UIPage, FancyScrollElement.IListener
         // note that we play whatever animation we last had this is so hats dont mess with the anim
         if( m_CharacterModel == null )
         {
-            Invoke( "PlaySigAnim", Random.Range( (float)m_animPlay.x, (float)m_animPlay.y ) );
+            Invoke( "PlaySigAnim", Random.Range( m_animPlay.x, m_animPlay.y ) );
             return;
         }
 
@@ -1171,7 +1171,7 @@ public class CharacterSelect: UIPage, FancyScrollElement.IListener
         {
             // The next call is scheduled before playing. For example, with a 2 s clip and
             // m_animPlay of (3, 6), the next one runs in 5 to 8 s.
-            Invoke( "PlaySigAnim", Random.Range( sigAnim.length + (float)m_animPlay.x, sigAnim.length + (float)m_animPlay.y ) );
+            Invoke( "PlaySigAnim", Random.Range( sigAnim.length + m_animPlay.x, sigAnim.length + m_animPlay.y ) );
             m_CharacterModel.animation.Play( sigAnim.name );
             m_CharacterModel.animation.PlayQueued( m_PoseAnim.name );
         }
