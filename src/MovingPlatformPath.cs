@@ -9,7 +9,7 @@ public class MovingPlatformPath : MonoBehaviour {
 	/// <summary>
 	/// Indexed by direction minus one: 1 right, 2 down, 3 left, 4 up.
 	/// </summary>
-	private static readonly Vector4[] c_directions = { Vector3.right, Vector3.down, Vector3.left, Vector3.up };
+	private static readonly Vector3[] c_directions = { Vector3.right, Vector3.down, Vector3.left, Vector3.up };
 	
 	void Update () {
 		switch(direction)
