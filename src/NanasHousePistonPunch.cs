@@ -52,8 +52,8 @@ public class NanasHousePistonPunch : MonoBehaviour
             
         }
 
-        // Runs even during replay playback is skipped above, so the spring keeps its last target
-        // while replaying.
+        // Not reached during replay playback (the return above), so the spring keeps its last
+        // target while replaying.
         UpdateSpring();
     }
 
