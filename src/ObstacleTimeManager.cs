@@ -168,10 +168,10 @@ public class ObstacleTimeManager : MonoBehaviour
     {
         // Mass goes with the inverse square of the scale, e.g. scale 0.5 gives 4x mass. A zero
         // scale divides by zero.
-        float timeScale2 = 1.0f / (timeScale * timeScale);
+        float massScale = 1.0f / (timeScale * timeScale);
 
         foreach (SlowedRigidbody r in m_rigidbodies)
-            r.rigidbody.mass = r.defaultMass * timeScale2;
+            r.rigidbody.mass = r.defaultMass * massScale;
 
         foreach (SlowedHinge h in m_hinges)
         {
