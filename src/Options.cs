@@ -149,9 +149,9 @@ public class Options : UIPage
 
     void ClosePopup()
     {
-		UIPage figure = m_popup.GetComponent<UIPage>();
-		if(figure)
-			figure.SendMessage("PlayExitAnimNoTransition");
+		UIPage popupPage = m_popup.GetComponent<UIPage>();
+		if(popupPage)
+			popupPage.SendMessage("PlayExitAnimNoTransition");
 		UIManager.instance.enabled = false;
         ShowBackButton(true, false);
         Invoke("EnableInputs",  PlayEnterAnim());
