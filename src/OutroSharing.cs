@@ -28,9 +28,9 @@ public class OutroSharing : SocialPoster
         base.Start();
 
         if (m_facebookButton != null)
-            m_facebookUIButton = m_facebookButton.GetComponentInChildren<UIButton>() as UIButton;
+            m_facebookUIButton = m_facebookButton.GetComponentInChildren<UIButton>();
         if (m_twitterButton != null)
-            m_twitterUIButton = m_twitterButton.GetComponentInChildren<UIButton>() as UIButton;
+            m_twitterUIButton = m_twitterButton.GetComponentInChildren<UIButton>();
 
         m_shareHintText.Text = string.Format("{0} {1}", Language.Get("GUI_INGAME_SHAREEARN"), m_numCoinsToEarn);
     }
