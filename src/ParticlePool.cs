@@ -96,10 +96,10 @@ public class ParticlePool
 		}
 		
 		go.SetActiveRecursively(true);
-		SplashSound ps = go.GetComponent<SplashSound>();
-		if(ps)
+		SplashSound splashSound = go.GetComponent<SplashSound>();
+		if(splashSound)
 		{
-			ps.Play();
+			splashSound.Play();
 		}
 		return go;
 	}
