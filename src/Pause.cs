@@ -43,8 +43,8 @@ public class Pause : MonoBehaviour
         if (m_Music != null)
         {
             m_Music.ToggleEvent += ToggleMusic;
-            // Set runs before the handler is attached, so the stored setting is shown without
-            // re-applying it.
+            // The handler is attached before Set, so the stored setting is applied again and the
+            // colour swatch follows it.
             m_Music.Set(GameManager.Instance.m_userData.m_Music, true);
         }
         if (m_SFX != null)
