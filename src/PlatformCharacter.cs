@@ -74,10 +74,10 @@ public class PlatformCharacter : MonoBehaviour
 	/// without a speed floor lowers it by bounceDecrease.
 	/// </summary>
 	public float coefficientOfResitituion = 1.4f;
-	public float bounceDecrease = (float)0.15;
+	public float bounceDecrease = 0.15f;
 	public float bounceThreshold = 2;
 	public float bounceMaxAngle = 75.0f;
-	public float preInputThreshold = (float)0.15;
+	public float preInputThreshold = 0.15f;
 	public float maxBounceInput = 6;
 	private Vector3 m_bounceDir = Vector3.zero;
 	private float e = 1.5f;
@@ -251,13 +251,13 @@ public class PlatformCharacter : MonoBehaviour
 			info_out.otherBody = hit.rigidbody;
 			info_out.tag = hit.collider.tag;
 			if (info_out.otherBody) {
-				var w_scal = Utils.Conjugate(info_out.otherBody.rotation);
+				var inverseRotation = Utils.Conjugate(info_out.otherBody.rotation);
 				// The conjugate is renormalised so rounding cannot skew the world-to-local matrix.
-				var len1 = 1f / Mathf.Sqrt (w_scal.x * w_scal.x + w_scal.y * w_scal.y + w_scal.z * w_scal.z + w_scal.w * w_scal.w);
-				w_scal = new Quaternion (w_scal.x * len1, w_scal.y * len1, w_scal.z * len1, w_scal.w * len1);
+				var invLength = 1f / Mathf.Sqrt (inverseRotation.x * inverseRotation.x + inverseRotation.y * inverseRotation.y + inverseRotation.z * inverseRotation.z + inverseRotation.w * inverseRotation.w);
+				inverseRotation = new Quaternion (inverseRotation.x * invLength, inverseRotation.y * invLength, inverseRotation.z * invLength, inverseRotation.w * invLength);
 				// Stores where the hit point sits in the platform's frame; next step that point is
 				// carried with the body to get the platform's motion.
-				info_out.otherWorldToLocal = Matrix4x4.TRS (w_scal * -info_out.otherBody.position, w_scal, Vector3.one);
+				info_out.otherWorldToLocal = Matrix4x4.TRS (inverseRotation * -info_out.otherBody.position, inverseRotation, Vector3.one);
 				info_out.velocity = info_out.otherBody.GetPointVelocity (hit.point);
 			} else {
 				info_out.otherWorldToLocal = Matrix4x4.identity;
@@ -475,8 +475,8 @@ public class PlatformCharacter : MonoBehaviour
 			
 			if(m_pushToLedge)
 			{
-				Transform xTransform;
-				if(CheckForledge(out xTransform, 0.25f))
+				Transform ledgeTransform;
+				if(CheckForledge(out ledgeTransform, 0.25f))
 				{
 					BoneBlendData Arm = m_ragdoll.GetBoneFromLCType(LimbColliderType.LCLowerArm,0);
 					Arm.physicsBody.AddForce(new Vector3(ledgePushSize,0,0),ForceMode.VelocityChange);
