@@ -126,10 +126,10 @@ public class PlayARound : UIPage
 
         Animation targetAnim = null;
 
-        foreach (RoundObject obj in Rounds)
+        foreach (RoundObject roundObject in Rounds)
         {
-            if (obj.round == roundType)
-                targetAnim = obj.button;
+            if (roundObject.round == roundType)
+                targetAnim = roundObject.button;
         }
 
         // Throws if no element of Rounds has a matching round type.
