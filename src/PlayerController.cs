@@ -334,11 +334,11 @@ public class PlayerController : MonoBehaviour
         // Values are rebuilt from the prefab's base values, not the current ones, so repeated
         // updates do not stack.
         GetComponent<PlatformCharacter>().maxSlopeAngle = Prefab.GetComponent<PlatformCharacter>().maxSlopeAngle * attributes.m_grip;
-        VelocityHandler h = Prefab.GetComponent<VelocityHandler>();
+        VelocityHandler prefabHandler = Prefab.GetComponent<VelocityHandler>();
 
-        VelocityHandler m_h = GetComponent<VelocityHandler>();
-        m_h.UpdateMovementStateModifier(h, PlayerBehaviour.eJog, attributes.m_jogSpeed, 1f);
-        m_h.UpdateMovementStateModifier(h, PlayerBehaviour.eRun, attributes.m_sprintSpeed, attributes.m_acceleration);
+        VelocityHandler h = GetComponent<VelocityHandler>();
+        h.UpdateMovementStateModifier(prefabHandler, PlayerBehaviour.eJog, attributes.m_jogSpeed, 1f);
+        h.UpdateMovementStateModifier(prefabHandler, PlayerBehaviour.eRun, attributes.m_sprintSpeed, attributes.m_acceleration);
 
         Transform behav = Prefab.transform.Find("BehaviourContainer");
         JumpStartBehaviour[] jumpStates = GetComponentsInChildren<JumpStartBehaviour>();
