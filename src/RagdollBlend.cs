@@ -352,32 +352,32 @@ public class RagdollBlend : MonoBehaviour {
                 continue;
             }
 
-            CapsuleCollider collider = bone.physicsBody.GetComponent<CapsuleCollider>();
-            SphereCollider collider2 = bone.physicsBody.GetComponent<SphereCollider>();
-            BoxCollider collider3 = bone.physicsBody.GetComponent<BoxCollider>();
-            if (collider || collider2 || collider3) {
+            CapsuleCollider capsuleCollider = bone.physicsBody.GetComponent<CapsuleCollider>();
+            SphereCollider sphereCollider = bone.physicsBody.GetComponent<SphereCollider>();
+            BoxCollider boxCollider = bone.physicsBody.GetComponent<BoxCollider>();
+            if (capsuleCollider || sphereCollider || boxCollider) {
                 GameObject cap = new GameObject();
                 cap.name = "RenderCapsule";
                 cap.transform.parent = bone.physicsBody.transform;
-                if (collider) {
-                    cap.transform.localPosition = collider.center;
+                if (capsuleCollider) {
+                    cap.transform.localPosition = capsuleCollider.center;
                     cap.transform.localEulerAngles = new Vector3(0,0,90);
                     // The capsule mesh is lying on its side, so it is rotated 90 degrees around Z.
                     // Its height is halved because the mesh is twice as tall as it is wide.
-                    cap.transform.localScale = new Vector3(collider.radius*2, collider.height/2, collider.radius*2);
+                    cap.transform.localScale = new Vector3(capsuleCollider.radius*2, capsuleCollider.height/2, capsuleCollider.radius*2);
 
                     MeshFilter cmf = cap.AddComponent<MeshFilter>();
                     cmf.mesh = capsuleMesh;
-                } else if (collider2) {
-                    cap.transform.localPosition = collider2.center;
-                    cap.transform.localScale = new Vector3(collider2.radius*2, collider2.radius*2, collider2.radius*2);
+                } else if (sphereCollider) {
+                    cap.transform.localPosition = sphereCollider.center;
+                    cap.transform.localScale = new Vector3(sphereCollider.radius*2, sphereCollider.radius*2, sphereCollider.radius*2);
                     cap.transform.localEulerAngles = Vector3.zero;
 
                     MeshFilter cmf = cap.AddComponent<MeshFilter>();
                     cmf.mesh = sphereMesh;
-                } else if (collider3) {
-                    cap.transform.localPosition = collider3.center;
-                    cap.transform.localScale = collider3.size;
+                } else if (boxCollider) {
+                    cap.transform.localPosition = boxCollider.center;
+                    cap.transform.localScale = boxCollider.size;
                     cap.transform.localEulerAngles = Vector3.zero;
 
                     MeshFilter cmf = cap.AddComponent<MeshFilter>();
@@ -627,14 +627,13 @@ public class RagdollBlend : MonoBehaviour {
         data.m_limb = lc.mType;
         data.m_limbPos = bones[lc.id].finalBone;
 
-        // Despite its name this value is the plain speed, not a squared value. The sound speed
-        // thresholds are compared against it directly.
-        float sqrImpactMagnitude = data.m_collision.relativeVelocity.magnitude;
+        // The sound speed thresholds are compared against this speed directly.
+        float impactSpeed = data.m_collision.relativeVelocity.magnitude;
 
 
         // Hits at 1 unit per second or less skip sound and ragdoll handling, and go straight to
         // the animated-state checks below.
-        if (sqrImpactMagnitude > 1.0f) {
+        if (impactSpeed > 1.0f) {
             // Only play the sound when the player is responsible for the impact.
             if (!Replay.Playing && mRagdoll && data.m_collision.collider.gameObject.layer == LayerMask.NameToLayer("Platform") && c.contacts[0].otherCollider.tag != "BouncyBalls" && c.contacts[0].otherCollider.tag != "NoImpactSound" && Time.time > m_PreviousCollisionTime + 0.1f)
             {
@@ -650,11 +649,11 @@ public class RagdollBlend : MonoBehaviour {
                 {
                     AudioClip clip;
 
-                    if (sqrImpactMagnitude > HeavyImpactMinSpeed)
+                    if (impactSpeed > HeavyImpactMinSpeed)
                     {
                         clip = HeavyImpactSound.NormalSound;
                     }
-                    else if (sqrImpactMagnitude > MediumImpactMinSpeed)
+                    else if (impactSpeed > MediumImpactMinSpeed)
                     {
                         clip = MediumImpactSound.NormalSound;
                     }
@@ -718,11 +717,11 @@ public class RagdollBlend : MonoBehaviour {
                                 m_bounceInfo.hasFirstBounce = true;
                                 LevelScores.Instance.UpdateBallBounce(c.contacts[0].otherCollider);
 
-                                BounceProperties bp1 = c.contacts[0].otherCollider.transform.parent.GetComponent<BounceProperties>();
-                                if (bp1 != null)
+                                BounceProperties bounceProperties = c.contacts[0].otherCollider.transform.parent.GetComponent<BounceProperties>();
+                                if (bounceProperties != null)
                                 {
-                                    bp1.BounceEffect();
-                                    m_bounceInfo.BouncyObst = bp1;
+                                    bounceProperties.BounceEffect();
+                                    m_bounceInfo.BouncyObst = bounceProperties;
                                 }
                             }
                             else
@@ -824,7 +823,7 @@ public class RagdollBlend : MonoBehaviour {
 
         // Contact points are averaged, and the summed normals are normalized to give one hit
         // direction.
-        contactPt /= (float)(c.contacts.Length);
+        contactPt /= c.contacts.Length;
         normal.Normalize ();
 
         bool isStrongHit = true;
