@@ -263,7 +263,7 @@ public class ReplayScreen : SocialPoster
         m_creatingReplayEntry = true;
 
         // The graph "me" request supplies the user id that the upload needs.
-        Facebook.instance.graphRequest("me", HTTPVerb.GET, delegate(string error, object obj)
+        Facebook.instance.graphRequest("me", HTTPVerb.GET, delegate(string error, object result)
         {
             if(error != null)
             {
@@ -273,7 +273,7 @@ public class ReplayScreen : SocialPoster
                 return;
             }
 
-            Hashtable data = obj as Hashtable;
+            Hashtable data = result as Hashtable;
             m_userId = data["id"].ToString();
 
             StartCoroutine(ProcessFacebookReplayUpload());
