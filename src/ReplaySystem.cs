@@ -216,15 +216,15 @@ public class ReplaySystem
 			stream.Write(frameTime[idx]);
 
 			int off = idx * numTransforms;
-			int num = 0;
+			int numRecorded = 0;
 			for(int j = off; j < off + numTransforms; ++j)
 			{
 				if(frameData[j].transform != null)
 				{
-					++num;
+					++numRecorded;
 				}
 			}
-			stream.Write7BitEncodedInt(num);
+			stream.Write7BitEncodedInt(numRecorded);
 			for(int j = off; j < off + numTransforms; ++j)
 			{
 				if(frameData[j].transform != null)
@@ -311,19 +311,19 @@ public class ReplaySystem
 			frameTime[idx] = stream.ReadSingle();
 
 			int off = idx * numTransforms;
-			int num = stream.Read7BitEncodedInt();
-			if (num < 0 || num > numTransforms)
+			int numRecorded = stream.Read7BitEncodedInt();
+			if (numRecorded < 0 || numRecorded > numTransforms)
 			{
 				numFramesValid = 0;
 				return false;
 			}
-			for(int j = off; j < off+num; ++j)
+			for(int j = off; j < off+numRecorded; ++j)
 			{
 				frameData[j].transform = stream.ReadTransform();
 				frameData[j].localPosition = stream.ReadVector3();
 				frameData[j].localRotation = stream.ReadQuaternion();
 			}
-			for(int j = off + num; j < off+numTransforms; ++j)
+			for(int j = off + numRecorded; j < off+numTransforms; ++j)
 			{
 				frameData[j].transform = null;
 			}
