@@ -272,7 +272,7 @@ public class ResultsBase : UIPage
 		}
 		// A social popup is open, so the request and callback are stored and replayed from
 		// OnSocialPopupClosed.
-		if(m_plugin != null)
+		if(m_socialPopupObject != null)
 		{
 			
 			isWaitingToDisplayPopup = true;
@@ -301,8 +301,7 @@ public class ResultsBase : UIPage
 	private Action<bool> m_tempCallback ;
 	bool OpenMessage(string n, Action<bool> callback)
 	{
-		bool res = DialogueManager.DisplayPopup(n, callback);
-		return res;
+		return DialogueManager.DisplayPopup(n, callback);
 	}
 	protected void MessageDismissed(bool val)
 	{
@@ -313,7 +312,7 @@ public class ResultsBase : UIPage
 	public override void CueNewScreen(){
 		ResultsState.DoTransition();
 	}
-	GameObject m_plugin;
+	GameObject m_socialPopupObject;
     public void OnFacebookShare()
     {
         UIManager.instance.enabled = false;
@@ -353,7 +352,7 @@ public class ResultsBase : UIPage
     {
          // Only one social popup at a time; pending popups are cancelled so they do not appear
          // over the share flow, and shown once its popup closes.
-         if(m_plugin == null)
+         if(m_socialPopupObject == null)
 			{
 				if(IsInvoking("DisplayPopups"))
 				{
@@ -367,9 +366,9 @@ public class ResultsBase : UIPage
 				}
 				else if ((network == SocialNetwork.Facebook && CanPostScoreToFacebook) || (network == SocialNetwork.Twitter && CanPostScoreToTwitter))
 				{
-					m_plugin = Instantiate(SocialPopupPrefab) as GameObject;
+					m_socialPopupObject = Instantiate(SocialPopupPrefab) as GameObject;
 
-					SocialPopup socialPopup = m_plugin.GetComponent<SocialPopup>();
+					SocialPopup socialPopup = m_socialPopupObject.GetComponent<SocialPopup>();
 					if (socialPopup)
 					{
 						socialPopup.popupClosed += OnSocialPopupClosed;
@@ -386,7 +385,7 @@ public class ResultsBase : UIPage
 					}
 					StopAnim();
 					// Input returns once the social popup's animation clip has played.
-					Invoke("ReEnableInputs", m_plugin.animation.clip.length);
+					Invoke("ReEnableInputs", m_socialPopupObject.animation.clip.length);
 
 				}
 				else 
@@ -417,7 +416,7 @@ public class ResultsBase : UIPage
 	}
 	protected bool ButtonsLocked()
 	{ 
-		return m_plugin != null;	
+		return m_socialPopupObject != null;	
 	}
 
 	protected virtual string GetSocialString(SocialNetwork network)
@@ -430,12 +429,12 @@ public class ResultsBase : UIPage
 	protected virtual void OnStart(){}
 	
 	/// <summary>
-	/// Clearing m_plugin unlocks buttons and lets a deferred DisplayPopups run with its stored
-	/// callback.
+	/// Clearing m_socialPopupObject unlocks buttons and lets a deferred DisplayPopups run with its
+	/// stored callback.
 	/// </summary>
 	void OnSocialPopupClosed(bool yes, SocialNetwork network)
 	{
-		m_plugin = null;
+		m_socialPopupObject = null;
 		if (yes)
 		{
 			DialogueManager.CountPopupAsSeen("Social");
