@@ -72,19 +72,19 @@ public class RoundInfo : UIPage
         time = Mathf.Round(time * 100.0f)/100.0f;
         return time <= target;
     }
-    public static void SetTime(GameObject obj, float time)
+    public static void SetTime(GameObject target, float time)
     {
-        SpriteText spriteText = obj.GetComponent<SpriteText>();
+        SpriteText spriteText = target.GetComponent<SpriteText>();
         if (spriteText)
         {
             spriteText.Text = TimeUtils.GetTimeString(time);
         }
     }
-    public static void SetRenderer(GameObject obj, bool achieved)
+    public static void SetRenderer(GameObject target, bool achieved)
     {
         // Objects that are missing or have no renderer are skipped.
-        if (obj && obj.renderer)
-            obj.renderer.enabled = achieved;
+        if (target && target.renderer)
+            target.renderer.enabled = achieved;
     }
     public static string GetRoundTypeString(LevelData ld)
     {
