@@ -6,7 +6,7 @@ using UnityEngine;
 public class RunBehaviour : StateBehaviour 
 {
     /// <summary>
-    /// Not used in the shown code.
+    /// Not read by any code.
     /// </summary>
     public float m_sprintJumpThreshold = 5f;
 
