@@ -157,20 +157,20 @@ public class ImpactScores : MonoBehaviour
 		}
 	}
 
-	private void DrawBox(Matrix4x4 t, float r)
+	private void DrawBox(Matrix4x4 matrix, float size)
 	{
-		float num = 2f;
-		Color white = Color.green;
-		Vector3 p = t.MultiplyPoint(Vector3.zero);
-		Vector3 vector = t.MultiplyVector(Vector3.right).normalized;
-		Vector3 vector2 = t.MultiplyVector(Vector3.up).normalized;
-		Vector3 vector3 = t.MultiplyVector(Vector3.forward).normalized;
+		float duration = 2f;
+		Color colour = Color.green;
+		Vector3 centre = matrix.MultiplyPoint(Vector3.zero);
+		Vector3 right = matrix.MultiplyVector(Vector3.right).normalized;
+		Vector3 up = matrix.MultiplyVector(Vector3.up).normalized;
+		Vector3 forward = matrix.MultiplyVector(Vector3.forward).normalized;
 		for (int i = -1; i < 2; i += 2)
 		{
 			for (int j = -1; j < 2; j += 2)
 			{
-				Debug.DrawLine(p, p - vector2 * r + vector3 * r * i + vector * r * j, white, num);
-				Debug.DrawLine(p - vector2 * r + vector3 * r * i + vector * r * j, p - vector2 * r - vector3 * r * j + vector * r * i, white, num);
+				Debug.DrawLine(centre, centre - up * size + forward * size * i + right * size * j, colour, duration);
+				Debug.DrawLine(centre - up * size + forward * size * i + right * size * j, centre - up * size - forward * size * j + right * size * i, colour, duration);
 			}
 		}
 	}
@@ -181,108 +181,108 @@ public class ImpactScores : MonoBehaviour
 	/// </summary>
 	public float GetMaxAngleToSurface(Vector3 surface)
 	{
-		BoneBlendData boneFromLCType = m_ragdoll.GetBoneFromLCType(LimbColliderType.LCStomach);
-		BoneBlendData[] array = new BoneBlendData[3]
+		BoneBlendData stomach = m_ragdoll.GetBoneFromLCType(LimbColliderType.LCStomach);
+		BoneBlendData[] limbs = new BoneBlendData[3]
 		{
 			m_ragdoll.GetBoneFromLCType(LimbColliderType.LCCalf, 0),
 			m_ragdoll.GetBoneFromLCType(LimbColliderType.LCCalf, 1),
 			m_ragdoll.GetBoneFromLCType(LimbColliderType.LCHead)
 		};
-		float num = 0f;
-		for (int i = 0; i < array.Length; i++)
+		float maxAngle = 0f;
+		for (int i = 0; i < limbs.Length; i++)
 		{
-			Vector3 lhs = array[i].finalBone.position - boneFromLCType.physicsBody.position;
-			lhs = lhs.normalized;
+			Vector3 direction = limbs[i].finalBone.position - stomach.physicsBody.position;
+			direction = direction.normalized;
 			// A dot product of a unit vector with the normal is the sine of the angle to the
 			// plane, so Asin gives that angle.
-			float num2 = Mathf.Asin(Vector3.Dot(lhs, surface));
-			num = Mathf.Max(num, Mathf.Abs(num2));
+			float angle = Mathf.Asin(Vector3.Dot(direction, surface));
+			maxAngle = Mathf.Max(maxAngle, Mathf.Abs(angle));
 		}
-		return num;
+		return maxAngle;
 	}
 
-	private void LimbImpact(LimbImpactData i)
+	private void LimbImpact(LimbImpactData impact)
 	{
 		if (!base.enabled)
 		{
 			return;
 		}
-		GameObject gameObject = i.m_collision.gameObject;
-		if (gameObject.CompareTag("BouncyBalls"))
+		GameObject hitObject = impact.m_collision.gameObject;
+		if (hitObject.CompareTag("BouncyBalls"))
 		{
 			return;
 		}
-		if (gameObject.CompareTag("Pad"))
+		if (hitObject.CompareTag("Pad"))
 		{
-			gameObject = gameObject.transform.parent.gameObject;
+			hitObject = hitObject.transform.parent.gameObject;
 		}
-		if (m_ragdoll.CheckRagdollStopped(Vector3.zero) || gameObject.layer == m_edgeOfWorldLayer)
+		if (m_ragdoll.CheckRagdollStopped(Vector3.zero) || hitObject.layer == m_edgeOfWorldLayer)
 		{
 			return;
 		}
-		Vector3 impactForceSum = i.m_collision.impactForceSum;
-		if (i.m_limb == LimbColliderType.LCHead)
+		Vector3 impactForceSum = impact.m_collision.impactForceSum;
+		if (impact.m_limb == LimbColliderType.LCHead)
 		{
 			// The head frame is tilted by 45 degrees about its forward axis before contact and
 			// force are tested in local space.
-			Matrix4x4 matrix4x = Matrix4x4.TRS(i.m_limbPos.position, i.m_limbPos.rotation * Quaternion.AngleAxis(-45f, Vector3.forward), Vector3.one);
-			Vector3 vector = matrix4x.inverse.MultiplyPoint(i.m_collision.contacts[0].point);
-			Vector3 normalized = matrix4x.inverse.MultiplyVector(impactForceSum).normalized;
-			if (Mathf.Abs(vector.normalized.z) < 0.7f)
+			Matrix4x4 headFrame = Matrix4x4.TRS(impact.m_limbPos.position, impact.m_limbPos.rotation * Quaternion.AngleAxis(-45f, Vector3.forward), Vector3.one);
+			Vector3 localContact = headFrame.inverse.MultiplyPoint(impact.m_collision.contacts[0].point);
+			Vector3 localForce = headFrame.inverse.MultiplyVector(impactForceSum).normalized;
+			if (Mathf.Abs(localContact.normalized.z) < 0.7f)
 			{
-				if (vector.y < 0f && normalized.y > 0f)
+				if (localContact.y < 0f && localForce.y > 0f)
 				{
-					ScoreLoc(gameObject, "ScoreFacePlant", "SCORE_FACE_PLANT", m_scores.facePlantScore);
+					ScoreLoc(hitObject, "ScoreFacePlant", "SCORE_FACE_PLANT", m_scores.facePlantScore);
 					return;
 				}
-				if (vector.y > 0f && normalized.z < 0.7f && gameObject.layer != LayerMask.NameToLayer("Platform"))
+				if (localContact.y > 0f && localForce.z < 0.7f && hitObject.layer != LayerMask.NameToLayer("Platform"))
 				{
-					ScoreLoc(gameObject, "ScoreHeadBanger", "SCORE_HEADBANGER", m_scores.headbangerScore);
+					ScoreLoc(hitObject, "ScoreHeadBanger", "SCORE_HEADBANGER", m_scores.headbangerScore);
 					return;
 				}
 			}
 		}
 		// A splat needs a near-upward contact normal (y > 0.9) while in ragdoll, and happens once
 		// per airborne spell; NowOffGround clears the flag.
-		if (i.m_collision.contacts[0].normal.y > 0.9f && m_ragdoll.mRagdoll && !m_hasSplatted)
+		if (impact.m_collision.contacts[0].normal.y > 0.9f && m_ragdoll.mRagdoll && !m_hasSplatted)
 		{
-			float num = GetMaxAngleToSurface(i.m_collision.contacts[0].normal);
+			float maxAngle = GetMaxAngleToSurface(impact.m_collision.contacts[0].normal);
 			// maxSplatAngle is given in degrees: 10 becomes about 0.175 rad.
-			if (num < maxSplatAngle * ((float)Math.PI / 180f))
+			if (maxAngle < maxSplatAngle * ((float)Math.PI / 180f))
 			{
 				m_hasSplatted = true;
-				ScoreLoc(gameObject, "ScoreSplat", "SCORE_SPLAT", m_scores.splatScore);
+				ScoreLoc(hitObject, "ScoreSplat", "SCORE_SPLAT", m_scores.splatScore);
 				return;
 			}
 		}
-		if (i.m_limb == LimbColliderType.LCStomach)
+		if (impact.m_limb == LimbColliderType.LCStomach)
 		{
-			Vector3 vector2 = -i.m_limbPos.up;
-			if (Vector3.Dot(impactForceSum.normalized, vector2) < -0.7f)
+			Vector3 bellyDirection = -impact.m_limbPos.up;
+			if (Vector3.Dot(impactForceSum.normalized, bellyDirection) < -0.7f)
 			{
-				ScoreLoc(gameObject, "ScoreGutBuster", "SCORE_GUTBUSTER", m_scores.gutbusterScore);
+				ScoreLoc(hitObject, "ScoreGutBuster", "SCORE_GUTBUSTER", m_scores.gutbusterScore);
 				return;
 			}
 		}
-		if (i.m_limb == LimbColliderType.LCThigh)
+		if (impact.m_limb == LimbColliderType.LCThigh)
 		{
-			Vector3 from = -m_ragdoll.GetBoneFromLCType(LimbColliderType.LCStomach).finalBone.up;
-			float num2 = Vector3.Distance(i.m_collision.contacts[0].point, i.m_limbPos.position);
-			if (num2 < 0.3f && Vector3.Dot(impactForceSum.normalized, from) > 0.4f)
+			Vector3 bellyDirection = -m_ragdoll.GetBoneFromLCType(LimbColliderType.LCStomach).finalBone.up;
+			float contactDistance = Vector3.Distance(impact.m_collision.contacts[0].point, impact.m_limbPos.position);
+			if (contactDistance < 0.3f && Vector3.Dot(impactForceSum.normalized, bellyDirection) > 0.4f)
 			{
-				ScoreLoc(gameObject, "ScoreRearEnd", "SCORE_REAR_END", m_scores.rearendScore);
+				ScoreLoc(hitObject, "ScoreRearEnd", "SCORE_REAR_END", m_scores.rearendScore);
 				return;
 			}
-			Vector3 lhs = -m_ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh).finalBone.right;
-			Vector3 rhs = m_ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh, 1).finalBone.right;
-			if (Vector3.Dot(lhs, rhs) < -0.7f)
+			Vector3 thighDirection = -m_ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh).finalBone.right;
+			Vector3 otherThighDirection = m_ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh, 1).finalBone.right;
+			if (Vector3.Dot(thighDirection, otherThighDirection) < -0.7f)
 			{
-				ScoreLoc(gameObject, "ScoreSplits", "SCORE_SPLITS", m_scores.splitsScore);
+				ScoreLoc(hitObject, "ScoreSplits", "SCORE_SPLITS", m_scores.splitsScore);
 				return;
 			}
 		}
 		// Hits matching no named move still count as a minor impact for the impact bonus.
-		ScoreLoc(gameObject, string.Empty, null, 0);
+		ScoreLoc(hitObject, string.Empty, null, 0);
 	}
 
 	private void NowOffGround()
@@ -304,51 +304,51 @@ public class ImpactScores : MonoBehaviour
 		}
 		m_impactCount = 0;
 		RagdollBlend ragdoll = m_ragdoll;
-		Transform finalBone = ragdoll.GetBoneFromLCType(LimbColliderType.LCStomach).finalBone;
-		Transform finalBone2 = ragdoll.GetBoneFromLCType(LimbColliderType.LCChest).finalBone;
-		Transform finalBone3 = ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh).finalBone;
-		Transform finalBone4 = ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh, 1).finalBone;
+		Transform stomach = ragdoll.GetBoneFromLCType(LimbColliderType.LCStomach).finalBone;
+		Transform chest = ragdoll.GetBoneFromLCType(LimbColliderType.LCChest).finalBone;
+		Transform thigh = ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh).finalBone;
+		Transform otherThigh = ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh, 1).finalBone;
 		// A pose test only runs when the chest and both thighs line up with the stomach axis,
 		// meaning the body is straight.
-		if (Mathf.Abs(Vector3.Dot(finalBone.up, finalBone2.up)) > 0.7f && Mathf.Abs(Vector3.Dot(finalBone.up, finalBone3.up)) > 0.6f && Mathf.Abs(Vector3.Dot(finalBone.up, finalBone4.up)) > 0.6f)
+		if (Mathf.Abs(Vector3.Dot(stomach.up, chest.up)) > 0.7f && Mathf.Abs(Vector3.Dot(stomach.up, thigh.up)) > 0.6f && Mathf.Abs(Vector3.Dot(stomach.up, otherThigh.up)) > 0.6f)
 		{
-			Vector3 vector = -finalBone.right;
-			if (vector.y < -0.5f)
+			Vector3 headDirection = -stomach.right;
+			if (headDirection.y < -0.5f)
 			{
 				ScoreWipeoutLoc("ScoreSwanDive", "SCORE_SWAN_DIVE", m_scores.swandiveScore);
 			}
-			if (vector.y > 0.5f)
+			if (headDirection.y > 0.5f)
 			{
 				ScoreWipeoutLoc("ScoreFeetFirst", "SCORE_FEET_FIRST", m_scores.feetFirstScore);
 			}
-			Vector3 vector2 = -finalBone.up;
-			if (vector2.y < -0.5f)
+			Vector3 bellyDirection = -stomach.up;
+			if (bellyDirection.y < -0.5f)
 			{
 				ScoreWipeoutLoc("ScoreBellyFlop", "SCORE_BELLY_FLOP", m_scores.bellyFlopScore);
 			}
-			if (vector2.y > 0.5f)
+			if (bellyDirection.y > 0.5f)
 			{
 				ScoreWipeoutLoc("ScoreBackBreaker", "SCORE_BACKBREAKER", m_scores.backbreakerScore);
 			}
 		}
 		// A cannonball needs both thighs bent away from the stomach axis, with the chest and both
 		// calves above the stomach.
-		if (!m_hasScoredWipeout && Mathf.Abs(Vector3.Dot(finalBone.up, finalBone3.up)) < 0.6f && Mathf.Abs(Vector3.Dot(finalBone.up, finalBone4.up)) < 0.6f)
+		if (!m_hasScoredWipeout && Mathf.Abs(Vector3.Dot(stomach.up, thigh.up)) < 0.6f && Mathf.Abs(Vector3.Dot(stomach.up, otherThigh.up)) < 0.6f)
 		{
-			Transform finalBone5 = ragdoll.GetBoneFromLCType(LimbColliderType.LCCalf).finalBone;
-			Transform finalBone6 = ragdoll.GetBoneFromLCType(LimbColliderType.LCCalf, 1).finalBone;
-			if (finalBone2.position.y > finalBone.position.y && finalBone5.position.y > finalBone.position.y && finalBone6.position.y > finalBone.position.y)
+			Transform calf = ragdoll.GetBoneFromLCType(LimbColliderType.LCCalf).finalBone;
+			Transform otherCalf = ragdoll.GetBoneFromLCType(LimbColliderType.LCCalf, 1).finalBone;
+			if (chest.position.y > stomach.position.y && calf.position.y > stomach.position.y && otherCalf.position.y > stomach.position.y)
 			{
 				ScoreWipeoutLoc("ScoreCannonBall", "SCORE_CANNONBALL", m_scores.cannonballScore);
 			}
 		}
 		if (!m_hasScoredWipeout)
 		{
-			Vector3 from = -ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh).finalBone.right;
-			Vector3 to = ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh, 1).finalBone.right;
-			Vector3 from2 = -ragdoll.GetBoneFromLCType(LimbColliderType.LCUpperArm).finalBone.right;
-			Vector3 to2 = ragdoll.GetBoneFromLCType(LimbColliderType.LCUpperArm, 1).finalBone.right;
-			if (Vector3.Angle(from, to) > 40f && Vector3.Angle(from, from2) > 60f && Vector3.Angle(to, to2) > 60f && Vector3.Angle(from2, to2) > 90f && Vector3.Angle(from, to2) > 90f && Vector3.Angle(to, from2) > 90f)
+			Vector3 thighDirection = -ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh).finalBone.right;
+			Vector3 otherThighDirection = ragdoll.GetBoneFromLCType(LimbColliderType.LCThigh, 1).finalBone.right;
+			Vector3 armDirection = -ragdoll.GetBoneFromLCType(LimbColliderType.LCUpperArm).finalBone.right;
+			Vector3 otherArmDirection = ragdoll.GetBoneFromLCType(LimbColliderType.LCUpperArm, 1).finalBone.right;
+			if (Vector3.Angle(thighDirection, otherThighDirection) > 40f && Vector3.Angle(thighDirection, armDirection) > 60f && Vector3.Angle(otherThighDirection, otherArmDirection) > 60f && Vector3.Angle(armDirection, otherArmDirection) > 90f && Vector3.Angle(thighDirection, otherArmDirection) > 90f && Vector3.Angle(otherThighDirection, armDirection) > 90f)
 			{
 				ScoreWipeoutLoc("ScoreStarFish", "SCORE_STARFISH", m_scores.starfishScore);
 			}
