@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -58,7 +57,7 @@ public class ImpactScores : MonoBehaviour
 		{
 			int multiplier = 1;
 			Powerup powerup = GetComponent<PlayerController>().CheckPowerup(scoreMult);
-			if ((bool)powerup)
+			if (powerup)
 			{
 				multiplier = (int)powerup.Value;
 				powerup.TriggerPower();
@@ -248,7 +247,7 @@ public class ImpactScores : MonoBehaviour
 		{
 			float maxAngle = GetMaxAngleToSurface(impact.m_collision.contacts[0].normal);
 			// maxSplatAngle is given in degrees: 10 becomes about 0.175 rad.
-			if (maxAngle < maxSplatAngle * ((float)Math.PI / 180f))
+			if (maxAngle < maxSplatAngle * Mathf.Deg2Rad)
 			{
 				m_hasSplatted = true;
 				ScoreLoc(hitObject, "ScoreSplat", "SCORE_SPLAT", m_scores.splatScore);
