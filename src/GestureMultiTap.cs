@@ -31,23 +31,23 @@ public class GestureMultiTap : GestureBase
 		// InvalidOperationException.
 		List<FingerMovement> released = new List<FingerMovement>();
 
-		foreach (var g in m_Gestures)
+		foreach (var finger in m_Gestures)
 		{
-			bool hasExpired = g.DeltaTime >= m_MinTapTime;
+			bool hasExpired = finger.DeltaTime >= m_MinTapTime;
 
 			// Every expired entry is dropped; only those owned by this gesture are force-released.
 			if (hasExpired)
 			{
-				if (g.Gesture == this)
-					FingerWatcher.Instance.ForceReleaseGesture(g);
-				released.Add(g);
-				g.UserData = null;
+				if (finger.Gesture == this)
+					FingerWatcher.Instance.ForceReleaseGesture(finger);
+				released.Add(finger);
+				finger.UserData = null;
 			}
 		}
 
-		foreach (var r in released)
+		foreach (var finger in released)
 		{
-			m_Gestures.Remove(r);
+			m_Gestures.Remove(finger);
 		}
 	}
 
@@ -77,32 +77,32 @@ public class GestureMultiTap : GestureBase
 			(fingerMovement.UserData as _userData).StartTime = fingerMovement.StartTime;
 		}
 
-		float d = m_MinTapDistance;
+		float minDistance = m_MinTapDistance;
 		
-		bool b0	= fingerMovement.DeltaPos.sqrMagnitude < d*d;
+		bool isStill	= fingerMovement.DeltaPos.sqrMagnitude < minDistance*minDistance;
 		// The 0.001 s margin makes a tap predictable just before Update expires it at
 		// m_MinTapTime.
-		bool b1 = fingerMovement.DeltaTime < m_MinTapTime - 0.001f;
-		bool b2	= CheckArea(fingerMovement.CurrPos);
+		bool isQuick = fingerMovement.DeltaTime < m_MinTapTime - 0.001f;
+		bool inArea	= CheckArea(fingerMovement.CurrPos);
 		// Tapping the screen in quick succession may end up re-using the same gesture
 		// In order to detect this, gesture movement has a user data slot we can use
 		// to use as an ID marker. 
-		bool b3 = fingerMovement.StartTime == (fingerMovement.UserData as _userData).StartTime;
+		bool sameStartTime = fingerMovement.StartTime == (fingerMovement.UserData as _userData).StartTime;
 		
-		bool pass	= b1 && b0 && b2 && !gestureUnknown && !b3;
+		bool pass	= isQuick && isStill && inArea && !gestureUnknown && !sameStartTime;
 		// Passing returns SwipeSize, not 1, as the probability.
 		return pass ? SwipeSize : 0;	
 	}
 
 	public override bool Release(FingerMovement fingerMovement)
 	{
-		float d = m_MinTapDistance;
+		float minDistance = m_MinTapDistance;
 		
-		bool b0	= fingerMovement.DeltaPos.sqrMagnitude < d*d;
-		bool b1 = fingerMovement.DeltaTime < m_MinTapTime;
-		bool b2	= CheckArea(fingerMovement.CurrPos);
+		bool isStill	= fingerMovement.DeltaPos.sqrMagnitude < minDistance*minDistance;
+		bool isQuick = fingerMovement.DeltaTime < m_MinTapTime;
+		bool inArea	= CheckArea(fingerMovement.CurrPos);
 		
 		// False keeps the gesture while the finger stays short, still and inside the area.
-		return !(b0 && b1 && b2);
+		return !(isStill && isQuick && inArea);
 	}
 }
