@@ -37,10 +37,10 @@ public class GestureHold : GestureBase
 			return 0;
 		
 		bool outOfAreaTolerance = fingerMovement.GestureDelta.sqrMagnitude > m_GestureSqrLen;
-		bool b2 				= fingerMovement.IsDown;
-		bool b3					= CheckArea(fingerMovement.CurrPos);
+		bool isDown 			= fingerMovement.IsDown;
+		bool inArea				= CheckArea(fingerMovement.CurrPos);
 		
-		bool failInput	= outOfAreaTolerance || !b2 || !b3;
+		bool failInput	= outOfAreaTolerance || !isDown || !inArea;
 		return failInput ? 0 : 1;
 	}
 }
