@@ -112,7 +112,7 @@ public class GestureTap : MonoBehaviour {
         {
             // moveMax is compared against the squared distance, so 25 allows about 5 pixels of
             // travel.
-            if ((m_Presses[fingerIndex] - (Vector2)fingerPos).sqrMagnitude < moveMax
+            if ((m_Presses[fingerIndex] - fingerPos).sqrMagnitude < moveMax
                 && timeHeldDown < tapDuration)
             {
                 m_InputHandler.HandleInput(Reference, 1.0f);
