@@ -32,12 +32,12 @@ public class GestureInput : InputSystem {
         m_Gestures = GetComponents<GestureBase>();
 
         // Set InputHandler required
-        foreach(GestureBase g in m_Gestures)
+        foreach(GestureBase gesture in m_Gestures)
         {
             // InpHandler has to be assigned before Start runs, or the gestures receive null.
-            g.ResponseHandler = InpHandler;
+            gesture.ResponseHandler = InpHandler;
 
-            if (g.RequireUpdate && m_UpdatableGestures == false)
+            if (gesture.RequireUpdate && m_UpdatableGestures == false)
             {
                 m_UpdatableGestures = true;
             }
