@@ -12,8 +12,8 @@ public class FandemoniumTrigger : MonoBehaviour {
 		if(other.tag == "Player") 
 		{
 			// An empty m_listeners array makes this do nothing.
-			foreach(FandemoniumBridge v in m_listeners)
-				v.SendMessage("OnCharacterTriggerBoxEnter");
+			foreach(FandemoniumBridge listener in m_listeners)
+				listener.SendMessage("OnCharacterTriggerBoxEnter");
 		}
 	}
 	
@@ -21,8 +21,8 @@ public class FandemoniumTrigger : MonoBehaviour {
 	{
 		if(other.tag == "Player") 
 		{
-			foreach(FandemoniumBridge v in m_listeners)
-				v.SendMessage("OnCharacterTriggerBoxExit");
+			foreach(FandemoniumBridge listener in m_listeners)
+				listener.SendMessage("OnCharacterTriggerBoxExit");
 		}
 	}
 }
