@@ -19,10 +19,10 @@ public class InputHandler : MonoBehaviour, IUserInput {
     public GameObject PCInputHandler;
 
     private Dictionary<string, GameObject> m_Handlers = new Dictionary<string, GameObject>();
-    public delegate void ControlChangeEvent(string n);
+    public delegate void ControlChangeEvent(string id);
     public event ControlChangeEvent OnControlChanged;
 
-    public delegate void RotationEvent(float a);
+    public delegate void RotationEvent(float rotation);
     public event RotationEvent OnDeviceRotation;
 
     private PlayerController m_Player;
@@ -119,11 +119,11 @@ public class InputHandler : MonoBehaviour, IUserInput {
 	}
 	#endregion
 
-    private GameObject CreateHandler(GameObject type, string id)
+    private GameObject CreateHandler(GameObject prefab, string id)
     {
-        if (type != null)
+        if (prefab != null)
         {
-            GameObject handler = Instantiate(type) as GameObject;
+            GameObject handler = Instantiate(prefab) as GameObject;
             if (id != null)
             {
                 m_Handlers[id] = handler;
