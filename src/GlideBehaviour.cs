@@ -37,7 +37,7 @@ public class GlideBehaviour : StateBehaviour
     /// <summary>
     /// delay before landing and jump input are handled
     /// </summary>
-    private float t;
+    private float m_startDelay;
 
     /// <summary>
     /// speed the glide starts off with
@@ -67,7 +67,7 @@ public class GlideBehaviour : StateBehaviour
         m_currentAirAcceleration = 0f;
         // For 0.25 seconds after entering, ground contact and jump input are ignored so the glide
         // isn't ended straight away.
-        t = 0.25f;
+        m_startDelay = 0.25f;
         // The upper speed limit is fixed at min glide speed plus m_airSpeed, e.g. 3 + 1.5 = 4.5.
         m_baseAirSpeed = m_minGlideSpeed;
     }
@@ -99,7 +99,7 @@ public class GlideBehaviour : StateBehaviour
             case "LeftUp":
             case "Up":
                 // Jump input only registers after the starting delay has passed.
-                if (t <= 0f)
+                if (m_startDelay <= 0f)
                 {
                     m_Platformer.SetJumpTime(Time.time);
                 }
@@ -114,7 +114,7 @@ public class GlideBehaviour : StateBehaviour
 
     public void Update()
     {
-        t -= Time.deltaTime;
+        m_startDelay -= Time.deltaTime;
         // Speed is clamped between the min glide speed and base plus m_airSpeed, so steering left
         // can never slow the glide below the minimum.
         float speed = Mathf.Clamp(VelHandler.TargetSpeed + m_currentAirAcceleration * Time.deltaTime, m_minGlideSpeed, m_baseAirSpeed + m_airSpeed);
@@ -122,7 +122,7 @@ public class GlideBehaviour : StateBehaviour
         print(speed);
 		VelHandler.setSpeed(speed, true);
 		// Landing from a glide always goes to the airborne state flagged as diving.
-		if (t <= 0f && m_Platformer.onGround)
+		if (m_startDelay <= 0f && m_Platformer.onGround)
 		{
 			(Controller.GetState(PlayerBehaviour.eAirborne) as AirborneBehaviour).IsDiving = true;
 			Controller.SetState(PlayerBehaviour.eAirborne);
@@ -131,8 +131,8 @@ public class GlideBehaviour : StateBehaviour
         CheckForOutOfWorldWipeout();
     }
 
-    public void SetGravityStrength(float v)
+    public void SetGravityStrength(float strength)
     {
-        m_gravityStrength = v;
+        m_gravityStrength = strength;
     }
 }
