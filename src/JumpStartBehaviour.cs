@@ -36,9 +36,9 @@ public class JumpStartBehaviour : StateBehaviour {
 	private float m_airSpeed = 1.5f;
 
 	/// <summary>
-	/// time to lose character control after the jump start.
+	/// delay before landing and jump input are handled
 	/// </summary>
-	private float t;
+	private float m_startDelay;
 
 	/// <summary>
 	/// running speed before the jump start
@@ -210,7 +210,7 @@ public class JumpStartBehaviour : StateBehaviour {
 
 	public void Update()
 	{
-		t -= Time.deltaTime;
+		m_startDelay -= Time.deltaTime;
 
 		bool grapple = CheckForGrapple();
             if (!grapple)
@@ -231,7 +231,7 @@ public class JumpStartBehaviour : StateBehaviour {
 
 		// The 0.25 second delay keeps the take off frame's ground contact from counting as a
 		// landing.
-		if (m_Ragdoll != null && t <= 0f && m_Platformer.onGround)
+		if (m_Ragdoll != null && m_startDelay <= 0f && m_Platformer.onGround)
 		{
 			if (startJumpTime > 0f)
 			{
@@ -351,7 +351,7 @@ public class JumpStartBehaviour : StateBehaviour {
 			case "RightUp":
 			case "LeftUp":
 			case "Up":
-			if (t <= 0f)
+			if (m_startDelay <= 0f)
 			{
 				m_Platformer.SetJumpTime(Time.time);
 			}
@@ -464,7 +464,7 @@ public class JumpStartBehaviour : StateBehaviour {
 			VelHandler.setSpeed(m_baseAirSpeed, true);
 		}
 
-		t = 0.25f;
+		m_startDelay = 0.25f;
 
 		// Take off height is used later to tell when the char has fallen below where he jumped
 		// from.
