@@ -212,8 +212,7 @@ public class JumpStartBehaviour : StateBehaviour {
 	{
 		m_startDelay -= Time.deltaTime;
 
-		bool grapple = CheckForGrapple();
-            if (!grapple)
+            if (!CheckForGrapple())
             {
                 // Once the char drops below take off height without diving or landing, he switches
                 // to the falling forward pose.
