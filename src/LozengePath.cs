@@ -38,34 +38,34 @@ public class LozengePath : MonoBehaviour {
             // it.
             UnityEngine.Vector3 pointDown = (m_locatorBottom ? m_locatorBottom.position : m_locatorTopRight.position);
 
-            UnityEngine.Vector3 m_Dir = (m_locatorTopRight.position - m_locatorTopLeft.position);
-            UnityEngine.Vector3 m_Down = UnityEngine.Vector3.Cross(m_Dir, pointDown - m_locatorTopLeft.position).normalized;
+            UnityEngine.Vector3 straight = (m_locatorTopRight.position - m_locatorTopLeft.position);
+            UnityEngine.Vector3 normal = UnityEngine.Vector3.Cross(straight, pointDown - m_locatorTopLeft.position).normalized;
             // The component of the bottom point perpendicular to the straight, so pointH comes out
             // positive toward the bottom locator.
-            downDirection = UnityEngine.Vector3.Cross(m_Down, m_Dir).normalized;
+            downDirection = UnityEngine.Vector3.Cross(normal, straight).normalized;
 
             float pointH = UnityEngine.Vector3.Dot(downDirection, pointDown - m_locatorTopLeft.position);
-            UnityEngine.Vector3 pos = downDirection * pointH;
+            UnityEngine.Vector3 toBottom = downDirection * pointH;
 
             // Arc centres sit halfway down. The top straight passes through the top locators and
             // the bottom straight through the bottom locator's height.
-            c0 = m_locatorTopLeft.position + pos / 2;
-            c1 = m_locatorTopRight.position + pos / 2;
+            c0 = m_locatorTopLeft.position + toBottom / 2;
+            c1 = m_locatorTopRight.position + toBottom / 2;
 
             r = UnityEngine.Mathf.Abs(pointH / 2);
-            straightLength = m_Dir.magnitude;
-            straightDirection = m_Dir / straightLength;
+            straightLength = straight.magnitude;
+            straightDirection = straight / straightLength;
 
             // For example, a straight of 8 and r of 2 give 16 + 4π ≈ 28.57.
             length = straightLength * 2 + UnityEngine.Mathf.PI * 2 * r;
         }
 
-        UnityEngine.Matrix4x4 m = transform.worldToLocalMatrix;
+        UnityEngine.Matrix4x4 worldToLocal = transform.worldToLocalMatrix;
 
-        c0 = m.MultiplyPoint(c0);
-        c1 = m.MultiplyPoint(c1);
-        straightDirection = m.MultiplyVector(straightDirection);
-        downDirection = m.MultiplyVector(downDirection);
+        c0 = worldToLocal.MultiplyPoint(c0);
+        c1 = worldToLocal.MultiplyPoint(c1);
+        straightDirection = worldToLocal.MultiplyVector(straightDirection);
+        downDirection = worldToLocal.MultiplyVector(downDirection);
     }
 
     /// <summary>
@@ -104,15 +104,15 @@ public class LozengePath : MonoBehaviour {
             return c0 - downDirection * r + straightDirection * pos;
         if(pos < straightLength + UnityEngine.Mathf.PI * r)
         {
-            float sq = (pos - straightLength) / r;
-            return c1 + straightDirection * (UnityEngine.Mathf.Sin(sq) * r) - downDirection * (UnityEngine.Mathf.Cos(sq) * r);
+            float angle = (pos - straightLength) / r;
+            return c1 + straightDirection * (UnityEngine.Mathf.Sin(angle) * r) - downDirection * (UnityEngine.Mathf.Cos(angle) * r);
         }
         if(pos < length - UnityEngine.Mathf.PI * r || r == 0)
             return c0 + downDirection * r + straightDirection * (length - UnityEngine.Mathf.PI * r - pos);
         else
         {
-            float sq = (length - pos) / r;
-            return c0 - straightDirection * (UnityEngine.Mathf.Sin(sq) * r) - downDirection * (UnityEngine.Mathf.Cos(sq) * r);
+            float angle = (length - pos) / r;
+            return c0 - straightDirection * (UnityEngine.Mathf.Sin(angle) * r) - downDirection * (UnityEngine.Mathf.Cos(angle) * r);
         }
     }
 
@@ -122,7 +122,7 @@ public class LozengePath : MonoBehaviour {
     /// </summary>
     public UnityEngine.Quaternion CalcRotation(float pos)
     {
-        UnityEngine.Vector3 a1 = UnityEngine.Vector3.Cross(downDirection, straightDirection);
+        UnityEngine.Vector3 axis = UnityEngine.Vector3.Cross(downDirection, straightDirection);
 
         if(pos < 0 || pos > length)
             pos -= UnityEngine.Mathf.Floor(pos / length) * length;
@@ -131,15 +131,15 @@ public class LozengePath : MonoBehaviour {
             return UnityEngine.Quaternion.identity;
         if(pos < straightLength + UnityEngine.Mathf.PI * r)
         {
-            float sq = (pos - straightLength) / r;
-            return UnityEngine.Quaternion.AngleAxis(-sq * UnityEngine.Mathf.Rad2Deg, a1);
+            float angle = (pos - straightLength) / r;
+            return UnityEngine.Quaternion.AngleAxis(-angle * UnityEngine.Mathf.Rad2Deg, axis);
         }
         if(pos < length - UnityEngine.Mathf.PI * r || r == 0)
-            return UnityEngine.Quaternion.AngleAxis(180, a1);
+            return UnityEngine.Quaternion.AngleAxis(180, axis);
         else
         {
-            float sq = (length - pos) / r;
-            return UnityEngine.Quaternion.AngleAxis(sq * UnityEngine.Mathf.Rad2Deg, a1);
+            float angle = (length - pos) / r;
+            return UnityEngine.Quaternion.AngleAxis(angle * UnityEngine.Mathf.Rad2Deg, axis);
         }
     }
 }
