@@ -14,7 +14,7 @@ public class Lift : MonoBehaviour
 	/// <summary>
 	/// 0 means stopped, 1 up, 2 down.
 	/// </summary>
-	private int directionUp;
+	private int direction;
 	
 	void Start()
 	{
@@ -34,33 +34,33 @@ public class Lift : MonoBehaviour
 			// Stops at or past either end. Any overshoot past an end is left as it is.
 			if(transform.position.y >= initialPos.y + distance)
 			{
-				directionUp = 0;
+				direction = 0;
 			}
 			else
 			{
-				directionUp = 1;
+				direction = 1;
 			}
 		}
 		else
 		{
 			if(transform.position.y <= initialPos.y)
 			{
-				directionUp = 0;
+				direction = 0;
 			}
 			else
 			{
-				directionUp = 2;
+				direction = 2;
 			}
 		}
 		
-		if(directionUp == 0)
+		if(direction == 0)
 		{
 			transform.rigidbody.velocity = Vector3.zero;
 		}
 		else
 		{
 			float tspeed = speed*ObstacleTimeManager.TimeScale;
-			transform.rigidbody.velocity = new Vector3(0,directionUp == 1 ? tspeed : -tspeed,0);
+			transform.rigidbody.velocity = new Vector3(0,direction == 1 ? tspeed : -tspeed,0);
 		}
 	}
 }
