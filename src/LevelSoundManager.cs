@@ -27,11 +27,11 @@ public class LevelSoundManager : MonoBehaviour {
 	public static LevelSoundManager Instance {
 		get {
 			if (s_instance == null) {
-				GameObject levelSoundManagerPrefab = Instantiate(Resources.Load("Misc/LevelSoundManager")) as GameObject;
-				if (levelSoundManagerPrefab)
+				GameObject levelSoundManagerObject = Instantiate(Resources.Load("Misc/LevelSoundManager")) as GameObject;
+				if (levelSoundManagerObject)
                 {
-					s_instance = levelSoundManagerPrefab.GetComponent<LevelSoundManager>();
-					DontDestroyOnLoad(levelSoundManagerPrefab);
+					s_instance = levelSoundManagerObject.GetComponent<LevelSoundManager>();
+					DontDestroyOnLoad(levelSoundManagerObject);
 				}
 			}
 			return s_instance;
@@ -136,8 +136,8 @@ public class LevelSoundManager : MonoBehaviour {
 		// The commentary prefab is created once and then only toggled afterwards.
 		if(enable && m_commentarySfx == null)
         {
-			GameObject commentaryPrefab = Instantiate(Resources.Load(m_commentaryResPath)) as GameObject;
-			m_commentarySfx = commentaryPrefab.GetComponent<Commentary>();
+			GameObject commentaryObject = Instantiate(Resources.Load(m_commentaryResPath)) as GameObject;
+			m_commentarySfx = commentaryObject.GetComponent<Commentary>();
 			m_commentarySfx.transform.parent = transform;
 
 		}
