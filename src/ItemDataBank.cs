@@ -408,9 +408,9 @@ public class ItemDataBank : MonoBehaviour, ISerializable {
     /// </summary>
     public void UnloadMTXItems()
     {
-        foreach (ShopItem hat in m_Items)
+        foreach (ShopItem item in m_Items)
         {
-            hat.UnloadResources();
+            item.UnloadResources();
         }
     }
 
