@@ -339,14 +339,14 @@ public class MainHUD : MonoBehaviour
 				// Get the correct button.
 				GameObject button = PowerupButton;
 				button.active = true;
-				((Transform)button.transform.Find( "PowerButton" )).gameObject.active = true;
+				button.transform.Find( "PowerButton" ).gameObject.active = true;
 
 				// Get Hat Icon
-				Transform icon = (Transform)button.transform.Find( "Icon" );
+				Transform icon = button.transform.Find( "Icon" );
 				icon.gameObject.active = true;
 				icon.renderer.material = new Material( player.HatPowerup.IconMaterial );
 				icon.renderer.material.shader = m_iconShader;
-				GameObject counter = ((Transform)button.transform.Find( "HatCounter" )).gameObject;
+				GameObject counter = button.transform.Find( "HatCounter" ).gameObject;
 				counter.active = true;
 				m_hatCounter = counter.GetComponent<SpriteText>();
 				m_hatCounter.Text = ItemDataBank.Instance.CurrentHat.Count.ToString();
@@ -480,7 +480,7 @@ public class MainHUD : MonoBehaviour
 		// this is bad but I'm preddy sure it'll work
 		if( StageStateMachine.Instance.Character )
 		{
-			Renderer hatRenderer = ((Transform)PowerupButton.transform.Find( "Icon" )).renderer;
+			Renderer hatRenderer = PowerupButton.transform.Find( "Icon" ).renderer;
 			hatRenderer.material.color = v ? Color.white : m_hatCooldownColour;
 		}
 	}
