@@ -256,18 +256,18 @@ public class MainHUD : MonoBehaviour
 			m_survivorScore.GetComponent<ScoreText>().OnStop();
 		}
 
-		foreach( var s in m_scorePool )
+		foreach( var scoreText in m_scorePool )
 		{
-			if( s.gameObject.active )
+			if( scoreText.gameObject.active )
 			{
-				s.GetComponent<ScoreText>().OnStop();
+				scoreText.GetComponent<ScoreText>().OnStop();
 			}
 		}
 	}
 
-	public void SetActive( bool a )
+	public void SetActive( bool show )
 	{
-		m_LeftTimeSplash.SetActiveRecursively( a && !m_tutorial );
+		m_LeftTimeSplash.SetActiveRecursively( show && !m_tutorial );
 	
 		if( m_tutorial )
 		{
@@ -277,22 +277,22 @@ public class MainHUD : MonoBehaviour
 
 			Transform pause_active = m_LeftTimeSplash.transform.Find( "Pause" );
 			Transform pause_resting = m_LeftTimeSplash.transform.Find( "Pause_Tutorial" );
-			pause_active.gameObject.SetActiveRecursively( a );
+			pause_active.gameObject.SetActiveRecursively( show );
 			pause_active.localPosition = pause_resting.localPosition;
 			
 			// Stop the pause button from moving in and out.
 			animation.Stop();
 		}
 
-		m_RightSplash.SetActiveRecursively( a && !m_tutorial );
-		m_Camera.SetActiveRecursively( a );
+		m_RightSplash.SetActiveRecursively( show && !m_tutorial );
+		m_Camera.SetActiveRecursively( show );
 
-		if( a )
+		if( show )
 		{
 			UIManager.instance.ReplaceCamera( 0, GetComponentInChildren<Camera>() );
 		}
 
-		if( a && !m_tutorial )
+		if( show && !m_tutorial )
 		{
 			// Enable these features. Must be down here 
 			// because the player might not be created when we call SetActive.
@@ -334,7 +334,7 @@ public class MainHUD : MonoBehaviour
 		{
 			PlayerController player = StageStateMachine.Instance.Character.GetComponent<PlayerController>();
 
-			if( a && player.CheckPowerupType( PowerActiveMode.eTimed ) && ItemDataBank.Instance.CurrentHat.Count != 0 )
+			if( show && player.CheckPowerupType( PowerActiveMode.eTimed ) && ItemDataBank.Instance.CurrentHat.Count != 0 )
 			{
 				// Get the correct button.
 				GameObject button = PowerupButton;
@@ -458,14 +458,14 @@ public class MainHUD : MonoBehaviour
 		}
 	}
 
-	private void SetSkipButtonActive( bool val )
+	private void SetSkipButtonActive( bool show )
 	{
 		GameObject toDisable = GameManager.Instance.m_userData.IsLeftyControls ? m_skipButton : m_skipButtonLeft;
 		toDisable.SetActiveRecursively( false );
-		SkipButton.SetActiveRecursively( val );
+		SkipButton.SetActiveRecursively( show );
 	}
 
-	public void EnablePowerupButton( bool v )
+	public void EnablePowerupButton( bool enable )
 	{
 		var uiButtons = PowerupButton.GetComponentsInChildren<UIActionBtn>( true );
 		if( uiButtons.Length <= 0 )
@@ -475,13 +475,13 @@ public class MainHUD : MonoBehaviour
 		
 		UIActionBtn actionBtn = uiButtons[0];
 
-		actionBtn.controlIsEnabled = v;
+		actionBtn.controlIsEnabled = enable;
 
 		// this is bad but I'm preddy sure it'll work
 		if( StageStateMachine.Instance.Character )
 		{
 			Renderer hatRenderer = PowerupButton.transform.Find( "Icon" ).renderer;
-			hatRenderer.material.color = v ? Color.white : m_hatCooldownColour;
+			hatRenderer.material.color = enable ? Color.white : m_hatCooldownColour;
 		}
 	}
 
@@ -533,9 +533,9 @@ public class MainHUD : MonoBehaviour
 		}
 	}
 
-	private void AddScoreSplashReplay( ScoreEvent n )
+	private void AddScoreSplashReplay( ScoreEvent scoreEvent )
 	{
-		AddScoreSplash( n.text, n.points, n.multiplier );
+		AddScoreSplash( scoreEvent.text, scoreEvent.points, scoreEvent.multiplier );
 	}
 
 	// optional scoreMultiplier parameter; if passed, this score splash will be show differently.
@@ -546,11 +546,11 @@ public class MainHUD : MonoBehaviour
 		if (!Replay.Playing)
 		{
 			// We're not playing back a replay, so register this a replay event for possible future playback
-			ScoreEvent n = new ScoreEvent();
-			n.text = name;
-			n.points = score;
-			n.multiplier = scoreMultiplier;
-			ReplaySystem.activeReplay.RegisterEvent(gameObject, "AddScoreSplashReplay", n);
+			ScoreEvent scoreEvent = new ScoreEvent();
+			scoreEvent.text = name;
+			scoreEvent.points = score;
+			scoreEvent.multiplier = scoreMultiplier;
+			ReplaySystem.activeReplay.RegisterEvent(gameObject, "AddScoreSplashReplay", scoreEvent);
 		}
 		
 		// Get next element in pool.
@@ -564,8 +564,8 @@ public class MainHUD : MonoBehaviour
 		}
 
 		// Change the flavour text (the little skateboards over it).
-		GameObject g = score_text.FlavourText;
-		g.GetComponent<SpriteText>().Text = name.ToUpper();
+		GameObject flavourText = score_text.FlavourText;
+		flavourText.GetComponent<SpriteText>().Text = name.ToUpper();
 
 		// Change the text itself.
 		SpriteText text = score_text.GetComponent<SpriteText>();
@@ -595,7 +595,7 @@ public class MainHUD : MonoBehaviour
 			if( totalScoreRange == 0 ) percTop = 0;
 			Color bot = botColour.Colour;
 			Color top = topColour.Colour;
-			Color val = new Color( 
+			Color colour = new Color( 
 				bot.r + ( top.r - bot.r ) * percTop, 
 				bot.g + ( top.g - bot.g ) * percTop, 
 				bot.b + ( top.b - bot.b ) * percTop,
@@ -603,7 +603,7 @@ public class MainHUD : MonoBehaviour
 			);
 
 			// change scorecolour
-			text.SetColor( val );
+			text.SetColor( colour );
 		}
 
 		string scoreText = score > 0 ? "+" + score : score.ToString();
@@ -706,11 +706,11 @@ public class MainHUD : MonoBehaviour
 	}
 
 
-	private void SetTime( SpriteText display, float val, bool shouldRound )
+	private void SetTime( SpriteText display, float time, bool shouldRound )
 	{
-		if( val > float.Epsilon )
+		if( time > float.Epsilon )
 		{
-			display.Text = TimeUtils.GetTimeString( val, shouldRound );
+			display.Text = TimeUtils.GetTimeString( time, shouldRound );
 		}
 		else
 		{
