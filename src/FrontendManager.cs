@@ -32,7 +32,7 @@ public class FrontendManager : MonoBehaviour
 	{
 		public ePages Name;
 		public GameObject m_GO; 
-		private GameObject m_prebab;
+		private GameObject m_prefab;
 		public string m_PrefabPath;
 
 		/// <summary>
@@ -43,17 +43,17 @@ public class FrontendManager : MonoBehaviour
 		{
 			get
 			{
-				if (m_prebab==null)
+				if (m_prefab==null)
 				{
-					m_prebab = Resources.Load(m_PrefabPath) as GameObject;
+					m_prefab = Resources.Load(m_PrefabPath) as GameObject;
 				}
-				return m_prebab;
+				return m_prefab;
 			}
 		}
 
 		public void Unload()
 		{
-			m_prebab= null;
+			m_prefab= null;
 		}
 	}
 
