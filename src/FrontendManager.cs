@@ -415,17 +415,17 @@ public class FrontendManager : MonoBehaviour
 		m_mtxDisplay = val;
 	}
 	
-	public void SetMusic(bool val)
+	public void SetMusic(bool enable)
 	{
-		SetSound(IntroPlayer, val?MusicVolume:0);
-		SetSound(LoopPlayer, val?MusicVolume:0);
+		SetSound(IntroPlayer, enable?MusicVolume:0);
+		SetSound(LoopPlayer, enable?MusicVolume:0);
 	}
-	public void SetSFX(bool val)
+	public void SetSFX(bool enable)
 	{
-		SetSound(EffectPlayer, val?1:0);
+		SetSound(EffectPlayer, enable?1:0);
 		// Sound-effect mute also mutes the global listener; music players ignore listener volume
 		// so they stay under their own setting.
-		AudioListener.volume = val?1:0;
+		AudioListener.volume = enable?1:0;
 	}
 	
 	static private FrontendManager	s_instance = null;
@@ -543,10 +543,10 @@ public class FrontendManager : MonoBehaviour
 		}
 	}
 	
-	void SetSound(GameObject player, float val)
+	void SetSound(GameObject player, float volume)
 	{
 		player.audio.ignoreListenerVolume = true;
-		player.audio.volume = val;
+		player.audio.volume = volume;
 	}
 	
 	public void  LoadGame()
