@@ -398,9 +398,9 @@ public class GameManager : MonoBehaviour {
         Debug.Log("Update tintop progress " + addedCharges);
     }
     
-    private void HandleGameCenterManagerplayerFailedToAuthenticate(string obj)
+    private void HandleGameCenterManagerplayerFailedToAuthenticate(string error)
     {
-        Debug.Log("Unable to authenticate player " + obj);
+        Debug.Log("Unable to authenticate player " + error);
     }
     
     private void HandleGameCenterManagerplayerAuthenticated()
@@ -659,7 +659,7 @@ public class GameManager : MonoBehaviour {
     /// <summary>
     /// All counters are added to, not reset, so callers must pass zeroed values.
     /// </summary>
-    public void CountTrophies(ref int b, ref int s, ref int g, ref int levels, ref int numShows1st, ref int numShowsA, ref int numShowsB, ref int numShows)
+    public void CountTrophies(ref int bronze, ref int silver, ref int gold, ref int levels, ref int numShows1st, ref int numShowsA, ref int numShowsB, ref int numShows)
     {
         foreach (LevelData level in m_levels)
         {
@@ -671,15 +671,15 @@ public class GameManager : MonoBehaviour {
                 
                 if (level.HasBronzeTrophy)
                 {
-                    ++b;
+                    ++bronze;
                 }
                 if (level.HasSilverTrophy)
                 {
-                    ++s;
+                    ++silver;
                 }
                 if (level.HasGoldTrophy)
                 {
-                    ++g;
+                    ++gold;
                 }
             }
         }
@@ -905,14 +905,14 @@ public class GameManager : MonoBehaviour {
 		{
 			// A dev name is picked with probability m_DevNameChance, and only if dev names exist.
 			// Dev names can repeat and are not taken from the pool.
-			var devName = m_MaleDevNames.Length > 0 && UnityEngine.Random.value < m_DevNameChance;
+			var useDevName = m_MaleDevNames.Length > 0 && UnityEngine.Random.value < m_DevNameChance;
 			
-			if ( ( !devName && m_availMaleNames.Count == 0 ) || m_Surnames.Length == 0 )
+			if ( ( !useDevName && m_availMaleNames.Count == 0 ) || m_Surnames.Length == 0 )
 			{
 				return "John Smith";
 			}
 			
-			if ( devName )
+			if ( useDevName )
 			{
 				return m_MaleDevNames[ UnityEngine.Random.Range( 0, m_MaleDevNames.Length ) ] ;
 			}
@@ -946,14 +946,14 @@ public class GameManager : MonoBehaviour {
 	{
 		get
 		{
-			var devName = m_FemaleDevNames.Length > 0 && UnityEngine.Random.value < m_DevNameChance;
+			var useDevName = m_FemaleDevNames.Length > 0 && UnityEngine.Random.value < m_DevNameChance;
 			
-			if ( ( !devName && m_availFemaleNames.Count == 0 ) || m_Surnames.Length == 0 )
+			if ( ( !useDevName && m_availFemaleNames.Count == 0 ) || m_Surnames.Length == 0 )
 			{
 				return "Joan Smith";
 			}
 			
-			if ( devName )
+			if ( useDevName )
 			{
 				return m_FemaleDevNames[ UnityEngine.Random.Range( 0, m_FemaleDevNames.Length ) ] ;
 			}
@@ -1047,12 +1047,12 @@ public class GameManager : MonoBehaviour {
 
     public bool FromTutorial { get; set; }
     
-    public void AddMoreGames(string n, string decr, string url, string icon)
+    public void AddMoreGames(string gameName, string description, string url, string icon)
     {
         MoreGamesData mgd;
         mgd = new MoreGamesData();
-        mgd.name = n;
-        mgd.descr = decr;
+        mgd.name = gameName;
+        mgd.descr = description;
         mgd.url = url;
         mgd.icon = icon;
         m_moreGames.Add(mgd);
