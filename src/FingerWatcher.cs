@@ -149,24 +149,24 @@ public class  FingerWatcher
             }
         }
     }
-    public void ForceReleaseGesture(FingerMovement gesture)
+    public void ForceReleaseGesture(FingerMovement finger)
     {
-        ForceReleaseGesture(gesture, true);
+        ForceReleaseGesture(finger, true);
     }
-    public void ForceReleaseGesture(FingerMovement gesture, bool giveCallBack)
+    public void ForceReleaseGesture(FingerMovement finger, bool giveCallBack)
     {
-        GestureBase gestureBase = gesture.Gesture;
+        GestureBase gestureBase = finger.Gesture;
         
         if (gestureBase != null)
         {
             if (giveCallBack)
             {
-                gestureBase.GestureReleased(gesture);
+                gestureBase.GestureReleased(finger);
                 
 
             }
 
-            gesture.Gesture = null;
+            finger.Gesture = null;
         }
     }
 
@@ -210,10 +210,10 @@ public class  FingerWatcher
             }
         }        
     }
-    public void SetGestureSize(string gesture, float phoneSize, float padSize)
+    public void SetGestureSize(string gestureRef, float phoneSize, float padSize)
     {
         if (mInputSystem != null)
-            mInputSystem.SetGestureSize(gesture, phoneSize, padSize);
+            mInputSystem.SetGestureSize(gestureRef, phoneSize, padSize);
     }
     public void EnableGesture(string gestureRef, bool enable)
     {
@@ -332,9 +332,9 @@ public class  FingerWatcher
     /// <summary>
     /// This subscription is kept separate, and RemoveListeners does not undo it.
     /// </summary>
-    public void ListenToMoveBegin(bool val)
+    public void ListenToMoveBegin(bool listen)
     {
-        if (val)
+        if (listen)
         {
             FingerGestures.OnFingerMoveBegin += OnFingerMoveBegin;
         }
