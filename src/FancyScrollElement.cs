@@ -92,16 +92,14 @@ public class FancyScrollElement : MonoBehaviour
             if( m_ScrollList.orientation == UIScrollList.ORIENTATION.VERTICAL ) // scrolling along y axis
             {
                 float hheight = bounds.y / 2.0f;
-                float posy = pos.y;
-                float mag = hheight - Mathf.Abs( posy );
+                float mag = hheight - Mathf.Abs( pos.y );
 
                 val = mag / hheight;
             }
             else // scrolling along x axis
             {
                 float hwidth = bounds.x / 2.0f;
-                float posx = pos.x;
-                float mag = hwidth - Mathf.Abs( posx );
+                float mag = hwidth - Mathf.Abs( pos.x );
 
                 val = mag / hwidth;
             }
