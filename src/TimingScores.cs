@@ -33,18 +33,17 @@ public class TimingScores : MonoBehaviour
 			float x = m_ragdollBlend.bones[0].finalBone.position.x;
 			if (x > m_furthestProgress)
 			{
-				float num = x - m_furthestProgress;
-				m_cumulativeProgress += num;
+				m_cumulativeProgress += x - m_furthestProgress;
 				m_furthestProgress = x;
 				// Distance only counts forward moves past the furthest x reached. It is shown as a
 				// live survivor score and is paid out in FinishProgressScore.
-				int num2 = StageStateMachine.Instance.AdjustScore(m_scores.GetProgressScore(m_cumulativeProgress));
-				if (num2 > 0)
+				int score = StageStateMachine.Instance.AdjustScore(m_scores.GetProgressScore(m_cumulativeProgress));
+				if (score > 0)
 				{
-					MainHUD component = StageStateMachine.Instance.HUD.GetComponent<MainHUD>();
-					if ((bool)component)
+					MainHUD hud = StageStateMachine.Instance.HUD.GetComponent<MainHUD>();
+					if (hud)
 					{
-						component.AddStationaryScore("SCORE_SURVIVOR", num2, 1);
+						hud.AddStationaryScore("SCORE_SURVIVOR", score, 1);
 					}
 				}
 			}
@@ -67,7 +66,7 @@ public class TimingScores : MonoBehaviour
 				int multiplier = 1;
 				// Unlike ImpactScores.ScoreLoc, the power-up is read here but not triggered.
 				Powerup powerup = GetComponent<PlayerController>().CheckPowerup(PowerupType.eAirPointBoost);
-				if ((bool)powerup)
+				if (powerup)
 				{
 					multiplier = (int)powerup.Value;
 				}
@@ -105,17 +104,17 @@ public class TimingScores : MonoBehaviour
 
 	public void FinishProgressScore()
 	{
-		int num = StageStateMachine.Instance.AdjustScore(m_scores.GetProgressScore(m_cumulativeProgress));
-		if (num > 0)
+		int score = StageStateMachine.Instance.AdjustScore(m_scores.GetProgressScore(m_cumulativeProgress));
+		if (score > 0)
 		{
-			GameManager.Instance.CurrentLevel.m_stylePoints += num;
-			StatsManager.Instance.totalScore += num;
-			AchievementManager.Instance.UpdateProgress("big_score", num);
+			GameManager.Instance.CurrentLevel.m_stylePoints += score;
+			StatsManager.Instance.totalScore += score;
+			AchievementManager.Instance.UpdateProgress("big_score", score);
 		}
-		MainHUD component = StageStateMachine.Instance.HUD.GetComponent<MainHUD>();
-		if ((bool)component)
+		MainHUD hud = StageStateMachine.Instance.HUD.GetComponent<MainHUD>();
+		if (hud)
 		{
-			component.RemoveStationaryScore("SCORE_SURVIVOR");
+			hud.RemoveStationaryScore("SCORE_SURVIVOR");
 		}
 		// Distance is cut to a whole number for stats and the achievement, and then the total is
 		// cleared so it cannot be paid twice.
