@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 public class SpinScores : MonoBehaviour
@@ -42,12 +41,12 @@ public class SpinScores : MonoBehaviour
 	/// </summary>
 	private static float WrappedToRad(float deg)
 	{
-		float num = deg * ((float)Math.PI / 180f);
-		if (Mathf.Abs(num) > (float)Math.PI)
+		float rad = deg * Mathf.Deg2Rad;
+		if (Mathf.Abs(rad) > Mathf.PI)
 		{
-			num += ((!(num > 0f)) ? ((float)Math.PI * 2f) : (-(float)Math.PI * 2f));
+			rad += ((!(rad > 0f)) ? (Mathf.PI * 2f) : (-Mathf.PI * 2f));
 		}
-		return num;
+		return rad;
 	}
 
 	private void ScoreLoc(string scoreId, string name, int score)
@@ -61,10 +60,10 @@ public class SpinScores : MonoBehaviour
 		{
 			// Converts the frame delta to degrees per second to compare it with
 			// reversalSpeedThreshold.
-			float num = angleDelta * 57.29578f / Time.deltaTime;
+			float degreesPerSecond = angleDelta * Mathf.Rad2Deg / Time.deltaTime;
 			// A reversal is turning one way after at least 3pi/8 of turn the other way plus pi/8
 			// the new way. After it fires, m_reversalTime blocks further reversals for 0.5 s.
-			if ((num < 0f - reversalSpeedThreshold && sumPos > 3f * (float)Math.PI / 8f && sumNeg > (float)Math.PI / 8f) || (num > reversalSpeedThreshold && sumNeg > 3f * (float)Math.PI / 8f && sumPos > (float)Math.PI / 8f))
+			if ((degreesPerSecond < 0f - reversalSpeedThreshold && sumPos > 3f * Mathf.PI / 8f && sumNeg > Mathf.PI / 8f) || (degreesPerSecond > reversalSpeedThreshold && sumNeg > 3f * Mathf.PI / 8f && sumPos > Mathf.PI / 8f))
 			{
 				m_reversalTime = 0.5f;
 				ScoreLoc("ScoreReversal", "SCORE_REVERSAL", m_scores.reversalScore);
@@ -93,32 +92,32 @@ public class SpinScores : MonoBehaviour
 		Quaternion rotation = m_rootTransform.rotation;
 		// Rotation since last frame, relative to the previous frame's orientation, split per axis
 		// below.
-		Quaternion quaternion = Quaternion.Inverse(m_angle) * rotation;
-		Vector3 eulerAngles = quaternion.eulerAngles;
-		float angleDelta = WrappedToRad(eulerAngles.x);
-		float angleDelta2 = WrappedToRad(eulerAngles.y);
-		float angleDelta3 = WrappedToRad(eulerAngles.z);
+		Quaternion frameRotation = Quaternion.Inverse(m_angle) * rotation;
+		Vector3 eulerAngles = frameRotation.eulerAngles;
+		float angleDeltaX = WrappedToRad(eulerAngles.x);
+		float angleDeltaY = WrappedToRad(eulerAngles.y);
+		float angleDeltaZ = WrappedToRad(eulerAngles.z);
 		if (m_ragdoll.mRagdoll)
 		{
-			CheckForReversal(angleDelta, m_cumulativeAngle[0], m_cumulativeAngle[1]);
-			CheckForReversal(angleDelta2, m_cumulativeAngle[2], m_cumulativeAngle[3]);
-			CheckForReversal(angleDelta3, m_cumulativeAngle[4], m_cumulativeAngle[5]);
+			CheckForReversal(angleDeltaX, m_cumulativeAngle[0], m_cumulativeAngle[1]);
+			CheckForReversal(angleDeltaY, m_cumulativeAngle[2], m_cumulativeAngle[3]);
+			CheckForReversal(angleDeltaZ, m_cumulativeAngle[4], m_cumulativeAngle[5]);
 		}
 		// Even slots hold positive turning and odd slots negative turning for x, y and z. Each is
 		// clamped at zero so that turning back cancels progress.
-		m_cumulativeAngle[0] = Mathf.Max(0f, m_cumulativeAngle[0] + angleDelta);
-		m_cumulativeAngle[1] = Mathf.Max(0f, m_cumulativeAngle[1] - angleDelta);
-		m_cumulativeAngle[2] = Mathf.Max(0f, m_cumulativeAngle[2] + angleDelta2);
-		m_cumulativeAngle[3] = Mathf.Max(0f, m_cumulativeAngle[3] - angleDelta2);
-		m_cumulativeAngle[4] = Mathf.Max(0f, m_cumulativeAngle[4] + angleDelta3);
-		m_cumulativeAngle[5] = Mathf.Max(0f, m_cumulativeAngle[5] - angleDelta3);
+		m_cumulativeAngle[0] = Mathf.Max(0f, m_cumulativeAngle[0] + angleDeltaX);
+		m_cumulativeAngle[1] = Mathf.Max(0f, m_cumulativeAngle[1] - angleDeltaX);
+		m_cumulativeAngle[2] = Mathf.Max(0f, m_cumulativeAngle[2] + angleDeltaY);
+		m_cumulativeAngle[3] = Mathf.Max(0f, m_cumulativeAngle[3] - angleDeltaY);
+		m_cumulativeAngle[4] = Mathf.Max(0f, m_cumulativeAngle[4] + angleDeltaZ);
+		m_cumulativeAngle[5] = Mathf.Max(0f, m_cumulativeAngle[5] - angleDeltaZ);
 		for (int i = 0; i < 6; i++)
 		{
 			// Every half turn (pi) counts as a spin and clears the opposite direction for that
 			// axis. The score rises with the count: the third half turn gives 3 times spinScore.
-			if (m_cumulativeAngle[i] >= (float)Math.PI && base.enabled)
+			if (m_cumulativeAngle[i] >= Mathf.PI && base.enabled)
 			{
-				m_cumulativeAngle[i] -= (float)Math.PI;
+				m_cumulativeAngle[i] -= Mathf.PI;
 				// i ^ 1 gives the opposite-direction slot on the same axis.
 				m_cumulativeAngle[i ^ 1] = 0f;
 				m_numSpins[i]++;
