@@ -95,9 +95,9 @@ public class StageStateTutorial : StageState
         return false;
     }
 
-    public void SetRestartPoint(GameObject a)
+    public void SetRestartPoint(GameObject respawnPoint)
     {
-        m_overrideRespawnPoint = a;
+        m_overrideRespawnPoint = respawnPoint;
     }
 
     /// <summary>
@@ -131,13 +131,13 @@ public class StageStateTutorial : StageState
         CourseDescriptor.UpdateMaterials(GameObject.Find("RoundObstacles"));
         EnvData.UpdateLighting();
 
-        GameObject RoundObstacles = GameObject.Find("RoundObstacles");
+        GameObject roundObstacles = GameObject.Find("RoundObstacles");
 
         Object[] waterObjs = GameObject.FindObjectsOfType(typeof(Water));
 
         foreach (Water water in waterObjs)
         {
-            water.PostLoad(RoundObstacles);
+            water.PostLoad(roundObstacles);
         }
 
         AllowPause = true;
@@ -391,11 +391,11 @@ public class StageStateTutorial : StageState
         }
         if (m_ending)
         {
-            PlatformerCamera platfomerCamera = Camera.main.GetComponent<PlatformerCamera>();
-            if (platfomerCamera)
+            PlatformerCamera platformerCamera = Camera.main.GetComponent<PlatformerCamera>();
+            if (platformerCamera)
             {
-                platfomerCamera.animation.Stop();
-                platfomerCamera.enabled = false;
+                platformerCamera.animation.Stop();
+                platformerCamera.enabled = false;
             }
             Camera.main.transform.position = StateMachine.CourseDescriptor.EndRaceCamera.position;
             Camera.main.transform.rotation = StateMachine.CourseDescriptor.EndRaceCamera.rotation;
