@@ -606,12 +606,12 @@ public class StageStateMachine : MonoBehaviour
         m_character = Instantiate(m_useTestChar && m_characterPrefabTest ? m_characterPrefabTest : m_characterPrefab, v, q) as GameObject;
 
         // Only do copy rig setup if character is ragdolling
-        GameObject m_characterModel = null;
+        GameObject characterModel = null;
         if (m_character.GetComponent<RagdollBlend>().enabled)
         {
             // Create character model at start
-            m_characterModel = CreateCharacterModel(v, q, false);
-            m_characterModel.transform.parent = m_character.transform;
+            characterModel = CreateCharacterModel(v, q, false);
+            characterModel.transform.parent = m_character.transform;
         }
 
         // FinishSetup runs after the model is parented, whether or not ragdolling is enabled.
@@ -693,10 +693,10 @@ public class StageStateMachine : MonoBehaviour
         }
 
         //Remove model
-        GameObject clone1 = m_character.GetComponent<RagdollBlend>().animClone;
-        GameObject clone2 = m_character.GetComponent<RagdollBlend>().physicsClone;
-        Destroy(clone1);
-        Destroy(clone2);
+        GameObject animClone = m_character.GetComponent<RagdollBlend>().animClone;
+        GameObject physicsClone = m_character.GetComponent<RagdollBlend>().physicsClone;
+        Destroy(animClone);
+        Destroy(physicsClone);
 
         Destroy(m_character);
         m_character = null;
