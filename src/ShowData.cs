@@ -374,8 +374,8 @@ public class ShowData : ItemDataBank.ShopItem
 		float qualifierLevelTime = m_qualifierLevelData.ChallengeTime();
 		float knockoutLevelTime = m_knockoutLevelData.ChallengeTime();
 		float wipeoutzoneLevelTime = m_wipeoutzoneLevelData.ChallengeTime(m_currentShowGrade);
-		float[] qlf = GenerateSpread(qualifierLevelTime);
-		float[] kock = GenerateSpread(knockoutLevelTime);
+		float[] qualifier = GenerateSpread(qualifierLevelTime);
+		float[] knockout = GenerateSpread(knockoutLevelTime);
 		float[] wipeout = GenerateSpread(wipeoutzoneLevelTime);
 		// The leading rival's wipeout time is forced to the grade minimum, so the fastest entry
 		// sets the hardest target.
@@ -385,7 +385,7 @@ public class ShowData : ItemDataBank.ShopItem
 		m_winThisShowGrade = m_currentShowGrade;
 		
 		// The grade earned by winning is one above the current grade, capped at A (3).
-		if(canGetInvite && (int)m_winThisShowGrade < 3)
+		if(canGetInvite && m_winThisShowGrade < Grade.A)
 		{
 			m_winThisShowGrade++;
 		}
@@ -403,13 +403,12 @@ public class ShowData : ItemDataBank.ShopItem
 			m_generatedContestants[i] = new ContestantShowData();
 			m_generatedContestants[i].m_male = Random.value > 0.5f;
 			m_generatedContestants[i].m_name = m_generatedContestants[i].m_male ? gm.RandomMaleName : gm.RandomFemaleName;
-			m_generatedContestants[i].m_qualifierTime = qlf[i];
-			m_generatedContestants[i].m_knockoutTime = kock[i];
+			m_generatedContestants[i].m_qualifierTime = qualifier[i];
+			m_generatedContestants[i].m_knockoutTime = knockout[i];
 			m_generatedContestants[i].m_wipeoutzoneTime = wipeout[i];
-			m_generatedContestants[i].m_showTime = qlf[i] + kock[i] + wipeout[i];
+			m_generatedContestants[i].m_showTime = qualifier[i] + knockout[i] + wipeout[i];
 			m_generatedContestants[i].m_colour = gm.NextColour;
-			CharacterSelectionData rndChar = gm.RandomCharacter;
-			m_generatedContestants[i].Character = rndChar;
+			m_generatedContestants[i].Character = gm.RandomCharacter;
 		}
 		if(m_leaderboardId != null && m_leaderboardId != string.Empty && GameCenterBinding.isPlayerAuthenticated())
 		{
