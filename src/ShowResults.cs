@@ -480,8 +480,7 @@ public class ShowResults : ResultsBase, FancyScrollElement.IListener
 
     bool OpenDialogue(string n)
     {
-        bool ret = DialogueManager.DisplayPopup(n);
-        return ret;
+        return DialogueManager.DisplayPopup(n);
     }
 
     void OnDestroy()
@@ -940,8 +939,7 @@ public class ShowResults : ResultsBase, FancyScrollElement.IListener
                 // divided by the speed's size.
                 animation[m_EnterHat.name].speed *= (animation[m_EnterHat.name].speed > 0) ? -1 : 1;
             }
-            float t = Mathf.Abs(animation.clip.length / animation[animation.clip.name].speed);
-            return t;
+            return Mathf.Abs(animation.clip.length / animation[animation.clip.name].speed);
         }
         return base.PlayExitAnimNoEvent();
     }
