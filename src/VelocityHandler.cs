@@ -398,9 +398,9 @@ public class VelocityHandler : MonoBehaviour
 
             UpdateSpeed(m_speedThresholds.Acceleration * (m_currentState != null ? m_currentState.m_accelerationModifier : 1f));
 
-            Vector3 ven = m_player.Velocity;
-            ven.x = m_speed;
-            m_player.Velocity = ven;
+            Vector3 velocity = m_player.Velocity;
+            velocity.x = m_speed;
+            m_player.Velocity = velocity;
 
             //Apply one X level a frame
             int xLevel = BehaviourToX(m_player.CurrentState, 999);
