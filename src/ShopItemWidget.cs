@@ -39,10 +39,7 @@ public class ShopItemWidget : MonoBehaviour
 
     private void Refresh(bool animated)
     {
-        float count = m_item.Count;
-        float max = m_item.MaxCount;
-
-        Refresh(animated, count, max);
+        Refresh(animated, m_item.Count, m_item.MaxCount);
     }
 
     private void Refresh(bool animated, float count, float max)
