@@ -37,7 +37,7 @@ public class SwingingMovement : MonoBehaviour
 	
     void Update() 
     {
-		bool currentState = dir_right;
+		bool oldDirRight = dir_right;
 
 		// The angle's always relative to the path
 		if(transform.eulerAngles.x >= 0 + angle)
@@ -79,7 +79,7 @@ public class SwingingMovement : MonoBehaviour
 		}
 
 		// Plays the sound on a direction change, half a second later.
-		if(currentState != dir_right)
+		if(oldDirRight != dir_right)
 			Invoke("PlaySwingSound",0.5f);
     }
 
