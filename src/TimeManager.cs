@@ -10,8 +10,8 @@ public class TimeManager : MonoBehaviour {
 		get {
 			if (s_instance == null)
 			{
-                GameObject gameObject = new GameObject("TimeManager");
-				s_instance = gameObject.AddComponent<TimeManager>();
+                GameObject managerGameObject = new GameObject("TimeManager");
+				s_instance = managerGameObject.AddComponent<TimeManager>();
 			}
 			return s_instance;
 		}
