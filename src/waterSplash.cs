@@ -140,11 +140,11 @@ public class waterSplash : MonoBehaviour
         {
             return;
         }
-        int layer = 1 << other.gameObject.layer;
+        int layerMask = 1 << other.gameObject.layer;
 
 		// m_splash being non-null blocks a new splash until SplashTimerOver, three seconds later,
 		// or until a replay ends.
-		if (m_splash == null && (layer & splashTriggerMask.value) > 0 && RagdollBlend.activePlayer != null)
+		if (m_splash == null && (layerMask & splashTriggerMask.value) > 0 && RagdollBlend.activePlayer != null)
         {
             CancelInvoke("SplashTimerOver");
             Invoke("SplashTimerOver", 3);
@@ -154,7 +154,7 @@ public class waterSplash : MonoBehaviour
             int rdMask = 1 << LayerMask.NameToLayer("PlayerRagdoll");
             // Ragdoll contacts use the player's physics velocity and BigSplashSpeed; other bodies
             // use their own velocity against a threshold of 1.
-            if ((layer & rdMask) > 0)
+            if ((layerMask & rdMask) > 0)
             {
                 PlayerAttributes attributes = RagdollBlend.activePlayer.GetComponentInChildren<PlayerAttributes>();
                 bigThreshold = attributes.BigSplashSpeed;
