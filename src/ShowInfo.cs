@@ -173,9 +173,9 @@ public class ShowInfo : UIPage {
 
     public static void AddContestantInfo(UIScrollList scrollList, GameObject prefab, int colourIndex, ContestantInfoData contestant, bool showBest=false)
     {
-        GameObject obj = Instantiate(prefab) as GameObject;
-        scrollList.AddItem(obj);
-        obj.GetComponent<ContestantPanel>().Set(colourIndex, contestant, showBest);
+        GameObject row = Instantiate(prefab) as GameObject;
+        scrollList.AddItem(row);
+        row.GetComponent<ContestantPanel>().Set(colourIndex, contestant, showBest);
     }
 
     public static void AddPlayerInfo(UIScrollList scrollList, GameObject prefab, int colourIndex, float time, bool KO, bool qualified, bool showBest)
